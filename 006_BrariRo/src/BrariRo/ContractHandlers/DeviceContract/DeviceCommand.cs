@@ -1,0 +1,6 @@
+namespace BrariRo.ContractHandlers.DeviceContract
+{
+    class DeviceCommand
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrariRo.ContractHandlers.DriverContract
+{
+    class DriverCommand
+    {
+    }
+}

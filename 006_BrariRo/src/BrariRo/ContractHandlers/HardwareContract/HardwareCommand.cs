@@ -1,0 +1,6 @@
+namespace BrariRo.ContractHandlers.HandwareContract
+{
+    class HardwareCommand
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrariRo.ContractHandlers.OsContract
+{
+    class OsCommand
+    {
+    }
+}

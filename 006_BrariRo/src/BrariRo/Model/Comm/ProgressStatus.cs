@@ -1,0 +1,11 @@
+namespace BrariRo.Model.Comm
+{
+    public enum ProgressStatus
+    {
+        None,
+        Scanning,
+        DownloadingLSC,
+        InstallingLSC,
+        NoLSC
+    }
+}

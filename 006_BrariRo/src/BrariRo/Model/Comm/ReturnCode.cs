@@ -1,0 +1,10 @@
+namespace BrariRo.Model.Comm
+{
+    public enum ReturnCodeEnum
+    {
+        OK,
+        Error,
+        NeedUpdate,
+        InProgress
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrariRo.Model.Driver
+{
+    public enum ConfirmationEnum
+    {
+        Wait,
+        Yes
+    }
+}

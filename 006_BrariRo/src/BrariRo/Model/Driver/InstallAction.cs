@@ -1,0 +1,10 @@
+namespace BrariRo.Model.Driver
+{
+    public enum InstallAction
+    {
+        RequestStart, 
+        Downloading, 
+        Installing, 
+        Done
+    }
+}

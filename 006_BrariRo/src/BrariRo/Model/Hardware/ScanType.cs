@@ -1,0 +1,8 @@
+namespace BrariRo.Model.Hardware
+{
+    public enum ScanType
+    {
+        SimpleScan,
+        CustomScan
+    }
+}

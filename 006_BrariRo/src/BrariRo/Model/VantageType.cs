@@ -1,0 +1,8 @@
+namespace BrariRo.Model
+{
+    public enum VantageType
+    {
+        Consumer,
+        Commercial
+    }
+}

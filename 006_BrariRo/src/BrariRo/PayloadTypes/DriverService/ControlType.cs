@@ -1,0 +1,12 @@
+namespace BrariRo.PayloadTypes.DriverService
+{
+    enum ControlType
+    {
+        CancelSearch,
+        PauseDownload,
+        ResumeDownload,
+        CancelDownload,
+        InstallCancel,
+        CloseUI,
+    }
+}

@@ -1,0 +1,11 @@
+using Evritra.VantageService.Utilities.SerializeUtil;
+using Newtonsoft.Json;
+
+namespace BrariRo.PayloadTypes.ServiceContract
+{
+    public class GetStatusResponse : Serialization<GetStatusResponse>
+    {
+        [JsonProperty("serviceIsRunning")]
+        public bool ServiceIsRunning { get; set; }
+    }
+}
