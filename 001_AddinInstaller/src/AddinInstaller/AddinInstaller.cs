@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using Evritra.Vantage.Addin;
 using Evritra.VantageService.Utilities.DeviceInformation;
 using Evritra.VantageService.Utilities;
+using RegistryUtil = Evritra.VantageService.Utilities.RegistryUtil;
 
 namespace Evritra.Vantage.Installer
 {

@@ -1,0 +1,8 @@
+namespace Evritra.VantageService.Utilities.Contract.Messaging
+{
+    public enum Result
+    {
+        Success,
+        Failure
+    }
+}

@@ -1,0 +1,10 @@
+namespace Evritra.VantageService.Utilities.Contract
+{
+    public enum ResponseType
+    {
+        Result,
+        Progress,
+        Final,
+        OneOff
+    }
+}

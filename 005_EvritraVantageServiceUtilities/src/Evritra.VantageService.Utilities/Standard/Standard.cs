@@ -1,0 +1,4 @@
+// Imported by DeviceChangeEventArgs and VantageTagAgent; nothing of it is used.
+namespace Evritra.VantageService.Utilities.Standard
+{
+}

@@ -1,0 +1,58 @@
+// The host's part, and no more: loads every exported IAddin and IAddinInstallation from the
+// add-in folder (EVRITRA_ADDINS_DIR, else ./addins) with MEF and calls them.
+//   request <add-in name> <contract> <command> [payload]
+//   event <add-in name> <event name> [event args JSON]
+//   install [previous version]
+//   uninstall
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using Evritra.Vantage.Addin;
+using Newtonsoft.Json.Linq;
+
+namespace AddinHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var folder = Path.GetFullPath(Environment.GetEnvironmentVariable("EVRITRA_ADDINS_DIR") ?? "addins");
+            using (var container = new CompositionContainer(new DirectoryCatalog(folder)))
+            {
+                switch (args.FirstOrDefault())
+                {
+                    case "request" when args.Length >= 4:
+                        return Send(container, args[1], args[2], args[3], args.ElementAtOrDefault(4));
+                    case "event" when args.Length >= 3:
+                        var e = new JObject { ["Name"] = args[2], ["EventArgs"] = args.ElementAtOrDefault(3) };
+                        return Send(container, args[1], "Evritra.Vantage.EventHub", "EventRecieved", e.ToString(Newtonsoft.Json.Formatting.None));
+                    case "install":
+                        foreach (var installation in container.GetExportedValues<IAddinInstallation>())
+                            installation.Install(args.ElementAtOrDefault(1));
+                        return 0;
+                    case "uninstall":
+                        foreach (var installation in container.GetExportedValues<IAddinInstallation>())
+                            installation.Uninstall();
+                        return 0;
+                    default:
+                        Console.Error.WriteLine("usage: request <add-in> <contract> <command> [payload] | event <add-in> <event> [args] | install [version] | uninstall");
+                        return 2;
+                }
+            }
+        }
+
+        private static int Send(CompositionContainer container, string name, string contract, string command, string payload)
+        {
+            var addin = container.GetExportedValues<IAddin>().FirstOrDefault(a => a.Name == name);
+            if (addin == null)
+            {
+                Console.Error.WriteLine("no add-in named " + name);
+                return 1;
+            }
+            var request = new JObject { ["contract"] = contract, ["command"] = command, ["payload"] = payload };
+            Console.WriteLine(addin.HandleRequest(request.ToString(Newtonsoft.Json.Formatting.None), p => Console.WriteLine("progress: " + p)));
+            return 0;
+        }
+    }
+}
