@@ -19,7 +19,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
         {
             var isEnabled = false;
             const string subkey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore";
-            using (var registryKey = Registry.LocalMachine.OpenSubKey(subkey))
+            using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subkey))
             {
                 if (registryKey != null)
                 {

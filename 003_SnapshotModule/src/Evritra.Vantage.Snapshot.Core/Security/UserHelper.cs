@@ -117,7 +117,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
 
             if (!string.IsNullOrEmpty(currentUser))
             {
-                using (RegistryKey key = Registry.Users.OpenSubKey(currentUser + "\\" + _languageRegPath))
+                using (RegistryKey key = Microsoft.Win32.Registry.Users.OpenSubKey(currentUser + "\\" + _languageRegPath))
                 {
                     if (key != null)
                     {
@@ -210,7 +210,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
             string userGroupName = string.Empty;
             try
             {
-                WmiProvider wmi = WmiProvider.CreateWmiInstance("Win32_Group", WmiScope.Default);
+                IWmi wmi = WmiProvider.CreateWmiInstance("Win32_Group", WmiScope.Default);
                 foreach (Dictionary<string, object> wmiResult in wmi.Query(new string[] { "Name" }, "LocalAccount = True AND SID = '" + _usersGroupSid + "'"))
                 {
                     userGroupName = StringHelper.GetValue(wmiResult["Name"]);
@@ -231,7 +231,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
             string systemAccountName = string.Empty;
             try
             {
-                WmiProvider wmi = WmiProvider.CreateWmiInstance("Win32_Account", WmiScope.Default);
+                IWmi wmi = WmiProvider.CreateWmiInstance("Win32_Account", WmiScope.Default);
                 foreach (Dictionary<string, object> wmiResult in wmi.Query(new string[] { "Name" }, "SID = '" + _systemAccountSid + "'"))
                 {
                     systemAccountName = StringHelper.GetValue(wmiResult["Name"]);

@@ -131,7 +131,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
         {
             try
             {
-                WmiProvider wmiMonitorID = WmiProvider.CreateWmiInstance("WmiMonitorID", WmiScope.WMI);
+                IWmi wmiMonitorID = WmiProvider.CreateWmiInstance("WmiMonitorID", WmiScope.WMI);
                 foreach (Dictionary<string, object> wmiResult in wmiMonitorID.Query(new string[] { "InstanceName", "SerialNumberID" }, string.Empty))
                 {
                     string instanceName = wmiResult["InstanceName"]?.ToString() ?? string.Empty;
@@ -218,7 +218,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
 
             if (!string.IsNullOrEmpty(deviceId))
             {
-                WmiProvider wmiPnPEntity = WmiProvider.CreateWmiInstance("Win32_PnPEntity", WmiScope.Default);
+                IWmi wmiPnPEntity = WmiProvider.CreateWmiInstance("Win32_PnPEntity", WmiScope.Default);
                 foreach (Dictionary<string, object> wmiResult in wmiPnPEntity.Query(new string[] { "Description" }, "DeviceID = \"" + deviceId.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""))
                 {
                     result = wmiResult["Description"]?.ToString() ?? string.Empty;
@@ -234,7 +234,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
 
             if (!string.IsNullOrEmpty(instanceName))
             {
-                WmiProvider wmiProvider = WmiProvider.CreateWmiInstance("WmiMonitorBasicDisplayParams", WmiScope.WMI);
+                IWmi wmiProvider = WmiProvider.CreateWmiInstance("WmiMonitorBasicDisplayParams", WmiScope.WMI);
                 foreach (Dictionary<string, object> wmiResult in wmiProvider.Query(new string[] { "VideoInputType" }, "InstanceName = \"" + instanceName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""))
                 {
                     result = StringHelper.GetValue(wmiResult["VideoInputType"]).Equals("1") ? "Digital" : "Analog";
@@ -250,7 +250,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
 
             try
             {
-                WmiProvider wmi = WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.Default);
+                IWmi wmi = WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.Default);
                 foreach (Dictionary<string, object> wmiResult in wmi.Query(new string[] { "DriverVersion" }, string.Format("DeviceID = '{0}'", deviceId.Replace("\\", "\\\\").Replace("'", "\\'"))))
                 {
                     result = wmiResult["DriverVersion"]?.ToString() ?? string.Empty;
@@ -272,7 +272,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
 
             try
             {
-                WmiProvider wmiMonitorSourceModes = WmiProvider.CreateWmiInstance("WmiMonitorListedSupportedSourceModes", WmiScope.WMI);
+                IWmi wmiMonitorSourceModes = WmiProvider.CreateWmiInstance("WmiMonitorListedSupportedSourceModes", WmiScope.WMI);
 
                 //Since an instance remains registered even if it is not in use, use the instanceName to identify it.
                 //Example: If you unplug the monitor from the computer and remove the power supply from the monitor you can still get supported modes, but the prefered index is invalid;
@@ -314,7 +314,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
         {
             Dictionary<string, string> result = new Dictionary<string, string>();
 
-            WmiProvider wmi = WmiProvider.CreateWmiInstance("Win32_DisplayConfiguration", WmiScope.Default);
+            IWmi wmi = WmiProvider.CreateWmiInstance("Win32_DisplayConfiguration", WmiScope.Default);
 
             foreach (Dictionary<string, object> wmiResult in wmi.Query(new string[] { "BitsPerPel", "DisplayFrequency" }, string.Empty))
             {

@@ -289,6 +289,8 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
                 return Registry.GetValue<TValue>(GetPath(), valueName);
             }
 
+            public static TValue GetValue<TValue>(string path, string valueName) => Registry.GetValue<TValue>(path, valueName);
+
             public void SetValue<TValue>(string valueName, TValue value)
             {
                 PerformPathChecks();

@@ -10,7 +10,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
     /// <summary>
     /// JsonHelper. This class provides helper functionality for json serialization
     /// </summary>
-    public class JsonHelper
+    public static class JsonHelper
     {
         /// <summary>
         /// This method convert an object to a json string
@@ -18,7 +18,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
         /// <typeparam name="T">The type of the object</typeparam>
         /// <param name="obj">Th object to convert</param>
         /// <returns>Returns the json string</returns>
-        public static string ToJson<T>(T obj)
+        public static string ToJson<T>(this T obj)
         {
             string json = null;
             if (obj != null)

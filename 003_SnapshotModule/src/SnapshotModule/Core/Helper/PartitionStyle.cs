@@ -19,5 +19,10 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
         /// RAW partition style
         /// </summary>
         RAW,
+
+        /// <summary>
+        /// Unknown partition style
+        /// </summary>
+        Unknown,
     }
 }

@@ -8,81 +8,81 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
         /// <summary>
         /// CD-ROM Drives component
         /// </summary>
-        CdRomDrives,
+        UserCdRomDrives,
 
         /// <summary>
         /// Display Devices component
         /// </summary>
-        DisplayDevices,
+        UserDisplayDevices,
 
         /// <summary>
         /// Keyboard component
         /// </summary>
-        Keyboards,
+        UserKeyboardDevices,
 
         /// <summary>
         /// Memory component
         /// </summary>
-        Memory,
+        UserMemoryDevices,
 
         /// <summary>
         /// Motherboard component
         /// </summary>
-        Motherboard,
+        UserMotherboardDevices,
 
         /// <summary>
         /// Mouse Devices component
         /// </summary>
-        MouseDevices,
+        UserMouseDevices,
 
         /// <summary>
         /// Network devices component
         /// </summary>
-        Network,
+        UserNetworkDevices,
 
         /// <summary>
         /// OS Information
         /// </summary>
-        OperatingSystems,
+        UserOS,
 
         /// <summary>
         /// Printers component
         /// </summary>
-        Printers,
+        UserPrinterDevices,
 
         /// <summary>
         /// Processor component
         /// </summary>
-        Processors,
+        UserProcessors,
 
         /// <summary>
         /// Programs component
         /// </summary>
-        Programs,
+        UserInstalledPrograms,
 
         /// <summary>
         /// Sound Cards component
         /// </summary>
-        SoundCards,
+        UserSoundCardDevices,
 
         /// <summary>
         /// Start Up Programs component
         /// </summary>
-        StartupPrograms,
+        UserStartupPrograms,
 
         /// <summary>
         /// Video Cards component
         /// </summary>
-        VideoCards,
+        UserVideoCardDevices,
 
         /// <summary>
         /// Browsers component
         /// </summary>
-        WebBrowsers,
+        UserWebBrowsers,
 
         /// <summary>
         /// Storage devices component
         /// </summary>
-        HardDrives,
+        UserDriverDevices,
     }
 }
