@@ -2,6 +2,7 @@
 // Each stand-in links this file and reads its own section; none holds an answer of its own.
 using System;
 using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Evritra.Stubs
@@ -13,7 +14,8 @@ namespace Evritra.Stubs
             var path = Environment.GetEnvironmentVariable("EVRITRA_STUBS_FILE");
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return null;
-            return JObject.Parse(File.ReadAllText(path))[name];
+            using (var reader = new JsonTextReader(new StringReader(File.ReadAllText(path))) { DateParseHandling = DateParseHandling.None })
+                return JObject.Load(reader)[name];
         }
     }
 }
