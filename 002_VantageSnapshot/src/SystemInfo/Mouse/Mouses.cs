@@ -22,6 +22,7 @@ namespace Evritra.Vantage.Snapshot.Mouse
                 var deviceId = StringHelper.GetValue(wmiMouse["DeviceId"]);
                 properties[Loader.MouseName] = StringHelper.GetValue(StringHelper.GetValue(wmiMouse["Name"]));
                 properties[Loader.MouseManufacturer] = StringHelper.GetValue(wmiMouse["Manufacturer"]);
+                properties[Loader.MouseDriverVersion] = string.Empty;
 
                 GetDriverInformation(deviceId, properties);
                 properties["DIV"] = "DIV";

@@ -56,8 +56,9 @@ namespace Evritra.Vantage.Snapshot.Processors
         /// </summary>
         public enum ECacheLevel
         {
-            L1,
-            L2
+            L1 = 3,
+            L2,
+            L3
         }
 
         /// <summary>

@@ -106,15 +106,15 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                             {
                                 parameters = commandString.Substring(commandString.IndexOf(" ")).Trim();
                             }
-                            int firstIndex = 0;
+                            int firstIndex = commandString.Length;
                             for (int i = (int) 'A'; i < 91; i++)
                             {
-                                if (commandString.IndexOf(((char) i).ToString() + ":\\") > 0)
+                                if (commandString.IndexOf(((char) i).ToString() + ":\\") >= 0)
                                 {
-                                    firstIndex = commandString.IndexOf(((char) i).ToString() + ":\\");
+                                    firstIndex = Math.Min(firstIndex, commandString.IndexOf(((char) i).ToString() + ":\\"));
                                 }
                             }
-                            commandString = commandString.Substring(firstIndex);
+                            commandString = commandString.Substring(firstIndex == commandString.Length ? 0 : firstIndex);
 
                             if (commandString.Substring(commandString.Length - 1) == "\"")
                             {

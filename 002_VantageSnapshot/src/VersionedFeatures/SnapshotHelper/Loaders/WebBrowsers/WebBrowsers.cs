@@ -116,7 +116,7 @@ namespace Evritra.Vantage.Snapshot.WebBrowsers
                         }
                     }
 
-                    ieBrowser = browsersList.FirstOrDefault(p => p["Name"].ToUpper().Contains("EXPLORER") || p["Name"].ToUpper().Contains("EDGE"));
+                    ieBrowser = browsersList.FirstOrDefault(p => p["Name"].ToUpper().Contains("EXPLORER"));
 
                     LogUtil.Logger.Info("WebBrowsers:: Browser list: " + browsersListForLog);
 
