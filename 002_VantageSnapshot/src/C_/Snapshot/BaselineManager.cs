@@ -42,7 +42,10 @@ namespace Evritra.Vantage.Snapshot
         {
             lock (FileLock)
             {
-                File.Delete(BaselineFile);
+                if (File.Exists(BaselineFile))
+                {
+                    File.Delete(BaselineFile);
+                }
             }
         }
 

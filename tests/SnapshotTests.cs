@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using System.Linq;
+using Evritra.Vantage.Addin;
+using Evritra.Vantage.Snapshot;
+using Evritra.Vantage.Snapshot.UserAddin.Entry;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Evritra.Vantage.Tests
+{
+    /// <summary>
+    /// The LandeNia add-in through its IAddin. Its baseline is the user's file under the program data folder:
+    /// each test starts and ends without it. The working folder is the test machine's, where a file named as a
+    /// Windows path can stand for a startup program.
+    /// </summary>
+    public class SnapshotTests : IDisposable
+    {
+        private const string Machine = @"{ 'wmi': {
+            'root\\cimv2': {
+                'Win32_Processor': [ { 'DeviceID': 'CPU0', 'Name': 'Test CPU', 'Manufacturer': 'GenuineIntel', 'NumberOfCores': 4, 'NumberOfLogicalProcessors': 8, 'Revision': 1, 'Family': 198 } ],
+                'Win32_CacheMemory': [ { 'Purpose': 'L1 Cache', 'Level': 3, 'CacheType': 4, 'MaxCacheSize': 48, 'Associativity': 9 } ],
+                'Win32_VideoController': [ { 'Caption': 'Test GPU', 'Name': 'Test GPU', 'AdapterRAM': 1073741824, 'AdapterCompatibility': 'Intel', 'DriverDate': '20230915000000.000000-000', 'DriverVersion': '31.0', 'DeviceID': 'VideoController1', 'PNPDeviceID': 'PCI1' } ],
+                'Win32_PhysicalMemory': [ { 'BankLabel': 'BANK 0', 'Capacity': 8589934592, 'DeviceLocator': 'DIMM0', 'Manufacturer': 'Samsung', 'SerialNumber': 'S1' } ],
+                'Win32_PhysicalMemoryArray': [ { 'MaxCapacityEx': 33554432 } ],
+                'Win32_PageFileUsage': [ { 'AllocatedBaseSize': 1024, 'PeakUsage': 10, 'Caption': 'C:\\pagefile.sys' } ],
+                'Win32_SoundDevice': [ { 'Caption': 'Test Audio', 'DeviceID': 'HDAUDIO\\FUNC_01', 'Manufacturer': 'Realtek' } ],
+                'Win32_PnPSignedDriver': [ { 'DeviceID': 'HDAUDIO\\FUNC_01', 'DriverVersion': '6.0', 'Manufacturer': 'Realtek' } ],
+                'Win32_PnPEntity': [ { 'DeviceID': 'DISPLAY\\TST0001\\1', 'Description': 'Generic PnP Monitor' } ],
+                'Win32_Printer': [ { 'Caption': 'Office Printer', 'DriverName': 'PCL 6', 'DeviceID': 'Office Printer', 'Default': true, 'Local': true },
+                                   { 'Caption': 'Fax', 'DriverName': 'Fax', 'DeviceID': 'Fax', 'Default': false, 'Local': true } ],
+                'Win32_PointingDevice': [ { 'DeviceID': 'ACPI\\TP0001', 'Name': 'Touchpad', 'Manufacturer': 'ELAN' } ],
+                'Win32_CDROMDrive': [ { 'Caption': 'DVD Drive', 'Name': 'DVD Drive', 'SerialNumber': 'D1', 'MfrAssignedRevisionLevel': '1.0', 'Drive': 'D:', 'DeviceID': 'CDROM1' } ]
+            },
+            'root\\wmi': {
+                'WmiMonitorID': [ { 'InstanceName': 'DISPLAY\\TST0001\\1_0', 'SerialNumberID': null } ]
+            },
+            'root\\Microsoft\\Windows\\Storage': {
+                'MSFT_Disk': [ { 'ObjectId': 'disk0', 'FriendlyName': 'Test SSD', 'Size': 512110190592, 'SerialNumber': 'SN0', 'Path': '\\\\?\\disk0', 'BusType': 17 } ]
+            } } }";
+
+        private readonly string _workingFolder = Directory.GetCurrentDirectory();
+
+        public SnapshotTests()
+        {
+            new BaselineManager().DeleteBaseline();
+            Directory.SetCurrentDirectory(TestMachine.Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(_workingFolder);
+            new BaselineManager().DeleteBaseline();
+        }
+
+        [Fact]
+        public void GetAddinVersionAnswersTheAddinsVersionBareAndAsJsonInVersion2()
+        {
+            TestMachine.Stubs("{}");
+            var version = typeof(AddinEntry).Assembly.GetName().Version.ToString();
+
+            Assert.Equal(version, (string)Request("GetAddinVersionCommand")["payload"]);
+            Assert.Equal(version, (string)JObject.Parse((string)Request("GetAddinVersionCommand@2")["payload"])["version"]);
+        }
+
+        [Theory]
+        [InlineData("LoadProcessorInfoCommand", "L1 Cache-Data", "L1")]
+        [InlineData("LoadVideoCardsInfoCommand", "Test GPU|PCI1", "1.00 GB")]
+        [InlineData("LoadMemoryInfoCommand", "DIMM0BANK 0", "8.00 GB")]
+        [InlineData("LoadSoundCardsInfoCommand", @"HDAUDIO\FUNC_01", "6.0")]
+        [InlineData("LoadStartupProgramsInfoCommand", @"""C:\App\app.exe"" /log=D:\Logs", "app")]
+        [InlineData("LoadDisplayDevicesInfoCommand", @"DISPLAY\TST0001\1", "Generic PnP Monitor")]
+        [InlineData("LoadPrinterDevicesInfoCommand", "Office Printer", "True")]
+        [InlineData("LoadMouseDevicesInfoCommand", "Touchpad", "ELAN")]
+        [InlineData("LoadWebBrowsersInfoCommand", "Microsoft Edge", "")]
+        [InlineData("LoadCdRomDrivesInfoCommand", "DVD Drive", "D:")]
+        [InlineData("LoadStorageDevicesInfoCommand", @"\\?\disk0", "476.94 GB")]
+        public void EachLoadCommandAnswersTheMachinesDevicesWithTheirFirstReadAsBaseline(string command, string deviceId, string value)
+        {
+            TestMachine.Stubs(Machine);
+            File.WriteAllText(@"C:\App\app.exe", string.Empty);
+            SetValue(@"Microsoft\Windows\CurrentVersion\Run", "app", @"""C:\App\app.exe"" /log=D:\Logs");
+            SetValue(@"WOW6432Node\Clients\StartMenuInternet\Microsoft Edge", string.Empty, "Microsoft Edge");
+            SetValue(@"Microsoft\Internet Explorer", "svcVersion", "11.0");
+
+            var device = Devices(Request(command)).Descendants().OfType<JObject>().Single(d => (string)d["DeviceId"] == deviceId);
+
+            Assert.Contains(device["Properties"], p => (string)p["CurrentValue"] == value);
+            Assert.All(device["Properties"], p => Assert.Equal((string)p["BaseValue"], (string)p["CurrentValue"]));
+        }
+
+        [Fact]
+        public void ALoadShowsWhatChangedSinceTheBaselineAndUpdateBaselineSettlesIt()
+        {
+            TestMachine.Stubs(Mice("Mouse A", "Mouse B"));
+            Request("LoadMouseDevicesInfoCommand");
+
+            TestMachine.Stubs(Mice("Mouse A", "Mouse C"));
+            var devices = Devices(Request("LoadMouseDevicesInfoCommand"));
+            Assert.Equal(new[] { "Mouse A", "Mouse B", "Mouse C" }, devices.Select(d => (string)d["DeviceId"]));
+            Assert.Equal(new[] { "Mouse A", "Mouse B", null }, devices.Select(d => (string)d["Properties"][0]["BaseValue"]));
+            Assert.Equal(new[] { "Mouse A", null, "Mouse C" }, devices.Select(d => (string)d["Properties"][0]["CurrentValue"]));
+
+            Assert.Equal(0, (int)Request("UpdateBaselineCommand")["errorcode"]);
+            devices = Devices(Request("LoadMouseDevicesInfoCommand"));
+            Assert.Equal(new[] { "Mouse A", "Mouse C" }, devices.Select(d => (string)d["DeviceId"]));
+            Assert.All(devices, d => Assert.Equal((string)d["Properties"][0]["BaseValue"], (string)d["Properties"][0]["CurrentValue"]));
+        }
+
+        [Fact]
+        public void ReturnCodes()
+        {
+            TestMachine.Stubs("{}");
+            var unread = Request("LoadProcessorInfoCommand");
+            Assert.Equal(500, (int)unread["errorcode"]);
+            Assert.Equal("Unable to read UserProcessors", (string)unread["errordesc"]);
+            Assert.Equal("INVALID_DATA", (string)JObject.Parse((string)Request("LoadCdRomDrivesInfoCommand")["payload"])["ReturnCode"]);
+            Assert.Equal("UserKeyboardDevices has no loader", (string)Request("LoadKeyboardDevicesInfoCommand")["errordesc"]);
+            Assert.Equal(404, (int)Request("NoSuchCommand")["errorcode"]);
+
+            // a module that could not be read has no baseline yet: its first read records it
+            TestMachine.Stubs(Machine);
+            var cpu = Devices(Request("LoadProcessorInfoCommand")).First();
+            Assert.Equal("CPU0", (string)cpu["DeviceId"]);
+            Assert.All(cpu["Properties"], p => Assert.Equal((string)p["BaseValue"], (string)p["CurrentValue"]));
+        }
+
+        private static JObject Request(string command)
+        {
+            var request = new JObject { ["contract"] = "Evritra.Vantage.Snapshot.UserAddin", ["command"] = command };
+            return JObject.Parse(TestMachine.Export<IAddin>(typeof(AddinEntry)).HandleRequest(request.ToString(), null));
+        }
+
+        private static JArray Devices(JObject response)
+        {
+            Assert.Equal(0, (int)response["errorcode"]);
+            return (JArray)JObject.Parse((string)response["payload"])["Devices"];
+        }
+
+        private static void SetValue(string key, string name, string value)
+        {
+            using (var registryKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\" + key))
+            {
+                registryKey.SetValue(name, value);
+            }
+        }
+
+        /// <summary>A machine with these pointing devices and one that tells nothing.</summary>
+        private static string Mice(params string[] names)
+        {
+            var mice = new JArray(names.Select(n => new JObject { ["DeviceID"] = n, ["Name"] = n, ["Manufacturer"] = "Contoso" }));
+            mice.Add(new JObject { ["DeviceID"] = "ROOT\\0", ["Name"] = null, ["Manufacturer"] = null });
+            return new JObject { ["wmi"] = new JObject { [@"root\cimv2"] = new JObject { ["Win32_PointingDevice"] = mice } } }.ToString();
+        }
+    }
+}
