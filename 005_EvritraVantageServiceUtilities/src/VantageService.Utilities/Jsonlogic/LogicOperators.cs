@@ -225,6 +225,8 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
                     {
                         return false;
                     }
+
+                    lastTarget = newTarget;
                 }
             }
 

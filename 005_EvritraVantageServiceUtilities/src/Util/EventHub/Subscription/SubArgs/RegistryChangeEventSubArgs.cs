@@ -14,7 +14,7 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
 
         public string KeyPath {
             get => _keyPath;
-            set => _keyPath = string.Join("\\", value.Replace('|', '\\').Replace('/', '\\')
+            set => _keyPath = string.Join("\\", (value ?? string.Empty).Replace('|', '\\').Replace('/', '\\')
                 .Split(new[] { '\\' }).Where(item => item != string.Empty));
         }
 

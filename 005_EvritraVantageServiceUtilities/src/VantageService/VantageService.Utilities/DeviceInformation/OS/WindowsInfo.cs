@@ -198,7 +198,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
 
             var publicPath = _regQuery.QueryValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList", "Default", true);
 
-            if (Environment.Is64BitOperatingSystem)
+            if (publicPath != null && Environment.Is64BitOperatingSystem)
                 publicPath = Path.Combine(publicPath, "Documents");
 
             return publicPath != null ? Directory.GetLastWriteTime(publicPath) : DateTime.Now;
