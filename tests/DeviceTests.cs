@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using Evritra.VantageService.Utilities.DeviceInformation;
+using Evritra.VantageService.Utilities.DeviceInformation.OS;
+using Evritra.VantageService.Utilities.DeviceInformation.Tag;
+using Evritra.VantageService.Utilities.RegistryUtil;
+using Xunit;
+
+namespace Evritra.Vantage.Tests
+{
+    public class DeviceTests
+    {
+        private const string CurrentVersion = @"HKLM\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
+        private const string UserTags = @"HKCU\SOFTWARE\Evritra\VantageService\UserTags";
+
+        private static IRegistryQuery Machine(string productName)
+        {
+            TestMachine.Stubs(@"{ ""winrt"": { ""languages"": [""zh-CN"", ""en-US""], ""sMode"": true, ""touchPresent"": 1,
+                ""devices"": { ""VideoCapture"": [""Integrated Camera""], ""Battery"": [] } } }");
+            var registry = Device.Registry;
+            registry.DeleteKey(@"HKLM\SOFTWARE\Evritra", true);
+            registry.WriteValue(CurrentVersion, "ProductName", productName, true, RegistryValueType.String);
+            registry.WriteValue(CurrentVersion, "CurrentMajorVersionNumber", 10, true, RegistryValueType.RegDWord);
+            registry.WriteValue(CurrentVersion, "CurrentMinorVersionNumber", 0, true, RegistryValueType.RegDWord);
+            registry.WriteValue(CurrentVersion, "CurrentBuildNumber", "19045", true, RegistryValueType.String);
+            registry.WriteValue(CurrentVersion, "UBR", 3803, true, RegistryValueType.RegDWord);
+            registry.WriteValue(@"HKLM\SOFTWARE\Microsoft\Windows\Signature", "ImageType", "EVRITRA-PRELOAD", true, RegistryValueType.String);
+            registry.WriteValue(@"HKLM\SYSTEM\CurrentControlSet\Control\Session Manager\Environment", "PROCESSOR_ARCHITECTURE", "AMD64", true, RegistryValueType.String);
+            return registry;
+        }
+
+        [Fact]
+        public void WindowsInfoReadsTheOsFromTheRegistryAndWinRt()
+        {
+            var os = new WindowsInfo(Machine("Windows 10 Enterprise"));
+
+            Assert.Equal("10.0.19045.3803", os.OsFullVersion);
+            Assert.Equal("WIN10", os.OsSku);
+            Assert.Equal("Windows 10 Enterprise", os.OsName);
+            Assert.Equal("64", os.OsBitness);
+            Assert.True(os.IsEnterpriseDomain);
+            Assert.Equal("EVRITRA-PRELOAD", os.PreloadSignature);
+            Assert.True(DateTime.Now - os.FirstRunDate < TimeSpan.FromMinutes(1));
+            Assert.Equal("zh-hans", os.CurrentLocale);
+            Assert.True(os.IsSMode);
+            Assert.False(string.IsNullOrEmpty(os.CurrentGeo));
+        }
+
+        [Fact]
+        public void TagsComeFromTheSystemTheRegistryAndTheUser()
+        {
+            var registry = Machine("Windows 10 Pro");
+            registry.WriteValue(@"HKLM\SOFTWARE\Evritra\ImController\Applicability\Tags", "Imc.Tag", "1", true, RegistryValueType.String);
+            registry.WriteValue(@"HKLM\SOFTWARE\WOW6432Node\Evritra\VantageService\DeviceTags", "Vantage.Tag", "2", true, RegistryValueType.String);
+            registry.WriteValue(@"HKCR\CLSID\{6A28A945-790C-4B68-B0F4-34EEB1626EE3}", "", "Dolby", true, RegistryValueType.String);
+            var agent = new VantageTagAgent(new WindowsInfo(registry), registry);
+            try
+            {
+                VantageTagAgent.SetUserTags(new Dictionary<string, string> { ["User.Theme"] = "dark" });
+
+                var device = agent.DeviceTags;
+                Assert.Equal("10.0.19045.3803", device["System.OsVersion"]);
+                Assert.Equal("true", device["System.Os.OobeWeek"]);
+                Assert.Equal("true", device["System.SMode"]);
+                Assert.Equal("true", device["System.Camera.Installed"]);
+                Assert.Equal("true", device["System.Touch.IsEnabled"]);
+                Assert.Equal("true", device["System.Audio.Dolby"]);
+                Assert.False(device.ContainsKey("System.Battery.Installed"));
+                Assert.False(device.ContainsKey("System.IsEnterpriseDevice"));
+                Assert.Equal("1", device["Imc.Tag"]);
+                Assert.Equal("2", device["Vantage.Tag"]);
+                Assert.Equal("dark", agent.UserTags["User.Theme"]);
+                Assert.Equal(new[] { "dark", "1" }, new[] { agent.AllTags["User.Theme"], agent.AllTags["Imc.Tag"] });
+            }
+            finally
+            {
+                registry.DeleteKey(UserTags, true);
+            }
+        }
+    }
+}
