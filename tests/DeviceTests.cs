@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using Evritra.VantageService.Utilities.DeviceInformation;
+using Evritra.VantageService.Utilities.DeviceInformation.Disk;
 using Evritra.VantageService.Utilities.DeviceInformation.OS;
 using Evritra.VantageService.Utilities.DeviceInformation.Tag;
 using Evritra.VantageService.Utilities.RegistryUtil;
@@ -76,6 +78,37 @@ namespace Evritra.Vantage.Tests
             {
                 registry.DeleteKey(UserTags, true);
             }
+        }
+
+        [Fact]
+        public void PhysicalDisksAreReadFromWmiWithTheirPartitions()
+        {
+            TestMachine.Stubs(@"{ ""wmi"": {
+                ""root\\cimv2"": { ""Win32_DiskDrive"": [
+                    { ""PNPDeviceID"": ""SCSI\\DISK&VEN_NVME&PROD_PM9A1\\4&2F0C&0&000000"", ""Model"": ""PM9A1 NVMe 512GB"" } ] },
+                ""root\\Microsoft\\Windows\\Storage"": {
+                    ""@types"": {
+                        ""MSFT_PhysicalDisk"": { ""MediaType"": ""uint16"", ""BusType"": ""uint16"", ""Size"": ""uint64"" },
+                        ""MSFT_Partition"": { ""PartitionNumber"": ""uint32"", ""Size"": ""uint64"", ""DriveLetter"": ""char16"" } },
+                    ""MSFT_Disk"": [ { ""Number"": 0, ""Path"": ""\\\\?\\scsi#disk&ven_nvme&prod_pm9a1#4&2f0c&0&000000#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}"",
+                        ""ObjectId"": ""{1}\\\\PC\\WSP_Disk.ObjectId=\""{b7}:DI:0\"""", ""@associators"": [ ""MSFT_Partition WHERE DiskNumber = 0"", ""MSFT_Volume"" ] } ],
+                    ""MSFT_PhysicalDisk"": [ { ""DeviceId"": ""0"", ""MediaType"": 4, ""BusType"": 17, ""SerialNumber"": ""S6XNNS0T"", ""Size"": 512110190592 } ],
+                    ""MSFT_Partition"": [
+                        { ""DiskNumber"": 0, ""PartitionNumber"": 1, ""Size"": 272629760, ""DriveLetter"": """", ""IsHidden"": true },
+                        { ""DiskNumber"": 0, ""PartitionNumber"": 4, ""Size"": 1048576000, ""DriveLetter"": """", ""IsHidden"": false } ],
+                    ""MSFT_Volume"": [ { ""DriveLetter"": ""C"" } ] } } }");
+
+            var disk = Device.Disk.FetchPhysicalDisks().Single();
+
+            Assert.Equal(@"SCSI\DISK&VEN_NVME&PROD_PM9A1\4&2F0C&0&000000", disk.Path);
+            Assert.Equal("PM9A1 NVMe 512GB", disk.Model);
+            Assert.Equal("SSD", disk.MediaType);
+            Assert.Equal(DiskBusType.NVMe, disk.BusType);
+            Assert.Equal("S6XNNS0T", disk.SerialNumber);
+            Assert.Equal(512110190592UL, disk.Size);
+            var partition = disk.Partitions.Single();
+            Assert.Equal(4u, partition.Index);
+            Assert.Equal(1048576000UL, partition.Size);
         }
     }
 }

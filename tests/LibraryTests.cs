@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 using Evritra.VantageService.Utilities.CollectionUtil;
 using Evritra.VantageService.Utilities.FileSystemUtil;
 using Evritra.VantageService.Utilities.Messaging;
@@ -44,11 +43,12 @@ namespace Evritra.Vantage.Tests
             Assert.True(queue.TryDequeue(item => false, () => true, 10));
 
             var idleCalls = 0;
-            var later = Task.Run(() => { Thread.Sleep(100); queue.Enqueue("later"); });
+            var later = new Thread(() => { Thread.Sleep(100); queue.Enqueue("later"); });
+            later.Start();
             Assert.True(queue.TryDequeue(out var third, () => idleCalls++, 10));
             Assert.Equal("later", third);
             Assert.True(idleCalls > 0);
-            later.Wait();
+            later.Join();
 
             queue.Dispose();
             queue.Enqueue("ignored");
