@@ -11,4 +11,5 @@ if [ ! -d .scratch/registry ]; then
 fi
 export EVRITRA_STUBS_FILE="${EVRITRA_STUBS_FILE:-$PWD/stubs/sample/stubs.json}"
 export MONO_REGISTRY_PATH="$PWD/.scratch/registry" HOME="$PWD/.scratch/home"
+[ "$1" = library ] && exec mono example/LibraryExample/bin/Debug/net48/LibraryExample.exe
 exec mono example/AddinHost/bin/Debug/net48/AddinHost.exe "$@"
