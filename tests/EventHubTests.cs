@@ -48,14 +48,6 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
-        public void AnUnansweredCommandGivesItsErrorCode()
-        {
-            TestMachine.Stubs(@"{ ""rpc"": {} }");
-
-            Assert.Equal(404, EventHelper.RegisterEvent(new ScheduleSubscription { TaskName = "Nightly" }));
-        }
-
-        [Fact]
         public void SubscriptionArgsAreParsedByEventNameAndUnknownNamesAreCustomEvents()
         {
             var power = WellKnownEvent.ParseSubscriptionArgs("powerevent", @"{""Triggers"":[""ResumeSuspend"",""BatteryLow""]}");

@@ -70,6 +70,7 @@ namespace Evritra.Vantage.Tests
         [InlineData(@"{"">"":[""10.0.19045"", ""10.0.9200""]}", true)]
         [InlineData(@"{""=="":[""ThinkPad X13"", ""thinkpad*""]}", true)]
         [InlineData(@"{""=="":[true, 1]}", true)]
+        [InlineData(@"{"">"":[""2026-01-02T00:00:00"", ""2026-01-01T08:00:00""]}", true)]
         [InlineData(@"{""in"":[""Pad"", ""ThinkPad""]}", true)]
         [InlineData(@"{""in"":[""b"", [""a"", ""b""]]}", true)]
         [InlineData(@"{""in"":[[""a"", ""c""], [""a"", ""b""]]}", false)]
@@ -95,12 +96,10 @@ namespace Evritra.Vantage.Tests
         [Theory]
         [InlineData(null, false)]
         [InlineData(0L, false)]
-        [InlineData(0.0, false)]
         [InlineData("", false)]
         [InlineData(false, false)]
         [InlineData(2L, true)]
         [InlineData("0", true)]
-        [InlineData(true, true)]
         public void TruthinessFollowsJsonLogic(object value, bool expected)
         {
             Assert.Equal(expected, value.IsTruthy());

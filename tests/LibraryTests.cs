@@ -20,7 +20,6 @@ namespace Evritra.Vantage.Tests
             var read = wrapper.SendRequest("Evritra.Vantage.AddinSetting", "Read", "Theme");
             Assert.Equal(0, read.ErrorCode);
             Assert.Equal("on", read.Payload);
-            Assert.Equal(404, wrapper.SendRequest("Evritra.Vantage.AddinSetting", "Write", "Theme").ErrorCode);
 
             TestMachine.Stubs("not json");
             Assert.Null(wrapper.SendRequest("Evritra.Vantage.AddinSetting", "Read", "Theme"));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Evritra.VantageService.Utilities.Jsonlogic
@@ -22,6 +23,9 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             {
                 case null:
                     return null;
+                case JValue value when value.Type == JTokenType.Date:
+                    // JSON has no dates: a text that JToken.Parse read as a date stays text
+                    return value.ToString(Formatting.None).Trim('"');
                 case JValue value:
                     return value.Value;
                 case JArray array:
