@@ -13,7 +13,7 @@ namespace Evritra.Vantage.Tests
     public class DeviceTests
     {
         private const string CurrentVersion = @"HKLM\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-        private const string UserTags = @"HKCU\SOFTWARE\Evritra\VantageService\UserTags";
+        private const string UserRoot = @"HKCU\SOFTWARE\Evritra"; // the user tags are under it
 
         private static IRegistryQuery Machine(string productName)
         {
@@ -76,7 +76,7 @@ namespace Evritra.Vantage.Tests
             }
             finally
             {
-                registry.DeleteKey(UserTags, true);
+                registry.DeleteKey(UserRoot, true);
             }
         }
 
