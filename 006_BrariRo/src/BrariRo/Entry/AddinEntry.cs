@@ -28,7 +28,7 @@ namespace BrariRo.Entry
         public override void OnAppxDeploymentEvent(AppxDeploymentEventArgs eventArgs)
         {
             Logger.Info(eventArgs?.ToIntentedJson());
-            if (eventArgs.Trigger == AppxDeploymentTrigger.Uninstall)
+            if (eventArgs?.Trigger == AppxDeploymentTrigger.Uninstall)
                 ServiceAgent.Instance.UninstallWebServer();
         }
 
