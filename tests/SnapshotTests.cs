@@ -26,7 +26,16 @@ namespace Evritra.Vantage.Tests
                 'Win32_PhysicalMemoryArray': [ { 'MaxCapacityEx': 33554432 } ],
                 'Win32_PageFileUsage': [ { 'AllocatedBaseSize': 1024, 'PeakUsage': 10, 'Caption': 'C:\\pagefile.sys' } ],
                 'Win32_SoundDevice': [ { 'Caption': 'Test Audio', 'DeviceID': 'HDAUDIO\\FUNC_01', 'Manufacturer': 'Realtek' } ],
-                'Win32_PnPSignedDriver': [ { 'DeviceID': 'HDAUDIO\\FUNC_01', 'DriverVersion': '6.0', 'Manufacturer': 'Realtek' } ],
+                'Win32_PnPSignedDriver': [ { 'DeviceID': 'HDAUDIO\\FUNC_01', 'DriverVersion': '6.0', 'Manufacturer': 'Realtek' },
+                                           { 'DeviceID': 'HID\\KBD1', 'DriverVersion': '10.0', 'Manufacturer': 'Logitech' },
+                                           { 'DeviceID': 'PCI\\NIC1', 'DriverVersion': '12.19', 'DriverProviderName': 'Intel' } ],
+                'Win32_Keyboard': [ { 'DeviceID': 'HID\\KBD1', 'Description': 'HID Keyboard Device' } ],
+                'Win32_BaseBoard': [ { 'Manufacturer': 'LENOVO', 'SerialNumber': 'B1' } ],
+                'Win32_ComputerSystemProduct': [ { 'Name': 'Test Board' } ],
+                'Win32_BIOS': [ { 'Manufacturer': 'LENOVO', 'ReleaseDate': '20230630000000.000000+000', 'SMBIOSBIOSVersion': '1.62', 'SMBIOSMajorVersion': 3, 'SMBIOSMinorVersion': 2, 'SerialNumber': 'S1' } ],
+                'Win32_OperatingSystem': [ { 'Caption': 'Test Windows', 'Version': '10.0.19045', 'BuildNumber': '19045', 'WindowsDirectory': 'C:\\Windows', 'SystemDirectory': 'C:\\Windows\\system32', 'CSName': 'PC1' } ],
+                'Win32_NetworkAdapter': [ { 'Name': 'Test Ethernet', 'AdapterType': 'Ethernet 802.3', 'MACAddress': '00:11:22:33:44:55', 'NetConnectionID': 'Ethernet', 'NetConnectionStatus': 2, 'Speed': 1000000000, 'DeviceID': '1', 'GUID': '{1}', 'PNPDeviceID': 'PCI\\NIC1' } ],
+                'Win32_NetworkAdapterConfiguration': [ { 'IPEnabled': false, 'MACAddress': null } ],
                 'Win32_PnPEntity': [ { 'DeviceID': 'DISPLAY\\TST0001\\1', 'Description': 'Generic PnP Monitor' } ],
                 'Win32_Printer': [ { 'Caption': 'Office Printer', 'DriverName': 'PCL 6', 'DeviceID': 'Office Printer', 'Default': true, 'Local': true },
                                    { 'Caption': 'Fax', 'DriverName': 'Fax', 'DeviceID': 'Fax', 'Default': false, 'Local': true } ],
@@ -76,6 +85,11 @@ namespace Evritra.Vantage.Tests
         [InlineData("LoadWebBrowsersInfoCommand", "Microsoft Edge", "")]
         [InlineData("LoadCdRomDrivesInfoCommand", "DVD Drive", "D:")]
         [InlineData("LoadStorageDevicesInfoCommand", @"\\?\disk0", "476.94 GB")]
+        [InlineData("LoadKeyboardDevicesInfoCommand", @"HID\KBD1", "Logitech")]
+        [InlineData("LoadMotherboardInfoCommand", "Test Board", "06-30-2023")]
+        [InlineData("LoadInstalledProgramsInfoCommand", "7-Zip", "23.01")]
+        [InlineData("LoadOperatingSystemsInfoCommand", "Test Windows", "19045")] // no Windows Update agent here: only its last check stays empty
+        [InlineData("LoadNetworkDevicesInfoCommand", "Test Ethernet", "00:11:22:33:44:55")]
         public void EachLoadCommandAnswersTheMachinesDevicesWithTheirFirstReadAsBaseline(string command, string deviceId, string value)
         {
             TestMachine.Stubs(Machine);
@@ -83,6 +97,8 @@ namespace Evritra.Vantage.Tests
             SetValue(@"Microsoft\Windows\CurrentVersion\Run", "app", @"""C:\App\app.exe"" /log=D:\Logs");
             SetValue(@"WOW6432Node\Clients\StartMenuInternet\Microsoft Edge", string.Empty, "Microsoft Edge");
             SetValue(@"Microsoft\Internet Explorer", "svcVersion", "11.0");
+            SetValue(@"Microsoft\Windows\CurrentVersion\Uninstall\7-Zip", "DisplayName", "7-Zip");
+            SetValue(@"Microsoft\Windows\CurrentVersion\Uninstall\7-Zip", "DisplayVersion", "23.01");
 
             var device = Devices(Request(command)).Descendants().OfType<JObject>().Single(d => (string)d["DeviceId"] == deviceId);
 
@@ -116,7 +132,6 @@ namespace Evritra.Vantage.Tests
             Assert.Equal(500, (int)unread["errorcode"]);
             Assert.Equal("Unable to read UserProcessors", (string)unread["errordesc"]);
             Assert.Equal("INVALID_DATA", (string)JObject.Parse((string)Request("LoadCdRomDrivesInfoCommand")["payload"])["ReturnCode"]);
-            Assert.Equal("UserKeyboardDevices has no loader", (string)Request("LoadKeyboardDevicesInfoCommand")["errordesc"]);
             Assert.Equal(404, (int)Request("NoSuchCommand")["errorcode"]);
 
             // a module that could not be read has no baseline yet: its first read records it

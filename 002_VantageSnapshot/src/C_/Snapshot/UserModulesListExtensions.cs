@@ -5,8 +5,7 @@ namespace Evritra.Vantage.Snapshot
     public static class UserModulesListExtensions
     {
         /// <summary>
-        /// The loader of the module's devices; null for a module without one yet (keyboard, motherboard, installed programs,
-        /// operating system and network: the issue "LandeNia: the keyboard, motherboard, installed programs, operating system and network commands").
+        /// The loader of the module's devices.
         /// </summary>
         public static ILoader GetLoader(this UserModulesList module)
         {
@@ -14,10 +13,15 @@ namespace Evritra.Vantage.Snapshot
             {
                 case UserModulesList.UserCdRomDrives: return new CdRomDrives.Loader();
                 case UserModulesList.UserDisplayDevices: return new DisplayDevices.Loader();
+                case UserModulesList.UserKeyboardDevices: return new Keyboards.Loader();
                 case UserModulesList.UserMemoryDevices: return new MemoryDevices.Loader();
+                case UserModulesList.UserMotherboardDevices: return new Motherboard.Loader();
                 case UserModulesList.UserMouseDevices: return new Mouse.Loader();
+                case UserModulesList.UserNetworkDevices: return new NetworkDevices.Loader();
+                case UserModulesList.UserOS: return new Evritra.Vantage.Snapshot.OperatingSystem.Loader();
                 case UserModulesList.UserPrinterDevices: return new Printers.Loader();
                 case UserModulesList.UserProcessors: return new Processors.Loader();
+                case UserModulesList.UserInstalledPrograms: return new InstalledPrograms.Loader();
                 case UserModulesList.UserSoundCardDevices: return new SoundCards.Loader();
                 case UserModulesList.UserStartupPrograms: return new StartupPrograms.Loader();
                 case UserModulesList.UserVideoCardDevices: return new VideoCards.Loader();

@@ -64,22 +64,31 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
 
                 GetInformationWindowsExperienceIndex(properties);
 
-                try
-                {
-                    properties[Loader.OperatingSystemAutomaticUpdates] = GetAutomaticUpdate();
-                    properties[Loader.OperatingSystemLastChecked] = GetLastCheckUpdate();
-                    properties[Loader.OperatingSystemSystemRestoreEnabled] = IsSystemProtectionEnabled() ? "True" : "False";
-                }
-                catch (System.Exception ex)
-                {
-                    ErrorHandler.GetInstance().Handle(ex);
-                }
+                properties[Loader.OperatingSystemAutomaticUpdates] = TryGet(GetAutomaticUpdate);
+                properties[Loader.OperatingSystemLastChecked] = TryGet(GetLastCheckUpdate);
+                properties[Loader.OperatingSystemSystemRestoreEnabled] = TryGet(() => IsSystemProtectionEnabled() ? "True" : "False");
 
                 properties["DIV"] = "DIV";
                 operatingSystems.Add(properties);
             }
 
             return operatingSystems;
+        }
+
+        /// <summary>
+        /// The value, or empty when it cannot be read.
+        /// </summary>
+        private static string TryGet(Func<string> getValue)
+        {
+            try
+            {
+                return getValue();
+            }
+            catch (System.Exception ex)
+            {
+                ErrorHandler.GetInstance().Handle(ex);
+                return string.Empty;
+            }
         }
 
         private static string GetDirectXVersion()
