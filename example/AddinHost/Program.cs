@@ -1,6 +1,8 @@
 // The host's part, and no more: loads every exported IAddin and IAddinInstallation from the
 // add-in folder (EVRITRA_ADDINS_DIR, else ./addins) with MEF and calls them.
 //   request <add-in name> <contract> <command> [payload]
+//   requests: one request a line from standard input, "<add-in name> <contract> <command> [payload]", all in this one
+//     process, as the service keeps an add-in between calls (work that a command starts in the background goes on)
 //   event <add-in name> <event name> [event args JSON]
 //   install [previous version]
 //   uninstall
@@ -24,6 +26,14 @@ namespace AddinHost
                 {
                     case "request" when args.Length >= 4:
                         return Send(container, args[1], args[2], args[3], args.ElementAtOrDefault(4));
+                    case "requests":
+                        for (string line; (line = Console.ReadLine()) != null;)
+                        {
+                            var request = line.Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+                            if (request.Length >= 3)
+                                Send(container, request[0], request[1], request[2], request.ElementAtOrDefault(3));
+                        }
+                        return 0;
                     case "event" when args.Length >= 3:
                         var e = new JObject { ["Name"] = args[2], ["EventArgs"] = args.ElementAtOrDefault(3) };
                         return Send(container, args[1], "Evritra.Vantage.EventHub", "EventRecieved", e.ToString(Newtonsoft.Json.Formatting.None));
@@ -36,7 +46,7 @@ namespace AddinHost
                             installation.Uninstall();
                         return 0;
                     default:
-                        Console.Error.WriteLine("usage: request <add-in> <contract> <command> [payload] | event <add-in> <event> [args] | install [version] | uninstall");
+                        Console.Error.WriteLine("usage: request <add-in> <contract> <command> [payload] | requests | event <add-in> <event> [args] | install [version] | uninstall");
                         return 2;
                 }
             }

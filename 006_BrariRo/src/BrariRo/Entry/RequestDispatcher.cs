@@ -31,6 +31,66 @@ namespace BrariRo.Entry
                         {
                             "Disable-WebServer",
                             DisableWebServerCommand.DisableWebServer
+                        },
+                        {
+                            "Start-SysDiag",
+                            HardwareCommand.StartSysDiag
+                        },
+                        {
+                            "Start-ModuleDiag",
+                            HardwareCommand.StartModuleDiag
+                        },
+                        {
+                            "Cancel-SysDiag",
+                            HardwareCommand.CancelSysDiag
+                        },
+                        {
+                            "Get-SysDiagState",
+                            HardwareCommand.GetSysDiagState
+                        },
+                        {
+                            "Start-DriverScan",
+                            DriverCommand.StartDriverScan
+                        },
+                        {
+                            "Get-DriverScanProgress",
+                            DriverCommand.GetDriverScanProgress
+                        },
+                        {
+                            "Cancel-DriverScan",
+                            DriverCommand.CancelDriverScan
+                        },
+                        {
+                            "Get-DriverScanStatus",
+                            DriverCommand.GetDriverScanStatus
+                        },
+                        {
+                            "Start-DriverInstall",
+                            DriverCommand.StartDriverInstall
+                        },
+                        {
+                            "Get-DriverInstallStatus",
+                            DriverCommand.GetDriverInstallStatus
+                        },
+                        {
+                            "Set-DriverConfirmation",
+                            DriverCommand.SetDriverConfirmation
+                        },
+                        {
+                            "Get-OsDiags",
+                            OsCommand.GetOsDiags
+                        },
+                        {
+                            "Run-OsDiagById",
+                            OsCommand.RunOsDiagById
+                        },
+                        {
+                            "Run-OsDiagByName",
+                            OsCommand.RunOsDiagByName
+                        },
+                        {
+                            "Get-DeviceInfo",
+                            DeviceCommand.GetDeviceInfo
                         }
                     }
                 }

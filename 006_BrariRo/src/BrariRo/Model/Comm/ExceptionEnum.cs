@@ -15,6 +15,8 @@ namespace BrariRo.Model.Comm
         ModuleNotSupport = 10,
         NoWebAPIData = 11,
         WrongWebAPIData = 12,
+        ScanFailed = 13,
+        Success = None,
         ResourceUsage = -3
     }
 }

@@ -124,7 +124,7 @@ namespace BrariRo.ServiceHandlers
             _scanType = Model.Hardware.ScanType.CustomScan;
             if (!String.IsNullOrEmpty(modules))
             {
-                _specifiedModules = (new JavaScriptSerializer()).Deserialize<List<Model.Hardware.Module>>(modules);
+                _specifiedModules = JsonConvert.DeserializeObject<List<Model.Hardware.Module>>(modules);
             }
             else
             {
@@ -600,7 +600,7 @@ namespace BrariRo.ServiceHandlers
 
                                     if (device != null)
                                     {
-                                        device.ResultCode = (Int32)gr.ResultCode;
+                                        device.ResultCode = ((Int32)gr.ResultCode).ToString();
                                         Boolean flag = true;
                                         if (gr.TestResults != null && gr.TestResults.Count > 0)
                                         {

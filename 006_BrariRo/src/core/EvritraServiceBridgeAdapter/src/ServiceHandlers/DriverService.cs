@@ -26,7 +26,7 @@ namespace BrariRo.ServiceHandlers
         private const string DoDownloadAndInstallUpdatesCommandName = "Do-DownloadAndInstallUpdates";
         private const string DoControlUpdateProgressCommandName = "Do-ControlUpdateProgress";
         private const string GetUpdateStatusCommandName = "Get-UpdateStatus";
-        private const string RpcClientId = "<rpc-client-id>";
+        private const string RpcClientId = "8EEFA2E8-D033-4A08-A484-139C0B09371D";
         private static readonly object SingleLocker = new object();
         private static readonly object IsRunningLocker = new object();
         private readonly AtomicBoolean _scanningStop = new AtomicBoolean(false);
