@@ -33,7 +33,7 @@
 // So give a type in "@types" for each value that the code unboxes: an int does not unbox as a
 // ushort, uint, ulong or char.
 //
-// WQL: SELECT a,b|* FROM Class [WHERE ...], with =, <>, !=, <, >, <=, >=, [NOT] LIKE (% and _),
+// WQL: SELECT a,b|* FROM Class [WHERE ...], with =, <>, [NOT] LIKE (% for any text),
 // IS [NOT] NULL, NOT, AND, OR, parentheses, '...' or "..." strings with \\, \', \" escapes,
 // numbers, and TRUE/FALSE/NULL. Property names and string comparisons ignore case.
 // ASSOCIATORS OF {Class.Key="value"} returns what the "@associators" list of the named instance

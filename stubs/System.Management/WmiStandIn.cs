@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Evritra.Stubs;
 using Newtonsoft.Json.Linq;
@@ -168,7 +167,7 @@ namespace System.Management
         private sealed class Parser
         {
             private static readonly Regex Token = new Regex(
-                @"\s*(?:(?<v>'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?)|(?<i>[A-Za-z_]\w*)|(?<o><>|!=|<=|>=|[=<>(),.])|(?<bad>\S))", RegexOptions.Singleline);
+                @"\s*(?:(?<v>'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?)|(?<i>[A-Za-z_]\w*)|(?<o><>|[=(),.])|(?<bad>\S))", RegexOptions.Singleline);
             private readonly List<(char kind, string text, object value)> _tokens = new List<(char, string, object)>(); // kind: v(alue), i(dentifier), o(perator)
             private int _next;
 
@@ -248,7 +247,7 @@ namespace System.Management
                     var pattern = Operand();
                     return o => Like(left(o), pattern(o)) != not;
                 }
-                if (not || !Is('o') || "<>!=".IndexOf(_tokens[_next].text[0]) < 0)
+                if (not || !(Is('o', "=") || Is('o', "<>")))
                     throw Invalid();
                 var op = _tokens[_next++].text;
                 var right = Operand();
@@ -273,15 +272,13 @@ namespace System.Management
                 return o => o(name);
             }
 
-            /// <summary>Numbers compare as numbers, anything else as text ignoring case; NULL equals only NULL.</summary>
+            /// <summary>= or &lt;&gt;: numbers compare as numbers, anything else as text ignoring case; NULL equals only NULL.</summary>
             public static bool Test(string op, object a, object b)
             {
-                if (a == null || b == null)
-                    return op == "=" ? a == b : (op == "<>" || op == "!=") && a != b;
-                int c = (IsNumber(a) || IsNumber(b)) && Number(a, out var x) && Number(b, out var y)
-                    ? x.CompareTo(y) : string.Compare(Text(a), Text(b), IgnoreCase);
-                return op == "=" ? c == 0 : op == "<>" || op == "!=" ? c != 0 : op == "<" ? c < 0
-                     : op == ">" ? c > 0 : op == "<=" ? c <= 0 : op == ">=" ? c >= 0 : throw Invalid();
+                var equal = a == null || b == null ? a == b
+                    : (IsNumber(a) || IsNumber(b)) && Number(a, out var x) && Number(b, out var y) ? x == y
+                    : string.Equals(Text(a), Text(b), IgnoreCase);
+                return op == "=" ? equal : !equal;
             }
 
             private static bool IsNumber(object v) => v is IConvertible && !(v is string || v is bool || v is char);
@@ -299,25 +296,11 @@ namespace System.Management
 
             private static string Text(object v) => System.Convert.ToString(v, Invariant);
 
-            /// <summary>WQL LIKE: % any text, _ one character, [abc] / [a-c] / [^a] a set.</summary>
+            /// <summary>WQL LIKE, with % for any text.</summary>
             private static bool Like(object value, object pattern)
             {
-                if (value == null || pattern == null)
-                    return false;
-                var p = Text(pattern);
-                var regex = new StringBuilder("^");
-                for (int i = 0; i < p.Length; i++)
-                {
-                    int close = p[i] == '[' ? p.IndexOf(']', i + 2) : -1;
-                    if (close > 0)
-                    {
-                        regex.Append('[').Append(p.Substring(i + 1, close - i - 1).Replace(@"\", @"\\")).Append(']');
-                        i = close;
-                    }
-                    else
-                        regex.Append(p[i] == '%' ? ".*" : p[i] == '_' ? "." : Regex.Escape(p[i].ToString()));
-                }
-                return Regex.IsMatch(Text(value), regex.Append('$').ToString(), RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                return value != null && pattern != null && Regex.IsMatch(Text(value),
+                    "^" + Regex.Escape(Text(pattern)).Replace("%", ".*") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             }
         }
     }

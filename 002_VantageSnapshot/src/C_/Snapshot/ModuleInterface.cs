@@ -28,7 +28,7 @@ namespace Evritra.Vantage.Snapshot
         }
 
         /// <summary>
-        /// Reads every module that has a loader and makes what it reads the baseline; answers the new baseline.
+        /// Reads every module and makes what it reads the baseline; answers the new baseline.
         /// A module that cannot be read keeps its baseline.
         /// </summary>
         public bool UpdateBaselineUser(string inputJson, out string outputJson)
@@ -38,14 +38,8 @@ namespace Evritra.Vantage.Snapshot
                 var snapshot = new SnapshotInfo();
                 foreach (UserModulesList moduleType in Enum.GetValues(typeof(UserModulesList)))
                 {
-                    var loader = moduleType.GetLoader();
-                    if (loader == null)
-                    {
-                        continue;
-                    }
-
                     var module = _baselineManager.GetFromBaseline(moduleType) ?? new SnapshotModule { ModuleName = moduleType.ToString() };
-                    module.ReturnCode = loader.LoadInformation(module.Devices, false);
+                    module.ReturnCode = moduleType.GetLoader().LoadInformation(module.Devices, false);
                     if (module.ReturnCode != SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ)
                     {
                         snapshot.Modules.Add(module);
@@ -62,12 +56,6 @@ namespace Evritra.Vantage.Snapshot
         /// </summary>
         public bool LoadModuleInfo(UserModulesList moduleType, ILoader loader, string inputJson, out string outputJson)
         {
-            if (loader == null)
-            {
-                outputJson = moduleType + " has no loader";
-                return false;
-            }
-
             return Run(() =>
             {
                 _baselineManager.AssertBaselineUserExists();

@@ -8,24 +8,13 @@ namespace Evritra.Vantage.Snapshot
     /// </summary>
     public class SnapshotDeviceInfo
     {
-        private List<SnapshotPropertyInfo> _properties;
-        private List<SnapshotDeviceInfo> _subDevices;
-
         public string DeviceId { get; set; }
 
         public string DeviceTypeName { get; set; }
 
-        public List<SnapshotPropertyInfo> Properties
-        {
-            get => _properties ?? (_properties = new List<SnapshotPropertyInfo>());
-            set => _properties = value;
-        }
+        public List<SnapshotPropertyInfo> Properties { get; set; } = new List<SnapshotPropertyInfo>();
 
-        public List<SnapshotDeviceInfo> SubDevices
-        {
-            get => _subDevices ?? (_subDevices = new List<SnapshotDeviceInfo>());
-            set => _subDevices = value;
-        }
+        public List<SnapshotDeviceInfo> SubDevices { get; set; } = new List<SnapshotDeviceInfo>();
 
         public void ClearCurrentValues()
         {

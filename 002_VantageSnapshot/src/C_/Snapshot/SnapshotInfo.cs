@@ -9,8 +9,6 @@ namespace Evritra.Vantage.Snapshot
     /// </summary>
     public class SnapshotInfo
     {
-        private List<SnapshotModule> _modules;
-
         /// <summary>
         /// What a loader made of its read
         /// </summary>
@@ -21,11 +19,7 @@ namespace Evritra.Vantage.Snapshot
             INVALID_DATA
         }
 
-        public List<SnapshotModule> Modules
-        {
-            get => _modules ?? (_modules = new List<SnapshotModule>());
-            set => _modules = value;
-        }
+        public List<SnapshotModule> Modules { get; set; } = new List<SnapshotModule>();
     }
 
     /// <summary>
@@ -33,17 +27,11 @@ namespace Evritra.Vantage.Snapshot
     /// </summary>
     public class SnapshotModule
     {
-        private List<SnapshotDeviceInfo> _devices;
-
         public string ModuleName { get; set; }
 
         [JsonConverter(typeof(StringEnumConverter))]
         public SnapshotInfo.SnapshotInfoReturnCode ReturnCode { get; set; }
 
-        public List<SnapshotDeviceInfo> Devices
-        {
-            get => _devices ?? (_devices = new List<SnapshotDeviceInfo>());
-            set => _devices = value;
-        }
+        public List<SnapshotDeviceInfo> Devices { get; set; } = new List<SnapshotDeviceInfo>();
     }
 }

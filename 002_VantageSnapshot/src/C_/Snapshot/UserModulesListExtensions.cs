@@ -27,7 +27,7 @@ namespace Evritra.Vantage.Snapshot
                 case UserModulesList.UserVideoCardDevices: return new VideoCards.Loader();
                 case UserModulesList.UserWebBrowsers: return new WebBrowsers.Loader();
                 case UserModulesList.UserDriverDevices: return new StorageDevices.Loader();
-                default: return null;
+                default: throw new System.ArgumentOutOfRangeException(nameof(module), module, null);
             }
         }
     }
