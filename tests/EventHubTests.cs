@@ -121,7 +121,7 @@ namespace Evritra.Vantage.Tests
             Case(Process(@".*\\notepad\.exe$", null), "ProcessMonitorEvent", @"{""ProcessFullPath"":""C:\\Windows\\NOTEPAD.EXE"",""Trigger"":""Start""}", true),
             Case(Process(@".*\\notepad\.exe$", null), "ProcessMonitorEvent", @"{""ProcessFullPath"":""C:\\Windows\\NOTEPAD.EXE"",""Trigger"":""Stop""}", false),
             Case(Process(null, "Evritra.App_1"), "ProcessMonitorEvent", @"{""AppxPfn"":""Evritra.App_1"",""Trigger"":""Start""}", true),
-            Case(RegistryArgs(@"HKLM\SOFTWARE\Evritra", null), "RegistryChangeEvent", @"{""KeyPath"":""HKEY_LOCAL_MACHINE\\Software\\evritra"",""ValueName"":""Any""}", true),
+            Case(RegistryArgs(@"HKU\.DEFAULT\SOFTWARE\Evritra", null), "RegistryChangeEvent", @"{""KeyPath"":""HKEY_USERS\\.DEFAULT\\Software\\evritra"",""ValueName"":""Any""}", true),
             Case(RegistryArgs(@"HKLM\SOFTWARE\Evritra", "Theme"), "RegistryChangeEvent", @"{""KeyPath"":""HKLM\\SOFTWARE\\Evritra"",""ValueName"":""Other""}", false),
             Case(RegistryArgs(@"HKLM\SOFTWARE\Evritra", null), "RegistryChangeEvent", @"{""KeyPath"":""HKLM\\SOFTWARE\\Evritra\\Sub"",""ValueName"":""Any""}", false),
             Case(new CustomEventSubArgs { Name = "MyEvent" }, "MyEvent", null, true),

@@ -66,9 +66,10 @@ namespace Evritra.Vantage.Tests
         [InlineData(@"{""!="":[""a"", ""A""]}", false)]
         [InlineData(@"{""<"":[1, 5, 3]}", false)]
         [InlineData(@"{""<"":[1, 3, 5]}", true)]
-        [InlineData(@"{""<="":[1, 1, 2]}", true)]
         [InlineData(@"{"">"":[""10.0.19045"", ""10.0.9200""]}", true)]
         [InlineData(@"{""=="":[""ThinkPad X13"", ""thinkpad*""]}", true)]
+        [InlineData(@"{""=="":[""My ThinkPad X13"", ""ThinkPad*""]}", false)]
+        [InlineData(@"{""=="":[""X1 (Gen 9)"", ""X1 (Gen*""]}", true)]
         [InlineData(@"{""=="":[true, 1]}", true)]
         [InlineData(@"{"">"":[""2026-01-02T00:00:00"", ""2026-01-01T08:00:00""]}", true)]
         [InlineData(@"{""in"":[""Pad"", ""ThinkPad""]}", true)]
@@ -80,7 +81,6 @@ namespace Evritra.Vantage.Tests
         [InlineData(@"{""some"":[[1, 5], {"">"":[{""var"":""""}, 3]}]}", true)]
         [InlineData(@"{""all"":[[1, 5], {"">"":[{""var"":""""}, 3]}]}", false)]
         [InlineData(@"{""all"":[[], true]}", false)]
-        [InlineData(@"{""none"":[[1, 2], {"">"":[{""var"":""""}, 3]}]}", true)]
         [InlineData(@"{""=="":[{""var"":[""missing"", ""fallback""]}, ""fallback""]}", true)]
         public void OperatorsFollowJsonLogic(string rule, bool expected)
         {

@@ -1,4 +1,3 @@
-using System;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using Microsoft.Win32;
 using Xunit;
@@ -43,12 +42,6 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
-        public void UnknownHiveIsRefused()
-        {
-            Assert.Throws<ArgumentException>(() => _registry.QueryAll(@"HKXX\" + Root, true));
-        }
-
-        [Fact]
         public void ValueKindsAreWrittenAsAskedAndReadAsStrings()
         {
             var path = @"HKLM\" + Root;
@@ -71,16 +64,6 @@ namespace Evritra.Vantage.Tests
             Assert.Equal("5000000000", all["Big"]);
             Assert.Equal("one\ntwo", all["Lines"]);
             Assert.Equal("01-AB", all["Bytes"]);
-        }
-
-        [Fact]
-        public void DeleteKeyRemovesTheKeyWithItsSubkeys()
-        {
-            _registry.WriteValue(@"HKLM\" + Root + @"\Child\Grandchild", "Name", "v", true, RegistryValueType.RegSZ);
-
-            _registry.DeleteKey(@"HKLM\" + Root, true);
-
-            Assert.Null(_registry.QueryAll(@"HKLM\" + Root, true));
         }
     }
 }

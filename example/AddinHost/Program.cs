@@ -1,5 +1,5 @@
 // The host's part, and no more: loads every exported IAddin and IAddinInstallation from the
-// add-in folder (EVRITRA_ADDINS_DIR, else ./addins) with MEF and calls them.
+// add-in folder (./addins) with MEF and calls them.
 //   request <add-in name> <contract> <command> [payload]
 //   requests: one request a line from standard input, "<add-in name> <contract> <command> [payload]", all in this one
 //     process, as the service keeps an add-in between calls (work that a command starts in the background goes on)
@@ -19,7 +19,7 @@ namespace AddinHost
     {
         public static int Main(string[] args)
         {
-            var folder = Path.GetFullPath(Environment.GetEnvironmentVariable("EVRITRA_ADDINS_DIR") ?? "addins");
+            var folder = Path.GetFullPath("addins");
             using (var container = new CompositionContainer(new DirectoryCatalog(folder)))
             {
                 switch (args.FirstOrDefault())

@@ -12,9 +12,7 @@ namespace Windows.Foundation
     public enum AsyncStatus
     {
         Started,
-        Completed,
-        Canceled,
-        Error
+        Completed
     }
 
     public interface IAsyncOperation<TResult>
@@ -65,24 +63,19 @@ namespace Windows.Devices.Enumeration
 {
     public enum DeviceClass
     {
-        All,
         AudioCapture,
-        AudioRender,
-        PortableStorageDevice,
         VideoCapture
     }
 
     public sealed class DeviceInformation
     {
-        public string Name { get; private set; }
-
         public static Foundation.IAsyncOperation<DeviceInformationCollection> FindAllAsync(DeviceClass deviceClass) =>
             FindAllAsync(deviceClass.ToString());
 
         public static Foundation.IAsyncOperation<DeviceInformationCollection> FindAllAsync(string selector)
         {
             var names = Foundation.WinRt.Answer("devices")?[selector]?.Values<string>() ?? Enumerable.Empty<string>();
-            var devices = names.Select(name => new DeviceInformation { Name = name }).ToList();
+            var devices = names.Select(name => new DeviceInformation()).ToList();
             return new Foundation.CompletedOperation<DeviceInformationCollection>(new DeviceInformationCollection(devices));
         }
     }

@@ -20,8 +20,6 @@ namespace Evritra.VantageService.Utilities.LogUtil
 
         private static readonly object FileLock = new object();
 
-        public static Level MinimumLevel { get; set; } = Level.Trace;
-
         public static string LogFile { get; } = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             "Evritra", "Vantage", "Logs", Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log");
@@ -36,13 +34,11 @@ namespace Evritra.VantageService.Utilities.LogUtil
 
         public static void Error(string message) => Log(Level.Error, message);
 
-        /// <summary>The Info writer, or null when Info is below the minimum level.</summary>
-        public static Action<string> Info() => MinimumLevel <= Level.Info ? Info : (Action<string>)null;
+        /// <summary>The Info writer.</summary>
+        public static Action<string> Info() => Info;
 
         public static void Log(Level level, string message)
         {
-            if (level < MinimumLevel)
-                return;
             try
             {
                 lock (FileLock)

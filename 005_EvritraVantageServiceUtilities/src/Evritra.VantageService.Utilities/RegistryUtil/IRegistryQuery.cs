@@ -4,10 +4,8 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
 {
     public enum RegistryValueType
     {
-        RegNone = 0,
         RegSZ = 1,
         String = RegSZ,
-        RegExpandSZ = 2,
         RegBinary = 3,
         RegDWord = 4,
         RegMultiSZ = 7,

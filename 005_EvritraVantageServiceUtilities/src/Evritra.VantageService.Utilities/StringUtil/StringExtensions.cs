@@ -6,7 +6,7 @@ namespace Evritra.VantageService.Utilities.StringUtil
     {
         public static bool Contains(this string source, string value, StringComparison comparison)
         {
-            return source?.IndexOf(value, comparison) >= 0;
+            return source.IndexOf(value, comparison) >= 0;
         }
     }
 }

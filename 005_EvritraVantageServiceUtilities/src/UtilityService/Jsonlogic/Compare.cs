@@ -49,12 +49,12 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             string regex = null;
             string strToMatch = null;
             if(first.Contains("*")) {
-               regex =  first.Replace("*",@".*");
+               regex = "^" + Regex.Escape(first).Replace(@"\*", ".*") + "$";
                 strToMatch = second;
             }
             if (second.Contains("*"))
             {
-                regex = second.Replace("*",@".*");
+                regex = "^" + Regex.Escape(second).Replace(@"\*", ".*") + "$";
                 strToMatch = first;
             }
 

@@ -39,6 +39,7 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
             {"HKCU", "HKEY_CURRENT_USER"},
             {"HKLM", "HKEY_LOCAL_MACHINE"},
             {"HKUS", "HKEY_USERS"},
+            {"HKU", "HKEY_USERS"},
             {"HKCC", "HKEY_CURRENT_CONFIG"},
             { "HKEY_CLASSES_ROOT", "HKEY_CLASSES_ROOT" },
             { "HKEY_CURRENT_USER", "HKEY_CURRENT_USER" },
