@@ -107,7 +107,9 @@ namespace Evritra.Vantage.Tests
             Payload("Start-DriverScan");
             Until("Get-DriverScanProgress", s => s["IsSearchList"]?.Value<bool>() == true);
 
-            Payload("Start-DriverInstall", "[{\"ID\":\"n1\",\"Severity\":\"Recommended\"},{\"ID\":\"n2\",\"Severity\":\"Critical\"}]");
+            var packages = "[{\"ID\":\"n1\",\"Severity\":\"Recommended\"},{\"ID\":\"n2\",\"Severity\":\"Critical\"}]";
+            Payload("Start-DriverInstall", packages);
+            Payload("Start-DriverInstall", packages); // a second start while the first runs keeps its results
             var install = Until("Get-DriverInstallStatus", s => (int)s["Action"] == 3); // Done
             Assert.Equal(0, (int)install["Exception"]);
             Assert.Equal(2, (int)install["TotalCount"]);
@@ -115,6 +117,18 @@ namespace Evritra.Vantage.Tests
 
             Assert.Equal("Wait", (string)Send("Set-DriverConfirmation", "no")["payload"]);
             Assert.Equal(6, (int)Payload("Get-DriverInstallStatus")["Exception"]); // WrongRequest until confirmed
+        }
+
+        [Fact]
+        public void CancelsLeaveTheServicesFreeForTheNextScan()
+        {
+            Assert.Equal(7, (int)Payload("Cancel-SysDiag")["Exception"]); // WrongRequest: no scan runs
+
+            Payload("Start-DriverScan");
+            Payload("Cancel-DriverScan"); // may come before the search has begun
+            Thread.Sleep(500);
+            Payload("Start-DriverScan");
+            Assert.Equal(2, Until("Get-DriverScanProgress", s => s["IsSearchList"]?.Value<bool>() == true)["List"].Count());
         }
 
         [Fact]

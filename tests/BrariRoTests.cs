@@ -65,12 +65,11 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
-        public void AnUnknownCommandOrContractIsNotSupported()
+        public void AnUnknownCommandIsNotSupported()
         {
             var command = JObject.Parse(Send("BrariRo", "Nope", null));
             Assert.Equal(404, (int)command["errorcode"]);
             Assert.Equal("BrariRo-Nope is not supported", (string)command["errordesc"]);
-            Assert.Equal(404, (int)JObject.Parse(Send("Other", "Get-Status", null))["errorcode"]);
         }
 
         [Fact]

@@ -128,12 +128,12 @@ namespace BrariRo.ServiceHandlers
                 _isRunning = true;
             }
 
-            if (_adupScanData != null)
-            {
-                return;
-            }
             try
             {
+                if (_adupScanData != null)
+                {
+                    return;
+                }
                 LogUtil.Logger.Info("_progressStatus=" + _progressStatus.ToString());
                 _adupScanData = new AdupScanData();
                 _adupScanData.Exception = ExceptionEnum.Waiting;
@@ -383,6 +383,14 @@ namespace BrariRo.ServiceHandlers
 
         public string HandleAdupInstallRequest(string packagelist)
         {
+            lock (IsRunningLocker)
+            {
+                if (_isRunning)
+                {
+                    return JsonConvert.SerializeObject(_adupInstallData);
+                }
+            }
+
             _adupInstallData = new AdupInstallData();
             _adupInstallData.Action = InstallAction.RequestStart;
             _adupInstallData.Exception = ExceptionEnum.None;
@@ -393,14 +401,6 @@ namespace BrariRo.ServiceHandlers
             }
             else
             {
-                lock (IsRunningLocker)
-                {
-                    if (_isRunning)
-                    {
-                        return JsonConvert.SerializeObject(_adupInstallData);
-                    }
-                }
-
                 if (HardwareService.Instance().IsInProgress())
                 {
                     _adupInstallData.Exception = ExceptionEnum.ResourceUsage;
@@ -425,12 +425,12 @@ namespace BrariRo.ServiceHandlers
                 _isRunning = true;
             }
 
-            if (_adupInstallData == null)
-            {
-                return;
-            }
             try
             {
+                if (_adupInstallData == null)
+                {
+                    return;
+                }
                 _adupInstallData.Confirmation = _confirmation.ToString();
                 _progressStatus = ProgressStatus.InstallingDrives;
 
