@@ -34,8 +34,8 @@
 // ushort, uint, ulong or char.
 //
 // WQL: SELECT a,b|* FROM Class [WHERE ...], with =, <>, [NOT] LIKE (% for any text),
-// IS [NOT] NULL, NOT, AND, OR, parentheses, '...' or "..." strings with \\, \', \" escapes,
-// numbers, and TRUE/FALSE/NULL. Property names and string comparisons ignore case.
+// IS [NOT] NULL, NOT, AND, OR, '...' or "..." strings with \\, \', \" escapes,
+// numbers, and TRUE/FALSE. Property names and string comparisons ignore case.
 // ASSOCIATORS OF {Class.Key="value"} returns what the "@associators" list of the named instance
 // selects; each entry there is "Class [WHERE ...]" in the same namespace.
 //
@@ -92,13 +92,9 @@ namespace System.Management
     public class ManagementClass
     {
         private readonly string _path;
-        /// <summary>path: "Class" (in root\cimv2) or "namespace:Class".</summary>
+        /// <summary>path: a class in root\cimv2.</summary>
         public ManagementClass(string path) { _path = path; }
-        public ManagementObjectCollection GetInstances()
-        {
-            int colon = _path.LastIndexOf(':');
-            return WmiStandIn.Query(colon < 0 ? null : _path.Substring(0, colon), "SELECT * FROM " + _path.Substring(colon + 1));
-        }
+        public ManagementObjectCollection GetInstances() => WmiStandIn.Query(null, "SELECT * FROM " + _path);
     }
 
     public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable

@@ -78,23 +78,19 @@ namespace System.Management
             return result;
         }
 
-        /// <summary>{Class.Key="value"[,Key=value...]}: what the "@associators" entries of that instance select.</summary>
+        /// <summary>{Class.Key="value"}: what the "@associators" entries of that instance select.</summary>
         private static List<ManagementObject> AssociatorsOf(JObject ns, string path)
         {
             var parser = new Parser(path);
             var className = parser.Identifier();
             parser.Expect(".");
-            var keys = new List<KeyValuePair<string, object>>();
-            do
-            {
-                var key = parser.Identifier();
-                parser.Expect("=");
-                keys.Add(new KeyValuePair<string, object>(key, parser.Literal()));
-            } while (parser.Accept(","));
+            var key = parser.Identifier();
+            parser.Expect("=");
+            var value = parser.Literal();
             parser.End();
 
             var sources = Select(ns, className, "*", null)
-                .Where(o => keys.All(k => Parser.Test("=", ValueOf(o.Properties.Cast<PropertyData>(), k.Key), k.Value))).ToList();
+                .Where(o => Parser.Test("=", ValueOf(o.Properties.Cast<PropertyData>(), key), value)).ToList();
             if (sources.Count == 0)
                 throw new ManagementException("Not found");
             return sources.SelectMany(s => (s.Json["@associators"] as JArray ?? new JArray())
@@ -167,7 +163,7 @@ namespace System.Management
         private sealed class Parser
         {
             private static readonly Regex Token = new Regex(
-                @"\s*(?:(?<v>'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?)|(?<i>[A-Za-z_]\w*)|(?<o><>|[=(),.])|(?<bad>\S))", RegexOptions.Singleline);
+                @"\s*(?:(?<v>'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|-?\d+(?:\.\d+)?)|(?<i>[A-Za-z_]\w*)|(?<o><>|[=.])|(?<bad>\S))", RegexOptions.Singleline);
             private readonly List<(char kind, string text, object value)> _tokens = new List<(char, string, object)>(); // kind: v(alue), i(dentifier), o(perator)
             private int _next;
 
@@ -191,8 +187,7 @@ namespace System.Management
             private bool Is(char kind, string text = null) =>
                 _next < _tokens.Count && _tokens[_next].kind == kind && (text == null || string.Equals(_tokens[_next].text, text, IgnoreCase));
             private bool Word(string keyword) => Is('i', keyword) && ++_next > 0;
-            public bool Accept(string op) => Is('o', op) && ++_next > 0;
-            public void Expect(string op) { if (!Accept(op)) throw Invalid(); }
+            public void Expect(string op) { if (!Is('o', op)) throw Invalid(); _next++; }
             public void End() { if (_next != _tokens.Count) throw Invalid(); }
             public string Identifier() => Is('i') ? _tokens[_next++].text : throw Invalid();
             public object Literal() => Is('v') ? _tokens[_next++].value : throw Invalid();
@@ -227,12 +222,6 @@ namespace System.Management
 
             private Cond Comparison()
             {
-                if (Accept("("))
-                {
-                    var inner = Or();
-                    Expect(")");
-                    return inner;
-                }
                 var left = Operand();
                 if (Word("IS"))
                 {
@@ -262,8 +251,6 @@ namespace System.Management
                     return o => value;
                 }
                 var name = Identifier();
-                if (name.Equals("NULL", IgnoreCase))
-                    return o => null;
                 if (name.Equals("TRUE", IgnoreCase) || name.Equals("FALSE", IgnoreCase))
                 {
                     var value = name.Equals("TRUE", IgnoreCase);
