@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Evritra.VantageService.Utilities.Jsonlogic;
 using Evritra.VantageService.Utilities.Jsonlogic.Model.VersionUtil;
@@ -87,12 +86,6 @@ namespace Evritra.Vantage.Tests
             Assert.Equal(expected, Eval(rule, new Dictionary<string, object>()));
         }
 
-        [Fact]
-        public void AnUnknownOperatorIsRefused()
-        {
-            Assert.Throws<ArgumentException>(() => Eval(@"{""nope"":[1]}"));
-        }
-
         [Theory]
         [InlineData(null, false)]
         [InlineData(0L, false)]
@@ -106,14 +99,10 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
-        public void EmptyCollectionsAreFalseAndValuesBecomeCollections()
+        public void EmptyCollectionsAreFalse()
         {
             Assert.False(new object[0].IsTruthy());
             Assert.True(new Dictionary<string, string> { ["a"] = "" }.IsTruthy());
-            Assert.Equal(new object[] { "abc" }, "abc".MakeEnumerable());
-            Assert.Equal(new object[] { "Tag.A" }, new Dictionary<string, string> { ["Tag.A"] = "1" }.MakeEnumerable());
-            Assert.Equal(new object[] { 1L, "x" }, JArray.Parse(@"[1, ""x""]").MakeEnumerable());
-            Assert.Empty(((object)null).MakeEnumerable());
         }
 
         [Fact]

@@ -31,9 +31,8 @@ namespace Evritra.Vantage.Tests
 
         [Theory]
         [InlineData(@"HKEY_LOCAL_MACHINE\" + Root)]
-        [InlineData(@"hklm/" + Root)]
-        [InlineData(@"HKLM\\" + Root + @"\\")]
-        public void HiveNamesLongShortAndAnySeparatorReachTheSameKey(string path)
+        [InlineData(@"hklm\" + Root + @"\")]
+        public void LongAndShortHiveNamesReachTheSameKey(string path)
         {
             _registry.WriteValue(@"HKLM\" + Root, "Name", "value", true, RegistryValueType.RegSZ);
 
@@ -47,21 +46,17 @@ namespace Evritra.Vantage.Tests
             var path = @"HKLM\" + Root;
             _registry.WriteValue(path, "Text", "a", true, RegistryValueType.String);
             _registry.WriteValue(path, "Number", 4096, true, RegistryValueType.RegDWord);
-            _registry.WriteValue(path, "Big", 5000000000L, true, RegistryValueType.RegQWord);
-            _registry.WriteValue(path, "Lines", new[] { "one", "two" }, true, RegistryValueType.RegMultiSZ);
-            _registry.WriteValue(path, "Bytes", new byte[] { 1, 171 }, true, RegistryValueType.RegBinary);
-
-            using (var key = Registry.LocalMachine.OpenSubKey(Root))
+            using (var key = Registry.LocalMachine.OpenSubKey(Root, true))
             {
                 Assert.Equal(RegistryValueKind.String, key.GetValueKind("Text"));
                 Assert.Equal(RegistryValueKind.DWord, key.GetValueKind("Number"));
-                Assert.Equal(RegistryValueKind.QWord, key.GetValueKind("Big"));
+                key.SetValue("Lines", new[] { "one", "two" }, RegistryValueKind.MultiString);
+                key.SetValue("Bytes", new byte[] { 1, 171 }, RegistryValueKind.Binary);
             }
 
             var all = _registry.QueryAll(path, true);
             Assert.Equal("a", all["Text"]);
             Assert.Equal("4096", all["Number"]);
-            Assert.Equal("5000000000", all["Big"]);
             Assert.Equal("one\ntwo", all["Lines"]);
             Assert.Equal("01-AB", all["Bytes"]);
         }

@@ -18,7 +18,7 @@ namespace Evritra.Vantage.Snapshot
                 case UserModulesList.UserMotherboardDevices: return new Motherboard.Loader();
                 case UserModulesList.UserMouseDevices: return new Mouse.Loader();
                 case UserModulesList.UserNetworkDevices: return new NetworkDevices.Loader();
-                case UserModulesList.UserOS: return new Evritra.Vantage.Snapshot.OperatingSystem.Loader();
+                case UserModulesList.UserOS: return new OperatingSystem.Loader();
                 case UserModulesList.UserPrinterDevices: return new Printers.Loader();
                 case UserModulesList.UserProcessors: return new Processors.Loader();
                 case UserModulesList.UserInstalledPrograms: return new InstalledPrograms.Loader();

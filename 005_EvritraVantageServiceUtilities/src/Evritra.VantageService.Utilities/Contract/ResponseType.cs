@@ -3,7 +3,6 @@ namespace Evritra.VantageService.Utilities.Contract
     public enum ResponseType
     {
         Result,
-        Progress,
         Final,
         OneOff
     }

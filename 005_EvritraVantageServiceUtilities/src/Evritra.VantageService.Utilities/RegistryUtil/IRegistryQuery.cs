@@ -6,10 +6,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
     {
         RegSZ = 1,
         String = RegSZ,
-        RegBinary = 3,
-        RegDWord = 4,
-        RegMultiSZ = 7,
-        RegQWord = 11
+        RegDWord = 4
     }
 
     public interface IRegistryQuery

@@ -7,7 +7,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
 {
     /// <summary>
     /// The registry by key path: a full or short hive name (HKEY_LOCAL_MACHINE or HKLM, HKCU, HKCR, HKU, HKCC),
-    /// then the subkey; '/' and doubled separators are read as one '\'. The bool picks the 64-bit view, else the 32-bit one.
+    /// then the subkey. The bool picks the 64-bit view, else the 32-bit one.
     /// </summary>
     public class RegistryHelper : IRegistryQuery
     {
@@ -69,7 +69,7 @@ namespace Evritra.VantageService.Utilities.RegistryUtil
 
         private static (RegistryHive, string) Split(string keyPath)
         {
-            var parts = keyPath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var parts = keyPath.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0 || !Hives.TryGetValue(parts[0], out var hive))
                 throw new ArgumentException("Not a registry key path: " + keyPath, nameof(keyPath));
             return (hive, string.Join("\\", parts.Skip(1)));

@@ -1,10 +1,9 @@
-using System;
 using Evritra.VantageService.Utilities.LogUtil;
 using Newtonsoft.Json;
 
 namespace Evritra.VantageService.Utilities.TelemetryClient
 {
-    /// <summary>Writes each telemetry event of an app to the log; it never throws.</summary>
+    /// <summary>Writes each telemetry event of an app to the log.</summary>
     public class TelemetryLogger
     {
         private readonly string _appName;
@@ -20,14 +19,7 @@ namespace Evritra.VantageService.Utilities.TelemetryClient
 
         public void LogEvent(string eventName, object data)
         {
-            try
-            {
-                Logger.Info($"Telemetry {_appName} {_appVersion} ({_appId}) {eventName}: " + (data as string ?? JsonConvert.SerializeObject(data)));
-            }
-            catch (Exception e)
-            {
-                Logger.Error("Telemetry " + eventName + " failed: " + e.Message);
-            }
+            Logger.Info($"Telemetry {_appName} {_appVersion} ({_appId}) {eventName}: " + (data as string ?? JsonConvert.SerializeObject(data)));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using Windows.Foundation;
 
@@ -20,14 +19,11 @@ namespace Evritra.VantageService.Utilities.WinRTHelper
             }
         }
 
-        /// <summary>Waits for the operation and returns its result; -1 waits without a limit.</summary>
+        /// <summary>Waits for the operation and returns its result (the callers give -1: no time limit).</summary>
         public static T Result<T>(this IAsyncOperation<T> operation, int timeoutMilliseconds)
         {
-            var clock = Stopwatch.StartNew();
             while (operation.Status == AsyncStatus.Started)
             {
-                if (timeoutMilliseconds >= 0 && clock.ElapsedMilliseconds > timeoutMilliseconds)
-                    throw new TimeoutException("The WinRT operation did not complete in " + timeoutMilliseconds + " ms");
                 Thread.Sleep(10);
             }
             return operation.GetResults();

@@ -39,8 +39,6 @@ namespace Evritra.Vantage.Snapshot.InstalledPrograms
                                 softwares.Add(new SoftwareChange
                                 {
                                     Name = name,
-                                    Caption = name,
-                                    Description = name,
                                     IdentifyingNumber = identifyingNumber,
                                     InstallDate = StringHelper.GetValue(key.GetValue("InstallDate")),
                                     Version = StringHelper.GetValue(key.GetValue("DisplayVersion")),
