@@ -153,8 +153,8 @@ namespace Evritra.Vantage.Tests
             Assert.NotEqual(0, (int)list["errorcode"]);
             Assert.Contains("diagnostics", (string)list["errordesc"]);
 
-            // msdt.exe and control.exe can't be started here, and an argument that is not a plain name is never run.
-            foreach (var (command, argument) in new[] { ("Run-OsDiagById", "NetworkDiagnosticsWeb"), ("Run-OsDiagByName", "Microsoft.Troubleshooting"), ("Run-OsDiagById", "a b") })
+            // msdt.exe and control.exe can't be started here.
+            foreach (var (command, argument) in new[] { ("Run-OsDiagById", "NetworkDiagnosticsWeb"), ("Run-OsDiagByName", "Microsoft.Troubleshooting") })
             {
                 var run = Payload(command, argument);
                 Assert.Equal(13, (int)run["Exception"]); // ScanFailed

@@ -12,11 +12,9 @@ namespace BrariRo.Utilities
         public static bool IsWin10 => Device.Os.OsFullVersion?.StartsWith("10.") == true;
 
         /// <summary>The machine's family starts with THINK.</summary>
-        public static bool IsThink => DeviceService.Instance().WrapDetectResponse().Type?.Trim().StartsWith("THINK", StringComparison.OrdinalIgnoreCase) == true;
+        public static bool IsThink => DeviceService.Query("Win32_ComputerSystem", "SystemFamily")?.Trim().StartsWith("THINK", StringComparison.OrdinalIgnoreCase) == true;
 
-        /// <summary>A machine of the maker's whose WMI system type is a desktop (1) or a workstation (3).</summary>
-        public static bool IsEvritraDesktop =>
-            DeviceService.Instance().WrapDetectResponse().Exception == Model.Device.ExceptionEnum.None
-            && new[] { "1", "3" }.Contains(DeviceService.Query("Win32_ComputerSystem", "PCSystemType"));
+        /// <summary>The maker's machine (its caller has checked that) is a desktop (1) or a workstation (3) by its WMI system type.</summary>
+        public static bool IsEvritraDesktop => new[] { "1", "3" }.Contains(DeviceService.Query("Win32_ComputerSystem", "PCSystemType"));
     }
 }

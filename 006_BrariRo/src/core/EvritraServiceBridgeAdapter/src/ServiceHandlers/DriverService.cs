@@ -385,7 +385,7 @@ namespace BrariRo.ServiceHandlers
         {
             lock (IsRunningLocker)
             {
-                if (_isRunning)
+                if (_isRunning && _adupInstallData != null) // an install runs: its own state, kept
                 {
                     return JsonConvert.SerializeObject(_adupInstallData);
                 }
@@ -401,6 +401,14 @@ namespace BrariRo.ServiceHandlers
             }
             else
             {
+                lock (IsRunningLocker)
+                {
+                    if (_isRunning)
+                    {
+                        return JsonConvert.SerializeObject(_adupInstallData);
+                    }
+                }
+
                 if (HardwareService.Instance().IsInProgress())
                 {
                     _adupInstallData.Exception = ExceptionEnum.ResourceUsage;
