@@ -126,7 +126,7 @@ namespace System.Management
             {
                 var items = list.Select(item => Convert(item, cim, ns)).ToList();
                 var kinds = items.Where(i => i != null).Select(i => i.GetType()).Distinct().ToList();
-                var array = Array.CreateInstance(cim != null ? ClrType(cim) : kinds.Count == 0 ? typeof(string) : kinds.Count == 1 ? kinds[0] : typeof(object), items.Count);
+                var array = Array.CreateInstance(cim != null ? CimTypes[cim] : kinds.Count == 0 ? typeof(string) : kinds.Count == 1 ? kinds[0] : typeof(object), items.Count);
                 for (int i = 0; i < items.Count; i++)
                     array.SetValue(items[i], i);
                 return array;
@@ -143,21 +143,16 @@ namespace System.Management
                 value = ulong.Parse(value.ToString(), Invariant); // a BigInteger
             if (cim == null)
                 return value is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : value;
-            if (ClrType(cim) == typeof(char))
+            if (CimTypes[cim] == typeof(char))
                 return value is string s ? (s.Length > 0 ? s[0] : '\0') : (char)System.Convert.ToUInt16(value);
-            return System.Convert.ChangeType(value, ClrType(cim), Invariant);
+            return System.Convert.ChangeType(value, CimTypes[cim], Invariant);
         }
 
-        private static readonly Dictionary<string, Type> CimTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
+        /// <summary>The CIM types that "@types" gives, as the CLR types WMI boxes them in.</summary>
+        private static readonly Dictionary<string, Type> CimTypes = new Dictionary<string, Type>
         {
-            ["uint8"] = typeof(byte), ["sint8"] = typeof(sbyte), ["uint16"] = typeof(ushort), ["sint16"] = typeof(short),
-            ["uint32"] = typeof(uint), ["sint32"] = typeof(int), ["uint64"] = typeof(ulong), ["sint64"] = typeof(long),
-            ["real32"] = typeof(float), ["real64"] = typeof(double), ["boolean"] = typeof(bool), ["char16"] = typeof(char),
-            ["string"] = typeof(string), ["datetime"] = typeof(string), ["object"] = typeof(ManagementBaseObject),
+            ["uint16"] = typeof(ushort), ["uint32"] = typeof(uint), ["uint64"] = typeof(ulong), ["char16"] = typeof(char)
         };
-
-        private static Type ClrType(string cim) =>
-            CimTypes.TryGetValue(cim.Trim().TrimEnd('[', ']'), out var type) ? type : throw new InvalidDataException("Unknown CIM type: " + cim);
 
         /// <summary>Reads a WHERE condition, or an object path, of WQL.</summary>
         private sealed class Parser
