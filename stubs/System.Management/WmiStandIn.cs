@@ -225,13 +225,12 @@ namespace System.Management
                         throw Invalid();
                     return o => (left(o) == null) != isNot;
                 }
-                bool not = Word("NOT");
                 if (Word("LIKE"))
                 {
                     var pattern = Operand();
-                    return o => Like(left(o), pattern(o)) != not;
+                    return o => Like(left(o), pattern(o));
                 }
-                if (not || !(Is('o', "=") || Is('o', "<>")))
+                if (!(Is('o', "=") || Is('o', "<>")))
                     throw Invalid();
                 var op = _tokens[_next++].text;
                 var right = Operand();
