@@ -3,7 +3,6 @@
 // The file format and the value rules are described at the top of Management.cs.
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Evritra.Stubs;
@@ -70,7 +69,7 @@ namespace System.Management
             var result = new List<ManagementObject>();
             foreach (var instance in instances.OfType<JObject>())
             {
-                var all = schema.Select(name => Property(instance, name, types, ns, cls.Name)).ToList();
+                var all = schema.Select(name => Property(instance, name, types, ns)).ToList();
                 if (condition == null || condition(name => ValueOf(all, name)))
                     result.Add(new ManagementObject(cls.Name, selected == null ? all
                         : all.Where(p => selected.Contains(p.Name, StringComparer.OrdinalIgnoreCase)).ToList(), instance));
@@ -106,17 +105,8 @@ namespace System.Management
         private static JObject TypesOf(JObject ns, string className) =>
             (ns["@types"] as JObject)?.GetValue(className ?? string.Empty, IgnoreCase) as JObject;
 
-        private static PropertyData Property(JObject instance, string name, JObject types, JObject ns, string className)
-        {
-            try
-            {
-                return new PropertyData(name, Convert(instance.GetValue(name, IgnoreCase), types?.GetValue(name, IgnoreCase)?.ToString(), ns));
-            }
-            catch (Exception ex) when (!(ex is ManagementException))
-            {
-                throw new InvalidDataException($"Stand-in file, wmi {className}.{name}: {ex.Message}", ex);
-            }
-        }
+        private static PropertyData Property(JObject instance, string name, JObject types, JObject ns) =>
+            new PropertyData(name, Convert(instance.GetValue(name, IgnoreCase), types?.GetValue(name, IgnoreCase)?.ToString(), ns));
 
         private static object Convert(JToken token, string cim, JObject ns)
         {
@@ -135,7 +125,7 @@ namespace System.Management
             {
                 var className = embedded.GetValue("__CLASS", IgnoreCase)?.ToString() ?? string.Empty;
                 var types = TypesOf(ns, className);
-                return new ManagementBaseObject(className, PropertyNames(embedded).Select(n => Property(embedded, n, types, ns, className)).ToList(), embedded);
+                return new ManagementBaseObject(className, PropertyNames(embedded).Select(n => Property(embedded, n, types, ns)).ToList(), embedded);
             }
 
             var value = ((JValue)token).Value;
