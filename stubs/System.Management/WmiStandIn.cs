@@ -129,8 +129,6 @@ namespace System.Management
             }
 
             var value = ((JValue)token).Value;
-            if (!(value is IConvertible))
-                value = ulong.Parse(value.ToString(), Invariant); // a BigInteger
             if (cim == null)
                 return value is long l && l >= int.MinValue && l <= int.MaxValue ? (int)l : value;
             if (CimTypes[cim] == typeof(char))
