@@ -13,7 +13,7 @@ namespace Utils
         public static string SubRSAEncrypt(string xmlPublicKey, string enptStr)
         {
             //声明一个RSACryptoServiceProvider类对象
-            RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
             RSA.FromXmlString(xmlPublicKey);//从一个XML字符串中初始化RSA对象
             byte[] MI;                              //密文
             byte[] enptByte = Encoding.UTF8.GetBytes(enptStr);
