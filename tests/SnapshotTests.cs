@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Evritra.Vantage.Addin;
 using Evritra.Vantage.Snapshot;
+using Evritra.Vantage.Snapshot.Core.Helper;
 using Evritra.Vantage.Snapshot.UserAddin.Entry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -167,6 +170,20 @@ namespace Evritra.Vantage.Tests
             var mice = new JArray(names.Select(n => new JObject { ["DeviceID"] = n, ["Name"] = n, ["Manufacturer"] = "Contoso" }));
             mice.Add(new JObject { ["DeviceID"] = "ROOT\\0", ["Name"] = null, ["Manufacturer"] = null });
             return new JObject { ["wmi"] = new JObject { [@"root\cimv2"] = new JObject { ["Win32_PointingDevice"] = mice } } }.ToString();
+        }
+
+        // The snapshot helpers that the loaders call
+
+        [Fact]
+        public void RecursiveRegistryValuesKeepTheFirstOfValuesNamedAlikeInSubkeys()
+        {
+            SetValue(@"Evritra\Values", string.Empty, "root");
+            SetValue(@"Evritra\Values\A", string.Empty, "a");
+            SetValue(@"Evritra\Values\B", string.Empty, "b");
+
+            var values = Snapshot.Core.Windows.Registry.GetValues<string>(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\Values", true);
+
+            Assert.Equal("root", values[string.Empty]);
         }
     }
 }

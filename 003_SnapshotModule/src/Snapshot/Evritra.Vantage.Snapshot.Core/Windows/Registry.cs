@@ -353,7 +353,7 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
                                 throw new InvalidOperationException(string.Format("Path does not exist in Registry: {0}", currentPath));
                             }
 
-                            currentKey.CreateSubKey(subkeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                            currentKey.CreateSubKey(subkeyName, RegistryKeyPermissionCheck.ReadWriteSubTree)?.Dispose();
                         }
                     }
                 }
@@ -574,7 +574,7 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
                         {
                             var subValues = GetValues<T>($"{path}{Separator}{sub}", true,condition);
                             values = values
-                                    .Concat(subValues)
+                                    .Concat(subValues.Where(v => !values.ContainsKey(v.Key)))
                                     .ToDictionary(v => v.Key, v => v.Value);
                         }
                     }
