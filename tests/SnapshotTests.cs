@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -173,6 +174,22 @@ namespace Evritra.Vantage.Tests
         }
 
         // The snapshot helpers that the loaders call
+
+        [Fact]
+        public void DeserializeJsonReadsEachValueAsTheTypeOfItsSample()
+        {
+            var values = JsonHelper.DeserializeJson(new Hashtable { ["ids"] = new List<int>() }, "{ 'ids': [1, 2] }");
+
+            Assert.Equal(new[] { 1, 2 }, (List<int>)values["ids"]);
+        }
+
+        [Fact]
+        public void DeserializeJsonGivesAKeyMissingFromTheJsonNoValue()
+        {
+            var values = JsonHelper.DeserializeJson(new Hashtable { ["names"] = new List<string>() }, "{ 'ids': [1, 2] }");
+
+            Assert.Null(values["names"]);
+        }
 
         [Fact]
         public void RecursiveRegistryValuesKeepTheFirstOfValuesNamedAlikeInSubkeys()

@@ -74,8 +74,8 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
             foreach (string key in args.Keys)
             {
                 Object valueJsonObject = jsonObject.GetValue(key);
-                string argString = valueJsonObject.ToString();
-                object argsDeserializedObject = DeserializeObject(args[key], argString);
+                string argString = valueJsonObject?.ToString();
+                object argsDeserializedObject = DeserializeObject((dynamic)args[key], argString);
                 argsDeserialized.Add(key, argsDeserializedObject);
             }
 
