@@ -176,6 +176,17 @@ namespace Evritra.Vantage.Tests
         // The snapshot helpers that the loaders call
 
         [Fact]
+        public void ConvertToStringLeavesTheThreadsCultureAsItWas()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            DateHelper.ConvertToString(new DateTime(2023, 6, 30), "de-DE");
+            var after = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = culture;
+
+            Assert.Equal(culture, after);
+        }
+
+        [Fact]
         public void DeserializeJsonReadsEachValueAsTheTypeOfItsSample()
         {
             var values = JsonHelper.DeserializeJson(new Hashtable { ["ids"] = new List<int>() }, "{ 'ids': [1, 2] }");

@@ -1,7 +1,6 @@
 using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Globalization;
-using System.Threading;
 
 namespace Evritra.Vantage.Snapshot.Core.Helper
 {
@@ -13,8 +12,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
 
         public static string ConvertToString(DateTime dateTime, string culture)
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(culture);
-            var String = dateTime.ToString("g");
+            var String = dateTime.ToString("g", CultureInfo.CreateSpecificCulture(culture));
             return String;
         }
 
