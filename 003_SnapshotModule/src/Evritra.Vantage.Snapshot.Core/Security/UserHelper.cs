@@ -77,6 +77,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
         private const string _usersGroupDefaultName = "Users";
         private const string _systemAccountDefaultName = "SYSTEM";
         private static string _cacheCurrentUser = string.Empty;
+        private static int _cacheSessionId = -1;
 
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, SetLastError = true, ExactSpelling = true)]
@@ -140,7 +141,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
 
         public static string GetCurrentUserSIDAsService()
         {
-            if (string.IsNullOrEmpty(_cacheCurrentUser))
+            if (string.IsNullOrEmpty(_cacheCurrentUser) || _cacheSessionId != GetActiveSessionId())
             {
                 int sid;
                 string sAMAccountName = string.Empty;
@@ -149,13 +150,16 @@ namespace Evritra.Vantage.Snapshot.Core.Security
                 try
                 {
                     sid = GetActiveSessionId();
-                    if (WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSUserName, out var buffer, out var strLength) && strLength > 1)
+                    if (WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSUserName, out var buffer, out var strLength))
                     {
                         sAMAccountName = Marshal.PtrToStringAnsi(buffer);
                         WTSFreeMemory(buffer);
-                        if (WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSDomainName, out buffer, out strLength) && strLength > 1)
+                        if (strLength > 1 && WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSDomainName, out buffer, out strLength))
                         {
-                            sAMAccountName = string.Format("{0}\\{1}", Marshal.PtrToStringAnsi(buffer), sAMAccountName);
+                            if (strLength > 1)
+                            {
+                                sAMAccountName = string.Format("{0}\\{1}", Marshal.PtrToStringAnsi(buffer), sAMAccountName);
+                            }
                             WTSFreeMemory(buffer);
                         }
                     }
@@ -165,6 +169,8 @@ namespace Evritra.Vantage.Snapshot.Core.Security
                         SecurityIdentifier userSID = (SecurityIdentifier)new NTAccount(sAMAccountName).Translate(typeof(SecurityIdentifier));
                         sidStr = userSID.ToString();
                     }
+
+                    _cacheSessionId = sid;
                 }
                 catch
                 {
