@@ -176,6 +176,22 @@ namespace Evritra.Vantage.Tests
         // The snapshot helpers that the loaders call
 
         [Fact]
+        public void ADisplaysPreferredModeShowsTheRefreshRateOfThatMode()
+        {
+            TestMachine.Stubs(@"{ 'wmi': {
+                'root\\cimv2': { 'Win32_DisplayConfiguration': [ { 'BitsPerPel': 32, 'DisplayFrequency': 144 } ] },
+                'root\\wmi': {
+                    'WmiMonitorID': [ { 'InstanceName': 'DISPLAY\\TST0001\\1_0', 'SerialNumberID': null } ],
+                    'WmiMonitorListedSupportedSourceModes': [ { 'InstanceName': 'DISPLAY\\TST0001\\1_0', 'PreferredMonitorSourceModeIndex': 0, 'MonitorSourceModes': [
+                        { '__CLASS': 'VideoModeDescriptor', 'HorizontalActivePixels': 1920, 'VerticalActivePixels': 1080, 'VerticalRefreshRateNumerator': 148500000, 'VerticalRefreshRateDenominator': 2475000 } ] } ]
+                } } }");
+
+            var display = Devices(Request("LoadDisplayDevicesInfoCommand")).Single();
+
+            Assert.Contains(display["Properties"], p => (string)p["CurrentValue"] == "1920 x 1080  (60Hz)");
+        }
+
+        [Fact]
         public void ConvertToStringLeavesTheThreadsCultureAsItWas()
         {
             var culture = Thread.CurrentThread.CurrentCulture;

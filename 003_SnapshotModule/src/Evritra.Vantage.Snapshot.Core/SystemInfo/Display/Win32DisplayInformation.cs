@@ -295,9 +295,8 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
                         break;
                     }
 
-                    var screenFrequency = GetScreenFrequency();
                     var mode = modes[prefModeIndex];
-                    result = mode["HorizontalActivePixels"].ToString() + " x " + mode["VerticalActivePixels"].ToString() + " " + screenFrequency["DisplayFrequency"];
+                    result = mode["HorizontalActivePixels"].ToString() + " x " + mode["VerticalActivePixels"].ToString() + "  (" + Convert.ToUInt32(mode["VerticalRefreshRateNumerator"]) / Convert.ToUInt32(mode["VerticalRefreshRateDenominator"]) + "Hz)";
                     break;
                 }
             }
