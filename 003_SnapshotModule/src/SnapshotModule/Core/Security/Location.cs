@@ -10,7 +10,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
         /// <summary>
         /// Australia
         /// </summary>
-        AU = 14,
+        AU = 12,
 
         /// <summary>
         /// Canada
