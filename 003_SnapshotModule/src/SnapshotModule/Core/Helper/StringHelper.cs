@@ -266,7 +266,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
                 return null;
             }
 
-            var endIndex = source.IndexOf(endValue, initIndex);
+            var endIndex = source.IndexOf(endValue, initIndex + initValue.Length);
 
             string result;
 
