@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Evritra.Vantage.Addin;
 using Evritra.Vantage.Snapshot;
+using Evritra.Vantage.Snapshot.Core.Helper;
 using Evritra.Vantage.Snapshot.UserAddin.Entry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -167,6 +171,63 @@ namespace Evritra.Vantage.Tests
             var mice = new JArray(names.Select(n => new JObject { ["DeviceID"] = n, ["Name"] = n, ["Manufacturer"] = "Contoso" }));
             mice.Add(new JObject { ["DeviceID"] = "ROOT\\0", ["Name"] = null, ["Manufacturer"] = null });
             return new JObject { ["wmi"] = new JObject { [@"root\cimv2"] = new JObject { ["Win32_PointingDevice"] = mice } } }.ToString();
+        }
+
+        // The snapshot helpers that the loaders call
+
+        [Fact]
+        public void ADisplaysPreferredModeShowsTheRefreshRateOfThatMode()
+        {
+            TestMachine.Stubs(@"{ 'wmi': {
+                'root\\cimv2': { 'Win32_DisplayConfiguration': [ { 'BitsPerPel': 32, 'DisplayFrequency': 144 } ] },
+                'root\\wmi': {
+                    'WmiMonitorID': [ { 'InstanceName': 'DISPLAY\\TST0001\\1_0', 'SerialNumberID': null } ],
+                    'WmiMonitorListedSupportedSourceModes': [ { 'InstanceName': 'DISPLAY\\TST0001\\1_0', 'PreferredMonitorSourceModeIndex': 0, 'MonitorSourceModes': [
+                        { '__CLASS': 'VideoModeDescriptor', 'HorizontalActivePixels': 1920, 'VerticalActivePixels': 1080, 'VerticalRefreshRateNumerator': 148500000, 'VerticalRefreshRateDenominator': 2475000 } ] } ]
+                } } }");
+
+            var display = Devices(Request("LoadDisplayDevicesInfoCommand")).Single();
+
+            Assert.Contains(display["Properties"], p => (string)p["CurrentValue"] == "1920 x 1080  (60Hz)");
+        }
+
+        [Fact]
+        public void ConvertToStringLeavesTheThreadsCultureAsItWas()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            DateHelper.ConvertToString(new DateTime(2023, 6, 30), "de-DE");
+            var after = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = culture;
+
+            Assert.Equal(culture, after);
+        }
+
+        [Fact]
+        public void DeserializeJsonReadsEachValueAsTheTypeOfItsSample()
+        {
+            var values = JsonHelper.DeserializeJson(new Hashtable { ["ids"] = new List<int>() }, "{ 'ids': [1, 2] }");
+
+            Assert.Equal(new[] { 1, 2 }, (List<int>)values["ids"]);
+        }
+
+        [Fact]
+        public void DeserializeJsonGivesAKeyMissingFromTheJsonNoValue()
+        {
+            var values = JsonHelper.DeserializeJson(new Hashtable { ["names"] = new List<string>() }, "{ 'ids': [1, 2] }");
+
+            Assert.Null(values["names"]);
+        }
+
+        [Fact]
+        public void RecursiveRegistryValuesKeepTheFirstOfValuesNamedAlikeInSubkeys()
+        {
+            SetValue(@"Evritra\Values", string.Empty, "root");
+            SetValue(@"Evritra\Values\A", string.Empty, "a");
+            SetValue(@"Evritra\Values\B", string.Empty, "b");
+
+            var values = Snapshot.Core.Windows.Registry.GetValues<string>(@"HKEY_LOCAL_MACHINE\SOFTWARE\Evritra\Values", true);
+
+            Assert.Equal("root", values[string.Empty]);
         }
     }
 }
