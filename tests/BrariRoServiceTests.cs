@@ -52,10 +52,14 @@ namespace Evritra.Vantage.Tests
             _addin = TestMachine.Export<IAddin>(typeof(BrariRo.Entry.AddinEntry));
         }
 
-        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE")
+        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE", string updatesAnswer = null)
         {
-            TestMachine.Stubs(Machine.Replace('\'', '"').Replace("MAKER", maker)
+            var machine = JObject.Parse(Machine.Replace('\'', '"').Replace("MAKER", maker)
                 .Replace("HARDWARE_BUSY", hardwareBusy ? "true" : "false").Replace("UPDATE_STATUS", updateStatus));
+            if (updatesAnswer != null) // the update add-in's last answer to the search and to the install, in place of its JSON
+                foreach (var command in new[] { "Get-AvailableUpdates", "Do-DownloadAndInstallUpdates" })
+                    machine["rpc"]["SystemOptimization.SystemUpdate"][command]["response"]["payload"] = updatesAnswer;
+            TestMachine.Stubs(machine.ToString());
         }
 
         [Fact]
@@ -117,6 +121,17 @@ namespace Evritra.Vantage.Tests
 
             Assert.Equal("Wait", (string)Send("Set-DriverConfirmation", "no")["payload"]);
             Assert.Equal(6, (int)Payload("Get-DriverInstallStatus")["Exception"]); // WrongRequest until confirmed
+        }
+
+        [Fact]
+        public void AnUnreadableAnswerOfTheUpdateAddinEndsTheScanAndTheInstallInAnError()
+        {
+            Stubs(updatesAnswer: "Timed out");
+            Payload("Start-DriverScan");
+            Assert.Equal(5, (int)Until("Get-DriverScanProgress", s => s["Progress"]?.Value<int>() == -1)["Exception"]); // UnhandledException
+
+            Payload("Start-DriverInstall", "[{\"ID\":\"n1\",\"Severity\":\"Recommended\"}]");
+            Assert.Equal(5, (int)Until("Get-DriverInstallStatus", s => (int)s["Exception"] != 0)["Exception"]);
         }
 
         [Fact]

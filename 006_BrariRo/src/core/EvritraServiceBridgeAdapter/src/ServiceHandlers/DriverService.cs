@@ -219,6 +219,8 @@ namespace BrariRo.ServiceHandlers
             catch (Exception ex)
             {
                 LudpService.Instance().SendLog(ex);
+                _adupScanData.Exception = ExceptionEnum.UnhandledException;
+                _adupScanData.Progress = -1;
             }
             finally
             {
@@ -528,6 +530,7 @@ namespace BrariRo.ServiceHandlers
             catch (Exception ex)
             {
                 LudpService.Instance().SendLog(ex);
+                _adupInstallData.Exception = ExceptionEnum.UnhandledException;
             }
             finally
             {
