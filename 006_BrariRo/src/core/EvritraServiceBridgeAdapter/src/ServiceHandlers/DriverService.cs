@@ -224,6 +224,7 @@ namespace BrariRo.ServiceHandlers
             }
             finally
             {
+                _progressStatus = ProgressStatus.None;
                 _isRunning = false;
             }
         }
