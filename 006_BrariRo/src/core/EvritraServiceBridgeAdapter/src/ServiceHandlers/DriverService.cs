@@ -31,6 +31,7 @@ namespace BrariRo.ServiceHandlers
         private static readonly object IsRunningLocker = new object();
         private readonly AtomicBoolean _scanningStop = new AtomicBoolean(false);
         private readonly object _scanLock = new object();
+        private readonly object _installLock = new object();
         private bool _isRunning;
         private AdupInstallData _adupInstallData;
         private AdupScanData _adupScanData;
@@ -480,7 +481,7 @@ namespace BrariRo.ServiceHandlers
                 BaseResponse baseDaiResponse = JsonConvert.DeserializeObject<BaseResponse>(result);
                 LogUtil.Logger.Info("baseDaiResponse=" + JsonConvert.SerializeObject(baseDaiResponse));
 
-                lock (_adupInstallData)
+                lock (_installLock)
                 {
                     _adupInstallData.Action = InstallAction.Downloading;
                     if (baseDaiResponse.Errorcode != 0)
@@ -547,7 +548,7 @@ namespace BrariRo.ServiceHandlers
                 LogUtil.Logger.Info("downloadOrInstall=" + downloadOrInstall);
                 if (_adupInstallData != null)
                 {
-                    lock (_adupInstallData)
+                    lock (_installLock)
                     {
                         _adupInstallData.TotalCount = _specialPackages.Count;
                         BaseResponse progressResponse = JsonConvert.DeserializeObject<BaseResponse>(downloadOrInstall);
