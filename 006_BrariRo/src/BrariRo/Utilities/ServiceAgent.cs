@@ -33,7 +33,7 @@ namespace BrariRo.Utilities
 
         public static ServiceAgent Instance { get; } = new ServiceAgent();
 
-        public bool ServiceIsRunning => Running().Length > 0;
+        public bool ServiceIsRunning => Running() > 0;
 
         /// <summary>Applies the saved setting: the program runs when it is enabled and is stopped when it is not.</summary>
         public void StartPolicy()
@@ -82,20 +82,29 @@ namespace BrariRo.Utilities
         /// <summary>True when the commercial Vantage app is installed and the consumer one is not; read once, never throws.</summary>
         public bool OnlyCommercialVantageInstalled() => _onlyCommercialVantageInstalled.Value;
 
-        private static Process[] Running() => Process.GetProcessesByName(ProgramName);
+        private static int Running()
+        {
+            var processes = Process.GetProcessesByName(ProgramName);
+            foreach (var process in processes)
+                process.Dispose();
+            return processes.Length;
+        }
 
         private static void Start()
         {
-            if (Running().Length == 0)
-                Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ProgramName + ".exe"));
+            if (Running() == 0)
+                Process.Start(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ProgramName + ".exe"))?.Dispose();
         }
 
         private static void Stop()
         {
-            foreach (var process in Running())
+            foreach (var process in Process.GetProcessesByName(ProgramName))
             {
-                process.Kill();
-                process.WaitForExit();
+                using (process)
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
             }
         }
 
