@@ -103,7 +103,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         private readonly List<PropertyData> _properties;
 
@@ -128,6 +128,10 @@ namespace System.Management
                         return property.Value;
                 throw new ManagementException("Not found");
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 

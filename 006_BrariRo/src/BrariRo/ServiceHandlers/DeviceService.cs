@@ -48,9 +48,11 @@ namespace BrariRo.ServiceHandlers
         internal static string Query(string wmiClass, string property)
         {
             using (var searcher = new ManagementObjectSearcher(@"root\cimv2", "SELECT " + property + " FROM " + wmiClass))
+            using (var items = searcher.Get())
             {
-                foreach (ManagementBaseObject item in searcher.Get())
-                    return item[property]?.ToString();
+                foreach (ManagementBaseObject item in items)
+                    using (item)
+                        return item[property]?.ToString();
             }
             return null;
         }
