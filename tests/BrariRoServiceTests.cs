@@ -52,10 +52,14 @@ namespace Evritra.Vantage.Tests
             _addin = TestMachine.Export<IAddin>(typeof(BrariRo.Entry.AddinEntry));
         }
 
-        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE")
+        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE", string updatesAnswer = null)
         {
-            TestMachine.Stubs(Machine.Replace('\'', '"').Replace("MAKER", maker)
+            var machine = JObject.Parse(Machine.Replace('\'', '"').Replace("MAKER", maker)
                 .Replace("HARDWARE_BUSY", hardwareBusy ? "true" : "false").Replace("UPDATE_STATUS", updateStatus));
+            if (updatesAnswer != null) // the update add-in's last answer to the search and to the install, in place of its JSON
+                foreach (var command in new[] { "Get-AvailableUpdates", "Do-DownloadAndInstallUpdates" })
+                    machine["rpc"]["SystemOptimization.SystemUpdate"][command]["response"]["payload"] = updatesAnswer;
+            TestMachine.Stubs(machine.ToString());
         }
 
         [Fact]
@@ -120,6 +124,17 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void AnUnreadableAnswerOfTheUpdateAddinEndsTheScanAndTheInstallInAnError()
+        {
+            Stubs(updatesAnswer: "Timed out");
+            Payload("Start-DriverScan");
+            Assert.Equal(5, (int)Until("Get-DriverScanProgress", s => s["Progress"]?.Value<int>() == -1)["Exception"]); // UnhandledException
+
+            Payload("Start-DriverInstall", "[{\"ID\":\"n1\",\"Severity\":\"Recommended\"}]");
+            Assert.Equal(5, (int)Until("Get-DriverInstallStatus", s => (int)s["Exception"] != 0)["Exception"]);
+        }
+
+        [Fact]
         public void CancelsLeaveTheServicesFreeForTheNextScan()
         {
             Assert.Equal(7, (int)Payload("Cancel-SysDiag")["Exception"]); // WrongRequest: no scan runs
@@ -129,6 +144,14 @@ namespace Evritra.Vantage.Tests
             Thread.Sleep(500);
             Payload("Start-DriverScan");
             Assert.Equal(2, Until("Get-DriverScanProgress", s => s["IsSearchList"]?.Value<bool>() == true)["List"].Count());
+        }
+
+        [Fact]
+        public void ACancelAfterTheDriverScanHasEndedIsRefusedAsNoScanRuns()
+        {
+            Payload("Start-DriverScan");
+            Until("Get-DriverScanProgress", s => s["IsSearchList"]?.Value<bool>() == true);
+            Assert.Equal(6, (int)Payload("Cancel-DriverScan")["Exception"]); // WrongRequest, not an emptied list
         }
 
         [Fact]

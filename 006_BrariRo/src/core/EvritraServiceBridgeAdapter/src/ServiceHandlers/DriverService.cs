@@ -31,6 +31,7 @@ namespace BrariRo.ServiceHandlers
         private static readonly object IsRunningLocker = new object();
         private readonly AtomicBoolean _scanningStop = new AtomicBoolean(false);
         private readonly object _scanLock = new object();
+        private readonly object _installLock = new object();
         private bool _isRunning;
         private AdupInstallData _adupInstallData;
         private AdupScanData _adupScanData;
@@ -219,9 +220,12 @@ namespace BrariRo.ServiceHandlers
             catch (Exception ex)
             {
                 LudpService.Instance().SendLog(ex);
+                _adupScanData.Exception = ExceptionEnum.UnhandledException;
+                _adupScanData.Progress = -1;
             }
             finally
             {
+                _progressStatus = ProgressStatus.None;
                 _isRunning = false;
             }
         }
@@ -477,7 +481,7 @@ namespace BrariRo.ServiceHandlers
                 BaseResponse baseDaiResponse = JsonConvert.DeserializeObject<BaseResponse>(result);
                 LogUtil.Logger.Info("baseDaiResponse=" + JsonConvert.SerializeObject(baseDaiResponse));
 
-                lock (_adupInstallData)
+                lock (_installLock)
                 {
                     _adupInstallData.Action = InstallAction.Downloading;
                     if (baseDaiResponse.Errorcode != 0)
@@ -528,6 +532,7 @@ namespace BrariRo.ServiceHandlers
             catch (Exception ex)
             {
                 LudpService.Instance().SendLog(ex);
+                _adupInstallData.Exception = ExceptionEnum.UnhandledException;
             }
             finally
             {
@@ -543,7 +548,7 @@ namespace BrariRo.ServiceHandlers
                 LogUtil.Logger.Info("downloadOrInstall=" + downloadOrInstall);
                 if (_adupInstallData != null)
                 {
-                    lock (_adupInstallData)
+                    lock (_installLock)
                     {
                         _adupInstallData.TotalCount = _specialPackages.Count;
                         BaseResponse progressResponse = JsonConvert.DeserializeObject<BaseResponse>(downloadOrInstall);
