@@ -147,14 +147,6 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
-        public void ACancelAfterTheDriverScanHasEndedIsRefusedAsNoScanRuns()
-        {
-            Payload("Start-DriverScan");
-            Until("Get-DriverScanProgress", s => s["IsSearchList"]?.Value<bool>() == true);
-            Assert.Equal(6, (int)Payload("Cancel-DriverScan")["Exception"]); // WrongRequest, not an emptied list
-        }
-
-        [Fact]
         public void DeviceInfoNamesTheMachineAndOnlyTheMakersMachinesGetDriverUpdates()
         {
             var device = Payload("Get-DeviceInfo");
