@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Threading;
 using Evritra.VantageService.Utilities.DeviceInformation;
 using Evritra.VantageService.Utilities.DeviceInformation.Disk;
 using Evritra.VantageService.Utilities.DeviceInformation.OS;
@@ -78,6 +79,18 @@ namespace Evritra.Vantage.Tests
             {
                 registry.DeleteKey(UserRoot, true);
             }
+        }
+
+        [Fact]
+        public void TagsStayWholeWhileAReadRefreshesThem()
+        {
+            var registry = Machine("Windows 10 Pro");
+            var agent = new VantageTagAgent(new WindowsInfo(registry), registry);
+            var tags = agent.DeviceTags;
+            Thread.Sleep(TimeSpan.FromSeconds(3.1)); // the next read refreshes them
+
+            foreach (var tag in tags)
+                Assert.Equal(tag.Value, agent.DeviceTags[tag.Key]);
         }
 
         [Fact]

@@ -51,21 +51,16 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
                 {
                     if (DateTime.Now - _deviceTagLastFetchTime > TimeSpan.FromSeconds(3))
                     {
-                        if (_deviceTags == null)
-                        {
-                            _deviceTags = new Dictionary<string, string>();
-                        }
-
-                        _deviceTags.Clear();
+                        _deviceTags = new Dictionary<string, string>();
                         MergeTags(GetSystemTags(), _deviceTags);
                         MergeTags(_registryQuery.QueryAll(TagLocation, true), _deviceTags);
                         MergeTags(_registryQuery.QueryAll(TagLocation, false), _deviceTags);
                         MergeTags(_registryQuery.QueryAll(VantageDeviceTagLocation, true), _deviceTags);
                         _deviceTagLastFetchTime = DateTime.Now;
                     }
+
+                    return _deviceTags;
                 }
-                
-                return _deviceTags;
             }
         }
 
@@ -77,12 +72,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
                 {
                     if (DateTime.Now - _userTagLastFetchTime > TimeSpan.FromSeconds(3))
                     {
-                        if (_userTags == null)
-                        {
-                            _userTags = new Dictionary<string, string>();
-                        }
-
-                        _userTags.Clear();
+                        _userTags = new Dictionary<string, string>();
                         using (new ImpersonateHelper())
                         {
                             MergeTags(_registryQuery.QueryAll(VantageUserTagLocation, true), _userTags);
@@ -90,9 +80,9 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
 
                         _userTagLastFetchTime = DateTime.Now;
                     }
-                }
 
-                return _userTags;
+                    return _userTags;
+                }
             }
         }
 
