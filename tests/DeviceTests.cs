@@ -50,6 +50,16 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void AProductNameWithoutANumberLeavesOnlyTheSkuUnset()
+        {
+            var os = new WindowsInfo(Machine("Windows Server Datacenter"));
+
+            Assert.Null(os.OsSku);
+            Assert.Equal("Windows Server Datacenter", os.OsName);
+            Assert.Equal("EVRITRA-PRELOAD", os.PreloadSignature);
+        }
+
+        [Fact]
         public void TagsComeFromTheSystemTheRegistryAndTheUser()
         {
             var registry = Machine("Windows 10 Pro");

@@ -74,10 +74,11 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
             if (productName == null) return null;
 
             var parts = productName.Split();
-            double dummy;
+            double dummy = 0;
             var index = 0;
 
-            while (!double.TryParse(parts[index], out dummy)) index++;
+            while (index < parts.Length && !double.TryParse(parts[index], out dummy)) index++;
+            if (index == parts.Length) return null;
 
             return productName.Substring(0, 3).ToUpperInvariant() + dummy;
         }
