@@ -180,7 +180,7 @@ namespace Evritra.VantageService.Utilities.FileSystemUtil
                 }
 
                 //check rules
-                var rules = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
+                var rules = directorySecurity.GetAccessRules(true, false, typeof(SecurityIdentifier));
                 if (rules.Count != fileSystemAccessRules.Length)
                 {
                     return false;
