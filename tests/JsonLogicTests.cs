@@ -60,6 +60,15 @@ namespace Evritra.Vantage.Tests
             Assert.Equal(false, Eval(@"{ ""Registry.Key"": { ""Name"": ""*"", ""Path"": ""HKLM\\SOFTWARE\\Evritra\\Missing"", ""Value"": ""*"" } }", context));
         }
 
+        [Fact]
+        public void ADateInAValueRuleIsComparedAsItsText()
+        {
+            var rule = new JObject { ["DeviceTags.Value"] = new JObject { ["operator"] = "==", ["key"] = "Vantage.ShipDate", ["value"] = "2026-01-01T10:00:00+02:00" } };
+            var context = new { DeviceTags = new Dictionary<string, string> { ["Vantage.ShipDate"] = "2026-01-01T10:00:00+02:00" } };
+
+            Assert.Equal(true, Processor.Evaluate(rule, context));
+        }
+
         [Theory]
         [InlineData(@"{""=="":[1, 1.0]}", true)]
         [InlineData(@"{""!="":[""a"", ""A""]}", false)]

@@ -2,6 +2,7 @@ using Evritra.VantageService.Utilities.Jsonlogic.Model.VersionUtil;
 using Evritra.VantageService.Utilities.Jsonlogic.Model.WMI;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using Evritra.VantageService.Utilities.StringUtil;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -341,7 +342,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             {
                 argStr = "{`" + op + "`:[{`var`:`" + property + "." + op1 + "`}, `" + op2 + "`]}";
             }
-            return processor.Evaluate(JToken.Parse(argStr.Replace('`', '"')), data);
+            return processor.Evaluate(JsonConvert.DeserializeObject<JToken>(argStr.Replace('`', '"'), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }), data);
         }
 
         private static object EnhancedContainsOp(string property, IJsonLogicProcessor processor, JToken[] args, /* Optional */object data)
