@@ -7,7 +7,7 @@ namespace Evritra.VantageService.Utilities.EventHub.EventArgs
 {
     public class WlanEventArgs : SerializeUtil.Serialization<WlanEventArgs>
     {
-        [JsonProperty(ItemConverterType = typeof(StringEnumConverter))]
+        [JsonConverter(typeof(StringEnumConverter))]
         public WlanEventTrigger Trigger { get; set; }
     }
 }
