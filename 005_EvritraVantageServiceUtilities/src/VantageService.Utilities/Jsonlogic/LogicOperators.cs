@@ -445,7 +445,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             }
 
             var values = requiredValue.Split('|');
-            return values.Any(v => v.Contains(ret, StringComparison.InvariantCultureIgnoreCase));
+            return values.Any(v => ret.Contains(v, StringComparison.InvariantCultureIgnoreCase));
 
         }
 
@@ -470,7 +470,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             }
 
             var values = requiredValue.Split('|');
-            return values.Any(v => v.Contains(ret, StringComparison.InvariantCultureIgnoreCase));
+            return values.Any(v => ret.Contains(v, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private static bool ProcessorAnyOp(IJsonLogicProcessor processor, JToken[] args, /* Optional */object data)
