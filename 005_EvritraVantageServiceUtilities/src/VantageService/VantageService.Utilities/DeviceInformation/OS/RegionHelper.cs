@@ -46,7 +46,8 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
             uint lcidID = GetUserDefaultLCID();
 
             var sbResult = new StringBuilder(100);
-            GetGeoInfo(regionID, SYSGEOTYPE.GEO_ISO2, sbResult, sbResult.Capacity, (ushort) lcidID);
+            if (GetGeoInfo(regionID, SYSGEOTYPE.GEO_ISO2, sbResult, sbResult.Capacity, (ushort) lcidID) == 0)
+                throw new InvalidOperationException("GetGeoInfo failed for geo id " + regionID);
             return sbResult.ToString().ToLowerInvariant();
         }
     }
