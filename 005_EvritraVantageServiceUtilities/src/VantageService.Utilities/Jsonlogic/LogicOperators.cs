@@ -2,6 +2,7 @@ using Evritra.VantageService.Utilities.Jsonlogic.Model.VersionUtil;
 using Evritra.VantageService.Utilities.Jsonlogic.Model.WMI;
 using Evritra.VantageService.Utilities.RegistryUtil;
 using Evritra.VantageService.Utilities.StringUtil;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -341,7 +342,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             {
                 argStr = "{`" + op + "`:[{`var`:`" + property + "." + op1 + "`}, `" + op2 + "`]}";
             }
-            return processor.Evaluate(JToken.Parse(argStr.Replace('`', '"')), data);
+            return processor.Evaluate(JsonConvert.DeserializeObject<JToken>(argStr.Replace('`', '"'), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }), data);
         }
 
         private static object EnhancedContainsOp(string property, IJsonLogicProcessor processor, JToken[] args, /* Optional */object data)
@@ -444,7 +445,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             }
 
             var values = requiredValue.Split('|');
-            return values.Any(v => v.Contains(ret, StringComparison.InvariantCultureIgnoreCase));
+            return values.Any(v => ret.Contains(v, StringComparison.InvariantCultureIgnoreCase));
 
         }
 
@@ -469,7 +470,7 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             }
 
             var values = requiredValue.Split('|');
-            return values.Any(v => v.Contains(ret, StringComparison.InvariantCultureIgnoreCase));
+            return values.Any(v => ret.Contains(v, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private static bool ProcessorAnyOp(IJsonLogicProcessor processor, JToken[] args, /* Optional */object data)
