@@ -107,6 +107,15 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void ANetworkAdapterStaysWhenAccessConnectionsHasNoPath()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"Microsoft\Windows\CurrentVersion\App Paths\Access Connections.exe", string.Empty, "Access Connections.exe");
+
+            Assert.Contains(Devices(Request("LoadNetworkDevicesInfoCommand")), d => (string)d["DeviceId"] == "Test Ethernet");
+        }
+
+        [Fact]
         public void ALoadShowsWhatChangedSinceTheBaselineAndUpdateBaselineSettlesIt()
         {
             TestMachine.Stubs(Mice("Mouse A", "Mouse B"));

@@ -236,7 +236,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
 
             using (Microsoft.Win32.RegistryKey registry = RegistryClass.GetRegistry(_keyWindowsRegistry))
             {
-                if (registry != null)
+                if (registry?.GetValue("Path") != null)
                 {
                     result = System.IO.Path.Combine(registry.GetValue("Path").ToString(), "Access Connections.exe");
                 }
