@@ -116,6 +116,15 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void ABrowserWithoutADisplayNameIsListedByItsKey()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"WOW6432Node\Clients\StartMenuInternet\opera\Capabilities", "ApplicationName", "Opera");
+
+            Assert.Contains(Devices(Request("LoadWebBrowsersInfoCommand")), d => (string)d["DeviceId"] == "opera");
+        }
+
+        [Fact]
         public void ALoadShowsWhatChangedSinceTheBaselineAndUpdateBaselineSettlesIt()
         {
             TestMachine.Stubs(Mice("Mouse A", "Mouse B"));

@@ -87,7 +87,7 @@ namespace Evritra.Vantage.Snapshot.WebBrowsers
                         {
                             if (subkey != null)
                             {
-                                name = (string)subkey.GetValue(null);
+                                name = (string)subkey.GetValue(null, subKeys[i]);
                                 using (RegistryKey nestedSubKey = subkey.OpenSubKey(@"shell\open\command"))
                                 {
                                     if (nestedSubKey != null)
