@@ -125,6 +125,18 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void BrowsersOfBothRegistryViewsAreListed()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"WOW6432Node\Clients\StartMenuInternet\Microsoft Edge", string.Empty, "Microsoft Edge");
+            SetValue(@"Clients\StartMenuInternet\Firefox-308046B0AF4A39CB", string.Empty, "Mozilla Firefox");
+
+            var browsers = Devices(Request("LoadWebBrowsersInfoCommand")).Select(d => (string)d["DeviceId"]);
+            Assert.Contains("Microsoft Edge", browsers);
+            Assert.Contains("Mozilla Firefox", browsers);
+        }
+
+        [Fact]
         public void ALoadShowsWhatChangedSinceTheBaselineAndUpdateBaselineSettlesIt()
         {
             TestMachine.Stubs(Mice("Mouse A", "Mouse B"));

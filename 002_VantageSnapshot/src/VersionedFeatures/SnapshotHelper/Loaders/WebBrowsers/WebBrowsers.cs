@@ -74,7 +74,8 @@ namespace Evritra.Vantage.Snapshot.WebBrowsers
 
                 if (baseRegistryKey != null)
                 {
-                    string[] subKeys = baseRegistryKey.GetSubKeyNames();
+                    // The browsers of both views; one registered in both is read from the first.
+                    string[] subKeys = baseRegistryKey.GetSubKeyNames().Union(clientKey86?.GetSubKeyNames() ?? new string[0], StringComparer.OrdinalIgnoreCase).ToArray();
                     string browsersListForLog = string.Empty;
 
                     for (int i = 0; i < subKeys.Length; i++)
@@ -83,7 +84,7 @@ namespace Evritra.Vantage.Snapshot.WebBrowsers
                         string name;
                         string informationPath = string.Empty;
 
-                        using (RegistryKey subkey = baseRegistryKey.OpenSubKey(subKeys[i]))
+                        using (RegistryKey subkey = baseRegistryKey.OpenSubKey(subKeys[i]) ?? clientKey86?.OpenSubKey(subKeys[i]))
                         {
                             if (subkey != null)
                             {
