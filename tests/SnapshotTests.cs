@@ -107,6 +107,14 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void TwoDisplaysWithoutSerialNumbersAreTwoDevices()
+        {
+            TestMachine.Stubs(Machine.Replace(@"'SerialNumberID': null }", @"'SerialNumberID': null }, { 'InstanceName': 'DISPLAY\\TST0002\\1_0', 'SerialNumberID': null }"));
+
+            Assert.Equal(new[] { @"DISPLAY\TST0001\1", @"DISPLAY\TST0002\1" }, Devices(Request("LoadDisplayDevicesInfoCommand")).Select(d => (string)d["DeviceId"]));
+        }
+
+        [Fact]
         public void ANetworkAdapterStaysWhenAccessConnectionsHasNoPath()
         {
             TestMachine.Stubs(Machine);

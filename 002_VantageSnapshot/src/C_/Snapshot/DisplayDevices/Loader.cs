@@ -110,7 +110,7 @@ namespace Evritra.Vantage.Snapshot.DisplayDevices
         {
             bool sameSerialNumber = false;
             var serialNumberProperty = snapshotDevice.Properties.FirstOrDefault(property => property.PropertyName == SnapshotDisplaySerialNumber);
-            if (serialNumberProperty != null)
+            if (serialNumberProperty != null && !string.IsNullOrEmpty(wmiDisplay[SerialNumber]))
             {
                 sameSerialNumber = StringHelper.Equals(serialNumberProperty.BaseValue, wmiDisplay[SerialNumber]);
             }
