@@ -107,6 +107,25 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void AStartupProgramFoundOnThePathKeepsItsParameters()
+        {
+            TestMachine.Stubs(Machine);
+            var folder = Directory.CreateDirectory(Path.Combine(TestMachine.Folder, "bin")).FullName;
+            File.WriteAllText(Path.Combine(folder, "Evritra Tool.exe"), string.Empty);
+            SetValue(@"Microsoft\Windows\CurrentVersion\Run", "tool", @"""Evritra Tool.exe"" /silent");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", path + ";" + folder);
+            try
+            {
+                Assert.Contains(Devices(Request("LoadStartupProgramsInfoCommand")), d => (string)d["DeviceId"] == Path.Combine(folder, "Evritra Tool.exe") + " /silent");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
         public void TwoDisplaysWithoutSerialNumbersAreTwoDevices()
         {
             TestMachine.Stubs(Machine.Replace(@"'SerialNumberID': null }", @"'SerialNumberID': null }, { 'InstanceName': 'DISPLAY\\TST0002\\1_0', 'SerialNumberID': null }"));

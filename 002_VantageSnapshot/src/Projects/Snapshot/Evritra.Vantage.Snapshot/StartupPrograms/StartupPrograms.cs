@@ -102,10 +102,6 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                             Dictionary<string, string> dictionary = new Dictionary<string, string>();
                             string parameters = string.Empty;
                             string commandString = value.ToString();
-                            if (commandString.IndexOf(" ") > 0)
-                            {
-                                parameters = commandString.Substring(commandString.IndexOf(" ")).Trim();
-                            }
                             int firstIndex = commandString.Length;
                             for (int i = (int) 'A'; i < 91; i++)
                             {
@@ -147,7 +143,8 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                                     continue;
                                 }
 
-                                // use the replaced path for the next steps
+                                // the parameters follow the file's path (and its closing quote); use the replaced path for the next steps
+                                parameters = value.ToString().Substring(value.ToString().IndexOf(commandString) + commandString.Length).TrimStart('"').Trim();
                                 commandString = replacedCommandString;
                                 value = commandString;
 
