@@ -124,12 +124,12 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                 var values = new double[6];
                 var wmiWinSAT = WmiProvider.CreateWmiInstance("Win32_WinSAT", WmiScope.LocalScope).Query(new[]
                 {
-                    "GraphicsScore", "CPUScore", "MemoryScore", "D3DScore", "DiskScore", "WinSATAssessmentState"
+                    "WinSPRLevel", "GraphicsScore", "CPUScore", "MemoryScore", "D3DScore", "DiskScore", "WinSATAssessmentState"
                 });
 
                 foreach (var itemInfo in wmiWinSAT)
                 {
-                    values[0] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["GraphicsScore"]));
+                    values[0] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["WinSPRLevel"]));
                     values[1] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["CPUScore"]));
                     values[2] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["MemoryScore"]));
                     values[3] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["GraphicsScore"]));
@@ -137,7 +137,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                     values[5] = System.Convert.ToDouble(StringHelper.GetValue(itemInfo["DiskScore"]));
                     if (values.Any(x => x > 0))
                     {
-                        properties[Loader.OperatingSystemBaseScore] = StringHelper.GetValue(itemInfo["GraphicsScore"]);
+                        properties[Loader.OperatingSystemBaseScore] = StringHelper.GetValue(itemInfo["WinSPRLevel"]);
                         properties[Loader.OperatingSystemProcessorSubscore] = StringHelper.GetValue(itemInfo["CPUScore"]);
                         properties[Loader.OperatingSystemMemoryRamSubscore] = StringHelper.GetValue(itemInfo["MemoryScore"]);
                         properties[Loader.OperatingSystemGraphicsAeroSubscore] =
