@@ -71,10 +71,11 @@ namespace Evritra.Vantage.Snapshot.Motherboard
             foreach (var wmiBiosInfo in wmiInfos)
             {
                 properties["Vendor"] = StringHelper.GetValue(wmiBiosInfo["Manufacturer"]);
-                var dateTime = DateTime.ParseExact(StringHelper.GetValue(wmiBiosInfo["ReleaseDate"]).Substring(0, 8),
+                var releaseDate = StringHelper.GetValue(wmiBiosInfo["ReleaseDate"]);
+                var dateTime = releaseDate.Length < 8 ? (DateTime?)null : DateTime.ParseExact(releaseDate.Substring(0, 8),
                     "yyyyMMdd",
                     new CultureInfo("en-US"));
-                properties["ReleaseDate"] = dateTime.ToString("MM-dd-yyyy");
+                properties["ReleaseDate"] = dateTime?.ToString("MM-dd-yyyy") ?? string.Empty;
                 properties["BIOSVersion"] = StringHelper.GetValue(wmiBiosInfo["SMBIOSBIOSVersion"]);
                 properties["ROMSize"] = StringHelper.GetValue(string.Empty);
                 properties["SMVersion"] = StringHelper.GetValue(wmiBiosInfo["SMBIOSMajorVersion"]) + "." +
