@@ -125,6 +125,7 @@ namespace Evritra.Vantage.Snapshot.Processors
             catch (System.Exception e)
             {
                 ErrorHandler.GetInstance().Handle(e);
+                throw;
             }
 
             return list;
