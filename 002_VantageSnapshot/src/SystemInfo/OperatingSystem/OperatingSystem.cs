@@ -101,7 +101,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                 {
                     if (os.Version.Major > 6 || os.Version.Minor >= 1)
                     {
-                        result = "11";
+                        result = Version.OSVersion == Version.WinVersion.Win10 ? "12" : "11";
                     }
                     else
                     {
