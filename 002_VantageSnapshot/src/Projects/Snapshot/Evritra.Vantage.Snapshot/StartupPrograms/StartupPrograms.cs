@@ -102,6 +102,10 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                             Dictionary<string, string> dictionary = new Dictionary<string, string>();
                             string parameters = string.Empty;
                             string commandString = value.ToString();
+                            if (commandString.IndexOf(" ") > 0)
+                            {
+                                parameters = commandString.Substring(commandString.IndexOf(" ")).Trim();
+                            }
                             int firstIndex = commandString.Length;
                             for (int i = (int) 'A'; i < 91; i++)
                             {
