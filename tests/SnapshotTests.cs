@@ -111,6 +111,63 @@ namespace Evritra.Vantage.Tests
         }
 
         [Fact]
+        public void AStartupProgramFoundOnThePathKeepsItsParameters()
+        {
+            TestMachine.Stubs(Machine);
+            var folder = Directory.CreateDirectory(Path.Combine(TestMachine.Folder, "bin")).FullName;
+            File.WriteAllText(Path.Combine(folder, "Evritra Tool.exe"), string.Empty);
+            SetValue(@"Microsoft\Windows\CurrentVersion\Run", "tool", @"""Evritra Tool.exe"" /silent");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", path + ";" + folder);
+            try
+            {
+                Assert.Contains(Devices(Request("LoadStartupProgramsInfoCommand")), d => (string)d["DeviceId"] == Path.Combine(folder, "Evritra Tool.exe") + " /silent");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void TwoDisplaysWithoutSerialNumbersAreTwoDevices()
+        {
+            TestMachine.Stubs(Machine.Replace(@"'SerialNumberID': null }", @"'SerialNumberID': null }, { 'InstanceName': 'DISPLAY\\TST0002\\1_0', 'SerialNumberID': null }"));
+
+            Assert.Equal(new[] { @"DISPLAY\TST0001\1", @"DISPLAY\TST0002\1" }, Devices(Request("LoadDisplayDevicesInfoCommand")).Select(d => (string)d["DeviceId"]));
+        }
+
+        [Fact]
+        public void ANetworkAdapterStaysWhenAccessConnectionsHasNoPath()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"Microsoft\Windows\CurrentVersion\App Paths\Access Connections.exe", string.Empty, "Access Connections.exe");
+
+            Assert.Contains(Devices(Request("LoadNetworkDevicesInfoCommand")), d => (string)d["DeviceId"] == "Test Ethernet");
+        }
+
+        [Fact]
+        public void ABrowserWithoutADisplayNameIsListedByItsKey()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"WOW6432Node\Clients\StartMenuInternet\opera\Capabilities", "ApplicationName", "Opera");
+
+            Assert.Contains(Devices(Request("LoadWebBrowsersInfoCommand")), d => (string)d["DeviceId"] == "opera");
+        }
+
+        [Fact]
+        public void BrowsersOfBothRegistryViewsAreListed()
+        {
+            TestMachine.Stubs(Machine);
+            SetValue(@"WOW6432Node\Clients\StartMenuInternet\Microsoft Edge", string.Empty, "Microsoft Edge");
+            SetValue(@"Clients\StartMenuInternet\Firefox-308046B0AF4A39CB", string.Empty, "Mozilla Firefox");
+
+            var browsers = Devices(Request("LoadWebBrowsersInfoCommand")).Select(d => (string)d["DeviceId"]);
+            Assert.Contains("Microsoft Edge", browsers);
+            Assert.Contains("Mozilla Firefox", browsers);
+        }
+
+        [Fact]
         public void ALoadShowsWhatChangedSinceTheBaselineAndUpdateBaselineSettlesIt()
         {
             TestMachine.Stubs(Mice("Mouse A", "Mouse B"));

@@ -147,7 +147,8 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                                     continue;
                                 }
 
-                                // use the replaced path for the next steps
+                                // the parameters follow the file's path (and its closing quote); use the replaced path for the next steps
+                                parameters = value.ToString().Substring(value.ToString().IndexOf(commandString) + commandString.Length).TrimStart('"').Trim();
                                 commandString = replacedCommandString;
                                 value = commandString;
 
