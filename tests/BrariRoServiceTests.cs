@@ -21,14 +21,14 @@ namespace Evritra.Vantage.Tests
               'Get-ItemsToScan': { 'response': { 'percentage': 0, 'payload': { 'CategoryInformation': [
                 { 'Id': 'MEM', 'Name': 'Memory', 'Groups': [
                   { 'Id': 'DIMM0', 'Name': 'A', 'Tests': [ { 'Id': 'Q', 'Name': 'Quick', 'GroupID': '1' }, { 'Id': 'F', 'Name': 'Full', 'GroupID': '2' } ] },
-                  { 'Id': 'DIMM1', 'Name': 'B', 'Tests': [ { 'Id': 'F', 'Name': 'Full', 'GroupID': '2' } ] } ] },
+                  { 'Id': 'DIMM1', 'Name': 'B', 'Tests': [ { 'Id': 'Q', 'Name': 'Quick', 'GroupID': '1' }, { 'Id': 'F', 'Name': 'Full', 'GroupID': '2' } ] } ] },
                 { 'Id': 'STOR', 'Name': 'Storage', 'Groups': [
                   { 'Id': 'DISK0', 'Name': 'C', 'Tests': [ { 'Id': 'S', 'Name': 'Smart', 'GroupID': '1' }, { 'Id': 'R', 'Name': 'Read', 'GroupID': '2' } ] } ] } ] } } },
               'Do-Scan': {
                 'progress': [ { 'percentage': 50, 'payload': { 'PercentageComplete': 50, 'Responses': [] } } ],
                 'response': { 'percentage': 100, 'payload': { 'PercentageComplete': 100, 'StartDate': '2024-05-02T10:00:00', 'Responses': [ { 'GroupResults': [
-                  { 'Id': 'DIMM0', 'ModuleName': 'Memory', 'ResultCode': 0, 'TestResults': [ { 'ID': 'F', 'PercentageComplete': '100', 'Result': 'Pass' } ] },
-                  { 'Id': 'DIMM1', 'ModuleName': 'Memory', 'ResultCode': 7, 'TestResults': [ { 'ID': 'F', 'PercentageComplete': '100', 'Result': 'Fail' } ] },
+                  { 'Id': 'DIMM0', 'ModuleName': 'Memory', 'ResultCode': 0, 'TestResults': [ { 'ID': 'Q', 'PercentageComplete': '100', 'Result': 'Pass' } ] },
+                  { 'Id': 'DIMM1', 'ModuleName': 'Memory', 'ResultCode': 7, 'TestResults': [ { 'ID': 'Q', 'PercentageComplete': '100', 'Result': 'Fail' } ] },
                   { 'Id': 'DISK0', 'ModuleName': 'Storage', 'ResultCode': 0, 'TestResults': [
                     { 'ID': 'S', 'PercentageComplete': '100', 'Result': 'Pass' }, { 'ID': 'R', 'PercentageComplete': '100', 'Result': 'Warning' } ] } ] } ] } } } },
             'SystemOptimization.SystemUpdate': {
@@ -73,6 +73,7 @@ namespace Evritra.Vantage.Tests
             Assert.Equal("2024-05-02", (string)state["TestDate"]);
             var devices = ((JArray)state["Modules"]).Single()["Devices"];
             Assert.Equal(new[] { "DIMM0", "DIMM1" }, devices.Select(d => (string)d["ID"]));
+            Assert.Equal(new[] { "Q", "Q" }, devices.Select(d => (string)d["QTests"].Single()["ID"])); // the quick tests, GroupID 1
             Assert.Equal(new[] { 1, 0 }, devices.Select(d => (int)d["QTests"].Single()["Result"])); // pass, fail
             Assert.Equal(1, (int)devices[0]["Result"]);
             Assert.Equal("7", (string)devices[1]["ResultCode"]);

@@ -333,7 +333,7 @@ namespace BrariRo.ServiceHandlers
                                                             test.ShortName = testInfo.Name;
                                                             test.GroupId = device.ID;
                                                             test.TestType = testInfo.GroupID;
-                                                            if (!String.IsNullOrEmpty(testInfo.GroupID) && testInfo.GroupID.Trim().Equals("2"))
+                                                            if (!String.IsNullOrEmpty(testInfo.GroupID) && testInfo.GroupID.Trim().Equals("1"))
                                                             {
                                                                 device.QTests.Add(test);
                                                             }
