@@ -11,6 +11,8 @@ namespace Evritra.Vantage.Tests
     /// <summary>The BrariRo service commands: the hardware scan and the system update answer from the stand-in file's rpc section.</summary>
     public class BrariRoServiceTests
     {
+        private const string ScanProgress = "{ 'percentage': 50, 'payload': { 'PercentageComplete': 50, 'Responses': [] } }";
+
         private const string Machine = @"{
           'wmi': { 'root\\cimv2': {
             'Win32_ComputerSystem': [ { 'Manufacturer': 'MAKER', 'Model': '20WK0012US', 'SystemFamily': 'ThinkPad X13', 'PCSystemType': 1 } ],
@@ -25,7 +27,7 @@ namespace Evritra.Vantage.Tests
                 { 'Id': 'STOR', 'Name': 'Storage', 'Groups': [
                   { 'Id': 'DISK0', 'Name': 'C', 'Tests': [ { 'Id': 'S', 'Name': 'Smart', 'GroupID': '1' }, { 'Id': 'R', 'Name': 'Read', 'GroupID': '2' } ] } ] } ] } } },
               'Do-Scan': {
-                'progress': [ { 'percentage': 50, 'payload': { 'PercentageComplete': 50, 'Responses': [] } } ],
+                'progress': [ " + ScanProgress + @" ],
                 'response': { 'percentage': 100, 'payload': { 'PercentageComplete': 100, 'StartDate': '2024-05-02T10:00:00', 'Responses': [ { 'GroupResults': [
                   { 'Id': 'DIMM0', 'ModuleName': 'Memory', 'ResultCode': 0, 'TestResults': [ { 'ID': 'Q', 'PercentageComplete': '100', 'Result': 'Pass' } ] },
                   { 'Id': 'DIMM1', 'ModuleName': 'Memory', 'ResultCode': 7, 'TestResults': [ { 'ID': 'Q', 'PercentageComplete': '100', 'Result': 'Fail' } ] },
@@ -52,9 +54,9 @@ namespace Evritra.Vantage.Tests
             _addin = TestMachine.Export<IAddin>(typeof(BrariRo.Entry.AddinEntry));
         }
 
-        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE", string updatesAnswer = null)
+        private static void Stubs(string maker = "Evritra", bool hardwareBusy = false, string updateStatus = "IDLE", string updatesAnswer = null, int scanProgress = 1)
         {
-            var machine = JObject.Parse(Machine.Replace('\'', '"').Replace("MAKER", maker)
+            var machine = JObject.Parse(Machine.Replace(ScanProgress, string.Join(", ", Enumerable.Repeat(ScanProgress, scanProgress))).Replace('\'', '"').Replace("MAKER", maker)
                 .Replace("HARDWARE_BUSY", hardwareBusy ? "true" : "false").Replace("UPDATE_STATUS", updateStatus));
             if (updatesAnswer != null) // the update add-in's last answer to the search and to the install, in place of its JSON
                 foreach (var command in new[] { "Get-AvailableUpdates", "Do-DownloadAndInstallUpdates" })
@@ -89,6 +91,16 @@ namespace Evritra.Vantage.Tests
             Assert.Equal(1, (int)disk["QTests"].Single()["Result"]);
             Assert.Equal(3, (int)disk["ETests"].Single()["Result"]); // warning
             Assert.Equal(1, (int)disk["Result"]);
+        }
+
+        [Fact]
+        public void AStartWhileAScanRunsGetsThatScansState()
+        {
+            Stubs(scanProgress: 500); // a scan that takes a while
+            Assert.True((bool)Payload("Start-SysDiag")["IsRunning"]); // claimed before it answers: no other start comes between
+            Payload("Start-ModuleDiag", "[{\"Name\":\"Storage\",\"Type\":1}]");
+
+            Assert.Equal("Memory", (string)Until("Get-SysDiagState", Finished)["Modules"].Single()["Name"]);
         }
 
         [Fact]

@@ -63,38 +63,39 @@ namespace BrariRo.ServiceHandlers
                 {
                     return JsonConvert.SerializeObject(_sysDiagData);
                 }
-            }
 
-            if (IsResourceUsage())
-            {
+                if (IsResourceUsage())
+                {
+                    _sysDiagData = new Model.Hardware.SysDiagData();
+                    _sysDiagData.Exception = Model.Comm.ExceptionEnum.ResourceUsage;
+                    return JsonConvert.SerializeObject(_sysDiagData);
+                }
+                else
+                {
+                    _scanType = Model.Hardware.ScanType.SimpleScan;
+                    _specifiedModules = new List<Model.Hardware.Module>();
+                }
+
+                _isRunning = true;
+                /**
+                 * Init _sysDiagData
+                 */
                 _sysDiagData = new Model.Hardware.SysDiagData();
-                _sysDiagData.Exception = Model.Comm.ExceptionEnum.ResourceUsage;
+                _sysDiagData.Exception = Model.Comm.ExceptionEnum.Wait;
+                _sysDiagData.RunProgress = Model.Comm.ProgressStatus.None;
+                PayloadTypes.DeviceService.DetectResponse detectResponse = DeviceService.Instance().WrapDetectResponse();
+                _sysDiagData.MTM = detectResponse.Mtm;
+                _sysDiagData.SN = detectResponse.Sn;
+                _sysDiagData.IsRunning = _isRunning;
+                _sysDiagData.TestDate = DateTime.Now.ToString("yyyy-MM-dd");
+
+                /**
+                 * Invoke by another thread, avoid ST timeout.
+                 */
+                new Action(StartRun).BeginInvoke(null, null);
+
                 return JsonConvert.SerializeObject(_sysDiagData);
             }
-            else
-            {
-                _scanType = Model.Hardware.ScanType.SimpleScan;
-                _specifiedModules = new List<Model.Hardware.Module>();
-            }
-
-            /**
-             * Init _sysDiagData
-             */
-            _sysDiagData = new Model.Hardware.SysDiagData();
-            _sysDiagData.Exception = Model.Comm.ExceptionEnum.Wait;
-            _sysDiagData.RunProgress = Model.Comm.ProgressStatus.None;
-            PayloadTypes.DeviceService.DetectResponse detectResponse = DeviceService.Instance().WrapDetectResponse();
-            _sysDiagData.MTM = detectResponse.Mtm;
-            _sysDiagData.SN = detectResponse.Sn;
-            _sysDiagData.IsRunning = _isRunning;
-            _sysDiagData.TestDate = DateTime.Now.ToString("yyyy-MM-dd");
-
-            /**
-             * Invoke by another thread, avoid ST timeout.
-             */
-            new Action(StartRun).BeginInvoke(null, null);
-
-            return JsonConvert.SerializeObject(_sysDiagData);
         }
 
 
@@ -108,46 +109,47 @@ namespace BrariRo.ServiceHandlers
                 {
                     return JsonConvert.SerializeObject(_sysDiagData);
                 }
-            }
 
-            if (IsResourceUsage())
-            {
+                if (IsResourceUsage())
+                {
+                    _sysDiagData = new Model.Hardware.SysDiagData();
+                    _sysDiagData.Exception = Model.Comm.ExceptionEnum.ResourceUsage;
+                    return JsonConvert.SerializeObject(_sysDiagData);
+                }
+
+
+                /**
+                 * parse module info into memory.
+                 */
+                _scanType = Model.Hardware.ScanType.CustomScan;
+                if (!String.IsNullOrEmpty(modules))
+                {
+                    _specifiedModules = JsonConvert.DeserializeObject<List<Model.Hardware.Module>>(modules);
+                }
+                else
+                {
+                    _specifiedModules = new List<Model.Hardware.Module>();
+                }
+                _isRunning = true;
+                /**
+                 * Init _sysDiagData
+                 */
                 _sysDiagData = new Model.Hardware.SysDiagData();
-                _sysDiagData.Exception = Model.Comm.ExceptionEnum.ResourceUsage;
+                _sysDiagData.Exception = Model.Comm.ExceptionEnum.Wait;
+                _sysDiagData.RunProgress = Model.Comm.ProgressStatus.None;
+                PayloadTypes.DeviceService.DetectResponse detectResponse = DeviceService.Instance().WrapDetectResponse();
+                _sysDiagData.MTM = detectResponse.Mtm;
+                _sysDiagData.SN = detectResponse.Sn;
+                _sysDiagData.IsRunning = _isRunning;
+                _sysDiagData.TestDate = DateTime.Now.ToString("yyyy-MM-dd");
+
+                /**
+                 * Invoke by another thread, avoid ST timeout.
+                 */
+                new Action(StartRun).BeginInvoke(null, null);
+
                 return JsonConvert.SerializeObject(_sysDiagData);
             }
-
-
-            /**
-             * parse module info into memory.
-             */
-            _scanType = Model.Hardware.ScanType.CustomScan;
-            if (!String.IsNullOrEmpty(modules))
-            {
-                _specifiedModules = JsonConvert.DeserializeObject<List<Model.Hardware.Module>>(modules);
-            }
-            else
-            {
-                _specifiedModules = new List<Model.Hardware.Module>();
-            }
-            /**
-             * Init _sysDiagData
-             */
-            _sysDiagData = new Model.Hardware.SysDiagData();
-            _sysDiagData.Exception = Model.Comm.ExceptionEnum.Wait;
-            _sysDiagData.RunProgress = Model.Comm.ProgressStatus.None;
-            PayloadTypes.DeviceService.DetectResponse detectResponse = DeviceService.Instance().WrapDetectResponse();
-            _sysDiagData.MTM = detectResponse.Mtm;
-            _sysDiagData.SN = detectResponse.Sn;
-            _sysDiagData.IsRunning = _isRunning;
-            _sysDiagData.TestDate = DateTime.Now.ToString("yyyy-MM-dd");
-
-            /**
-             * Invoke by another thread, avoid ST timeout.
-             */
-            new Action(StartRun).BeginInvoke(null, null);
-
-            return JsonConvert.SerializeObject(_sysDiagData);
         }
 
         public String HandleSysDiagCancelRequest()
@@ -207,15 +209,6 @@ namespace BrariRo.ServiceHandlers
 
         public void StartRun()
         {
-            lock (IsRunningLocker)
-            {
-                if (_isRunning)
-                {
-                    return;
-                }
-                _isRunning = true;
-            }
-
             /**
              * Invoke step by step.
              */
