@@ -186,10 +186,6 @@ namespace BrariRo.ServiceHandlers
             {
                 LudpService.Instance().SendLog(e);
             }
-            finally
-            {
-                _isRunning = false;
-            }
 
             return JsonConvert.SerializeObject(_sysDiagData);
         }
@@ -527,7 +523,7 @@ namespace BrariRo.ServiceHandlers
         {
             LudpService.Instance().Info("doScanProgress=" + doScanProgress);
             RpcCallbackResult rpcCallbackResult = RpcCallbackResult.SUCCESS;
-            if (!_isRunning)
+            if (_sysDiagData.IsCanceled)
             {
                 rpcCallbackResult = RpcCallbackResult.NON_SUCCESS;
                 return rpcCallbackResult;
