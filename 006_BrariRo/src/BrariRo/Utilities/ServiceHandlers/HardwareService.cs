@@ -216,6 +216,7 @@ namespace BrariRo.ServiceHandlers
             catch (Exception e)
             {
                 LudpService.Instance().SendLog(e);
+                _sysDiagData.Exception = Model.Comm.ExceptionEnum.UnhandledException;
             }
             finally
             {
@@ -446,6 +447,7 @@ namespace BrariRo.ServiceHandlers
                 catch (Exception e)
                 {
                     LudpService.Instance().SendLog(e);
+                    _sysDiagData.Exception = Model.Comm.ExceptionEnum.UnhandledException;
                 }
 
             }
