@@ -26,6 +26,7 @@ namespace BrariRo.Model.Hardware
         public object Clone()
         {
             var device = (Device)MemberwiseClone();
+            device.Attributes = new Dictionary<string, string>(Attributes);
             device.QTests = new List<Test>();
             foreach (var qtest in QTests)
             {
