@@ -70,12 +70,12 @@ namespace BrariRo.ServiceHandlers
             {
                 OsDiagData = new OsDiagData();
                 OsDiagData.Exception = IsSafeArgument(profileId) && OsUtil.RunProcess(OsUtil.GetRunPath("Msdt.exe"), "/Id " + profileId, true) ? ExceptionEnum.Success : ExceptionEnum.ScanFailed;
+                return JsonConvert.SerializeObject(OsDiagData);
             }
             finally
             {
                 _isRunning = false;
             }
-            return JsonConvert.SerializeObject(OsDiagData);
         }
 
         public string HandleOsDiagRunByNameRequest(string name)
@@ -89,12 +89,12 @@ namespace BrariRo.ServiceHandlers
             {
                 OsDiagData = new OsDiagData();
                 OsDiagData.Exception = IsSafeArgument(name) && OsUtil.RunProcess(OsUtil.GetRunPath("control.exe"), "/name " + name, true) ? ExceptionEnum.Success : ExceptionEnum.ScanFailed;
+                return JsonConvert.SerializeObject(OsDiagData);
             }
             finally
             {
                 _isRunning = false;
             }
-            return JsonConvert.SerializeObject(OsDiagData);
         }
 
         public string HandleOsDiagScanRequest()
@@ -109,12 +109,12 @@ namespace BrariRo.ServiceHandlers
                 _osDiagData = new OsDiagData();
                 _osDiagData.OsDiags = GetOsDiags();
                 _osDiagData.Exception = _osDiagData.OsDiags.Any() ? ExceptionEnum.Success : ExceptionEnum.ScanFailed;
+                return JsonConvert.SerializeObject(_osDiagData);
             }
             finally
             {
                 _isRunning = false;
             }
-            return JsonConvert.SerializeObject(_osDiagData);
         }
 
         private static bool IsSafeArgument(string value)
