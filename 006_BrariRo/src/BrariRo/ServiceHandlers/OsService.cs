@@ -127,9 +127,9 @@ namespace BrariRo.ServiceHandlers
             string indexDir = string.Format(@"{0}\diagnostics\index", Environment.GetEnvironmentVariable("windir"));
             var profiles = Directory.GetFiles(indexDir);
             var result = new List<OsDiag>();
-            try
+            foreach (var profile in profiles)
             {
-                foreach (var profile in profiles)
+                try
                 {
                     if (profile.EndsWith(".xml"))
                     {
@@ -145,10 +145,10 @@ namespace BrariRo.ServiceHandlers
                         result.Add(new OsDiag() { Id = _id, Name = GetResourceString(_name), Description = GetResourceString(_description), Category = GetResourceString(_category) });
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                Common.Service.LudpService.Instance().SendLog(e);
+                catch (Exception e)
+                {
+                    Common.Service.LudpService.Instance().SendLog(e);
+                }
             }
             if (!result.Any()) return result;
             return result.OrderBy(x => x.Category).ToList();
