@@ -5,7 +5,7 @@ using Evritra.VantageService.Utilities.Contract;
 using BrariRo.ContractHandlers;
 using BrariRo.ContractHandlers.DeviceContract;
 using BrariRo.ContractHandlers.DriverContract;
-using BrariRo.ContractHandlers.HandwareContract;
+using BrariRo.ContractHandlers.HardwareContract;
 using BrariRo.ContractHandlers.OsContract;
 using BrariRo.ContractHandlers.ServiceContract;
 

@@ -2,7 +2,7 @@ using System;
 using BrariRo.ServiceHandlers;
 using Evritra.VantageService.Utilities.Contract;
 
-namespace BrariRo.ContractHandlers.HandwareContract
+namespace BrariRo.ContractHandlers.HardwareContract
 {
     class HardwareCommand
     {
