@@ -11,8 +11,8 @@ namespace Evritra.Vantage.Installer
 
     public class AddinInstaller: IAddinInstallation
     {
-        private const string name = "Evritra-Service-Bridge.exe";
-        private string LSBTerms = Microsoft.Win32.Registry.CurrentUser.Name + @"\SOFTWARE\Classes\Evritra-Vantage-ServiceBridge";
+        private const string ProgramName = "Evritra-Service-Bridge.exe";
+        private string ProtocolKey = Microsoft.Win32.Registry.CurrentUser.Name + @"\SOFTWARE\Classes\Evritra-Vantage-ServiceBridge";
 
         public void Install(string previousVersion)
         {
@@ -24,10 +24,10 @@ namespace Evritra.Vantage.Installer
                 
                 string installPath = new System.IO.FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName;
                 
-                Device.Registry.WriteValue(LSBTerms, "URL Protocol", installPath + "\\" + name, true, RegistryUtil.RegistryValueType.RegSZ);
-                Device.Registry.WriteValue(LSBTerms, "", "EvritraVantageServiceBridge", true, RegistryUtil.RegistryValueType.RegSZ);
-                Device.Registry.WriteValue(LSBTerms + @"\DefaultIcon", "", installPath + "\\" + name + ",1", true, RegistryUtil.RegistryValueType.RegSZ);
-                Device.Registry.WriteValue(LSBTerms + @"\shell\open\command", "", "\"" + installPath + "\\" + name + "\" \"%1\"", true, RegistryUtil.RegistryValueType.RegSZ);
+                Device.Registry.WriteValue(ProtocolKey, "URL Protocol", installPath + "\\" + ProgramName, true, RegistryUtil.RegistryValueType.RegSZ);
+                Device.Registry.WriteValue(ProtocolKey, "", "EvritraVantageServiceBridge", true, RegistryUtil.RegistryValueType.RegSZ);
+                Device.Registry.WriteValue(ProtocolKey + @"\DefaultIcon", "", installPath + "\\" + ProgramName + ",1", true, RegistryUtil.RegistryValueType.RegSZ);
+                Device.Registry.WriteValue(ProtocolKey + @"\shell\open\command", "", "\"" + installPath + "\\" + ProgramName + "\" \"%1\"", true, RegistryUtil.RegistryValueType.RegSZ);
             }
             catch (Exception ex)
             {
@@ -40,11 +40,11 @@ namespace Evritra.Vantage.Installer
             try
             {
                 LogUtil.Logger.Info("Uninstall");
-                Device.Registry.DeleteKey(LSBTerms + @"\shell\open\command", true);
-                Device.Registry.DeleteKey(LSBTerms + @"\shell\open", true);
-                Device.Registry.DeleteKey(LSBTerms + @"\shell", true);
-                Device.Registry.DeleteKey(LSBTerms + @"\DefaultIcon", true);
-                Device.Registry.DeleteKey(LSBTerms, true);
+                Device.Registry.DeleteKey(ProtocolKey + @"\shell\open\command", true);
+                Device.Registry.DeleteKey(ProtocolKey + @"\shell\open", true);
+                Device.Registry.DeleteKey(ProtocolKey + @"\shell", true);
+                Device.Registry.DeleteKey(ProtocolKey + @"\DefaultIcon", true);
+                Device.Registry.DeleteKey(ProtocolKey, true);
             }
             catch (Exception ex)
             {
