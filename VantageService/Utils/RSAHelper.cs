@@ -24,11 +24,11 @@ namespace Utils
             }
             else
             {
-                using (MemoryStream PlaiStream = new MemoryStream(enptByte))
+                using (MemoryStream PlainStream = new MemoryStream(enptByte))
                 using (MemoryStream CrypStream = new MemoryStream())
                 {
                     Byte[] Buffer = new Byte[MaxBlockSize];
-                    int BlockSize = PlaiStream.Read(Buffer, 0, MaxBlockSize);
+                    int BlockSize = PlainStream.Read(Buffer, 0, MaxBlockSize);
 
                     while (BlockSize > 0)
                     {
@@ -38,7 +38,7 @@ namespace Utils
                         Byte[] Cryptograph = RSA.Encrypt(ToEncrypt, false);
                         CrypStream.Write(Cryptograph, 0, Cryptograph.Length);
 
-                        BlockSize = PlaiStream.Read(Buffer, 0, MaxBlockSize);
+                        BlockSize = PlainStream.Read(Buffer, 0, MaxBlockSize);
                     }
 
                     MI = CrypStream.ToArray();

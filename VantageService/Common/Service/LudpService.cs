@@ -52,11 +52,11 @@ namespace Common.Service
             {
                 string key = "<RSAKeyValue><Modulus>tfmY/EMBQodJI1/x/4ys68xfFaCSI6djcUpeQJxTx1ePb0ae1VbInEVcddPHKnl48EAj2XWyKuhU5k50jjZLdLCkvXTvVpgw8rH0K73Qck0A9Iqgb/v1oVQtgg3kDzB/3/e/4SKMu5jNi2HVcXzOBsnHBZf+NoFO/BnjlI5IM10=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
                 var message = JsonConvert.SerializeObject(new TaskLogAction() { TaskMessage = exception.Message, StackTrace = exception.StackTrace });
-                string encriptStr = RSAHelper.SubRSAEncrypt(key, message);
+                string encryptedMessage = RSAHelper.SubRSAEncrypt(key, message);
 
                 var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 var eventLogger = new TelemetryLogger("BrariRo", version, "YOUR_TELEMETRY_APP_ID");
-                eventLogger.LogEvent("TaskLogAction", encriptStr);
+                eventLogger.LogEvent("TaskLogAction", encryptedMessage);
             }
             catch (Exception ex)
             {
