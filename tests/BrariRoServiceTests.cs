@@ -142,6 +142,7 @@ namespace Evritra.Vantage.Tests
             Stubs(updatesAnswer: "Timed out");
             Payload("Start-DriverScan");
             Assert.Equal(5, (int)Until("Get-DriverScanProgress", s => s["Progress"]?.Value<int>() == -1)["Exception"]); // UnhandledException
+            Thread.Sleep(200); // the scan's thread frees the service just after it shows its end
 
             Payload("Start-DriverInstall", "[{\"ID\":\"n1\",\"Severity\":\"Recommended\"}]");
             Assert.Equal(5, (int)Until("Get-DriverInstallStatus", s => (int)s["Exception"] != 0)["Exception"]);
