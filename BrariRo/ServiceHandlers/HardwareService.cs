@@ -20,7 +20,7 @@ namespace BrariRo.ServiceHandlers
         private const string DoScanCommandName = "Do-Scan";
         private const string CancelScanCommandName = "Cancel-Scan";
         private const string GetStatusCommandName = "Get-Status";
-        private const string JobId = "8EEFA2E8-D033-4A08-A484-139C0B09371D";
+        private const string RpcClientId = "8EEFA2E8-D033-4A08-A484-139C0B09371D";
         private const string LangEn = "en";
 
         private readonly object _hardwareLock = new object();
@@ -159,7 +159,7 @@ namespace BrariRo.ServiceHandlers
                 if (_isRunning)
                 {
                     String request = BuildRequest(ContractName, CancelScanCommandName, null);
-                    RpcClient client = new RpcClient(JobId);
+                    RpcClient client = new RpcClient(RpcClientId);
                     string response = client.MakeRequest(request, null, null);
                     BaseResponse csBaseResponse = JsonConvert.DeserializeObject<BaseResponse>(response);
                     LogUtil.Logger.Info("csBaseResponse=" + JsonConvert.SerializeObject(csBaseResponse));
@@ -260,7 +260,7 @@ namespace BrariRo.ServiceHandlers
                     }
 
                     String itsRequestJson = BuildRequest(ContractName, GetItemsToScanCommandName, scanAvailabilityRequest.ToJson());
-                    RpcClient rpcClient = new RpcClient(JobId);
+                    RpcClient rpcClient = new RpcClient(RpcClientId);
                     string itsString = rpcClient.MakeRequest(itsRequestJson, null, null);
                     BaseResponse itsBaseResponse = JsonConvert.DeserializeObject<BaseResponse>(itsString);
                     LogUtil.Logger.Info("itsBaseResponse=" + JsonConvert.SerializeObject(itsBaseResponse));
@@ -494,7 +494,7 @@ namespace BrariRo.ServiceHandlers
                 doScanRequest.Requests = requests;
                 String dsRequestJson = BuildRequest(ContractName, DoScanCommandName, doScanRequest.ToJson());
                 // Response expected to be blocked here
-                RpcClient rpcClient = new RpcClient(JobId);
+                RpcClient rpcClient = new RpcClient(RpcClientId);
                 String dsResponseString = rpcClient.MakeRequest(dsRequestJson,
                     DoScanCallBack, null);
                 BaseResponse dsBaseResponse = JsonConvert.DeserializeObject<BaseResponse>(dsResponseString);
@@ -547,7 +547,7 @@ namespace BrariRo.ServiceHandlers
         public Boolean IsInProgress()
         {
             String hssRequestJson = BuildRequest(ContractName, GetStatusCommandName, null);
-            RpcClient rpcClient = new RpcClient(JobId);
+            RpcClient rpcClient = new RpcClient(RpcClientId);
             String hssResponseString = rpcClient.MakeRequest(hssRequestJson, null, null);
             BaseResponse hssBaseResponse = JsonConvert.DeserializeObject<BaseResponse>(hssResponseString);
             HardwareScanStatusResponse hardwareScanStatusResponse = SerializeUtil.Serialization<HardwareScanStatusResponse>.FromJson(hssBaseResponse.Payload);
