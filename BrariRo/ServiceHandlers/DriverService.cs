@@ -98,7 +98,7 @@ namespace BrariRo.ServiceHandlers
                         return JsonConvert.SerializeObject(adupData);
                     }
                     ResetScan();
-                    new Action(StartScaning).BeginInvoke(null, null);
+                    new Action(StartScanning).BeginInvoke(null, null);
                 }
                 else
                 {
@@ -118,7 +118,7 @@ namespace BrariRo.ServiceHandlers
             }
         }
 
-        public void StartScaning()
+        public void StartScanning()
         {
             lock (IsRunningLocker)
             {
