@@ -291,7 +291,7 @@ namespace BrariRo.ServiceHandlers
          * get scan progress 
          */
 
-        public string AdupTvsuProcessBar()
+        public string AdupTvsuProgressBar()
         {
             if (_adupScanData == null)
             {

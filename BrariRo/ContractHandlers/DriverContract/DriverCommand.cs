@@ -10,7 +10,7 @@ namespace BrariRo.ContractHandlers.DriverContract
             ServiceCommand.Answer(() => DriverService.Instance().HandleDetectRequest());
 
         public static Response GetDriverScanProgress(string payload, Action<Response> progresscallback = null) =>
-            ServiceCommand.Answer(() => DriverService.Instance().AdupTvsuProcessBar());
+            ServiceCommand.Answer(() => DriverService.Instance().AdupTvsuProgressBar());
 
         public static Response CancelDriverScan(string payload, Action<Response> progresscallback = null) =>
             ServiceCommand.Answer(() => DriverService.Instance().AdupScanCancel());
