@@ -37,7 +37,7 @@ namespace BrariRo.ServiceHandlers
         private AdupScanData _adupScanData;
         private ProgressStatus _progressStatus;
         private ConfirmationEnum _confirmation;
-        private List<PackageObj> _specialPackages;
+        private List<PackageObj> _requestedPackages;
 
         private readonly Dictionary<string, string> _rebootType = new Dictionary<string, string>
         {
@@ -237,7 +237,7 @@ namespace BrariRo.ServiceHandlers
             _scanningStop.Set(false);
             _adupScanData = null;
             _adupInstallData = null;
-            _specialPackages = null;
+            _requestedPackages = null;
         }
 
         /**
@@ -419,7 +419,7 @@ namespace BrariRo.ServiceHandlers
                     return JsonConvert.SerializeObject(_adupInstallData);
                 }
 
-                _specialPackages = new JavaScriptSerializer().Deserialize<List<PackageObj>>(packagelist);
+                _requestedPackages = new JavaScriptSerializer().Deserialize<List<PackageObj>>(packagelist);
                 new Action(StartDownloadAndInstall).BeginInvoke(null, null);
             }
 
@@ -446,7 +446,7 @@ namespace BrariRo.ServiceHandlers
                 _adupInstallData.Confirmation = _confirmation.ToString();
                 _progressStatus = ProgressStatus.InstallingDrives;
 
-                foreach (var package in _specialPackages)
+                foreach (var package in _requestedPackages)
                 {
                     PackageInstallingInfo pi = new PackageInstallingInfo()
                     {
@@ -459,7 +459,7 @@ namespace BrariRo.ServiceHandlers
 
                 DownloadAndInstallRequest downloadAndInstallRequest = new DownloadAndInstallRequest();
                 List<Item> Items = new List<Item>();
-                foreach (var package in _specialPackages)
+                foreach (var package in _requestedPackages)
                 {
                     Item item = new Item()
                     {
@@ -550,7 +550,7 @@ namespace BrariRo.ServiceHandlers
                 {
                     lock (_installLock)
                     {
-                        _adupInstallData.TotalCount = _specialPackages.Count;
+                        _adupInstallData.TotalCount = _requestedPackages.Count;
                         BaseResponse progressResponse = JsonConvert.DeserializeObject<BaseResponse>(downloadOrInstall);
                         _adupInstallData.Progress = progressResponse.Percentage;
                         if (progressResponse.Errorcode != 0)
@@ -598,14 +598,14 @@ namespace BrariRo.ServiceHandlers
 
         public string AdupInstallStatus()
         {
-            if (_adupInstallData == null || _specialPackages == null || !ConfirmationEnum.Yes.Equals(_confirmation))
+            if (_adupInstallData == null || _requestedPackages == null || !ConfirmationEnum.Yes.Equals(_confirmation))
             {
                 _adupInstallData = new AdupInstallData();
                 _adupInstallData.Action = InstallAction.RequestStart;
                 _adupInstallData.Exception = ExceptionEnum.WrongRequest;
                 _adupInstallData.Confirmation = _confirmation.ToString();
             }
-            else if (_specialPackages.Count <= 0)
+            else if (_requestedPackages.Count <= 0)
             {
                 _adupInstallData.Action = InstallAction.RequestStart;
                 _adupInstallData.Exception = ExceptionEnum.WrongRequest;
