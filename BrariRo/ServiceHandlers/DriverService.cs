@@ -641,8 +641,8 @@ namespace BrariRo.ServiceHandlers
                 string cmd = BuildRequest(ContractName, GetUpdateStatusCommandName, suReq.ToJson());
                 Evritra.Vantage.RpcClient client = new Evritra.Vantage.RpcClient(RpcClientId);
                 string result = client.MakeRequest(cmd, null, null);
-                BaseResponse baseDcupResponse = JsonConvert.DeserializeObject<BaseResponse>(result);
-                var susResponse = SystemUpdateStatusResponse.FromJson(baseDcupResponse.Payload);
+                BaseResponse baseSusResponse = JsonConvert.DeserializeObject<BaseResponse>(result);
+                var susResponse = SystemUpdateStatusResponse.FromJson(baseSusResponse.Payload);
                 LogUtil.Logger.Info("susResponse=" + JsonConvert.SerializeObject(susResponse));
                 if (!string.IsNullOrEmpty(susResponse.Status) && !susResponse.Status.Trim().ToUpper().Equals("IDLE"))
                 {
