@@ -592,7 +592,7 @@ namespace BrariRo.ServiceHandlers
                                     if (device != null)
                                     {
                                         device.ResultCode = ((Int32)gr.ResultCode).ToString();
-                                        Boolean flag = true;
+                                        Boolean devicePassed = true;
                                         if (gr.TestResults != null && gr.TestResults.Count > 0)
                                         {
                                             testCount = testCount + gr.TestResults.Count;
@@ -608,7 +608,7 @@ namespace BrariRo.ServiceHandlers
                                                         qTest.Progress = (String.IsNullOrEmpty(tr.PercentageComplete) ? 0 : Int32.Parse(tr.PercentageComplete));
                                                         if (!(tr.Result.Equals(TestResultType.Pass) || tr.Result.Equals(TestResultType.Warning)))
                                                         {
-                                                            flag = false;
+                                                            devicePassed = false;
                                                         }
                                                         qTest.Result = ParseTestResult(tr.Result);
                                                         if (!String.IsNullOrEmpty(tr.ElappsedMilliseconds))
@@ -626,7 +626,7 @@ namespace BrariRo.ServiceHandlers
                                                         eTest.Progress = (String.IsNullOrEmpty(tr.PercentageComplete) ? 0 : Int32.Parse(tr.PercentageComplete));
                                                         if (!(tr.Result.Equals(TestResultType.Pass) || tr.Result.Equals(TestResultType.Warning)))
                                                         {
-                                                            flag = false;
+                                                            devicePassed = false;
                                                         }
                                                         eTest.Result = ParseTestResult(tr.Result);
                                                         if (String.IsNullOrEmpty(tr.ElappsedMilliseconds)) break;
@@ -637,7 +637,7 @@ namespace BrariRo.ServiceHandlers
 
                                             }
                                         }
-                                        if (flag)
+                                        if (devicePassed)
                                         {
                                             device.Result = 1;
                                         }
