@@ -591,7 +591,7 @@ namespace BrariRo.ServiceHandlers
 
                                     if (device != null)
                                     {
-                                        device.ResultCode = ((Int32)gr.ResultCode).ToString();
+                                        device.ResultCode = gr.ResultCode.ToString();
                                         Boolean devicePassed = true;
                                         if (gr.TestResults != null && gr.TestResults.Count > 0)
                                         {
