@@ -158,9 +158,9 @@ namespace BrariRo.ServiceHandlers
         {
             var result = string.Empty;
             var split = path.Split(',');
-            var tmp = split[0].Replace("@", string.Empty).Replace("%windir%", Environment.GetEnvironmentVariable("windir"));
+            var libraryPath = split[0].Replace("@", string.Empty).Replace("%windir%", Environment.GetEnvironmentVariable("windir"));
             var resourceID = Math.Abs(Convert.ToInt32(split[1]));
-            IntPtr hModule = OsService.LoadLibraryEx(tmp, IntPtr.Zero, 3U);
+            IntPtr hModule = OsService.LoadLibraryEx(libraryPath, IntPtr.Zero, 3U);
             if (hModule != IntPtr.Zero)
             {
                 var resourceValue = new StringBuilder(1024);
