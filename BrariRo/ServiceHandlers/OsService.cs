@@ -63,7 +63,7 @@ namespace BrariRo.ServiceHandlers
         {
             lock (IsRunningLocker)
             {
-                if (_isRunning) return Inprocess("3", ((int)ExceptionEnum.Success).ToString(), "InRunning.");
+                if (_isRunning) return Inprocess(((int)ReturnCodeEnum.InProgress).ToString(), ((int)ExceptionEnum.Success).ToString(), "InRunning.");
                 _isRunning = true;
             }
             try
@@ -82,7 +82,7 @@ namespace BrariRo.ServiceHandlers
         {
             lock (IsRunningLocker)
             {
-                if (_isRunning) return Inprocess("3", ((int)ExceptionEnum.Success).ToString(), "InRunning.");
+                if (_isRunning) return Inprocess(((int)ReturnCodeEnum.InProgress).ToString(), ((int)ExceptionEnum.Success).ToString(), "InRunning.");
                 _isRunning = true;
             }
             try
@@ -101,7 +101,7 @@ namespace BrariRo.ServiceHandlers
         {
             lock (IsRunningLocker)
             {
-                if (_isRunning) return Inprocess("3", ((int)ExceptionEnum.Success).ToString(), "InRunning.");
+                if (_isRunning) return Inprocess(((int)ReturnCodeEnum.InProgress).ToString(), ((int)ExceptionEnum.Success).ToString(), "InRunning.");
                 _isRunning = true;
             }
             try
