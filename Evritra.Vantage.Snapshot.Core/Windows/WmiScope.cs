@@ -24,14 +24,5 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
         /// A default WMI scope
         /// </summary>
         Default,
-
-        /// <summary>
-        /// The names the loaders give the CIMV2 scope
-        /// </summary>
-        CimV2 = CIMV2,
-        Cimv2 = CIMV2,
-        CentralizedCimV2 = CIMV2,
-        LocalScope = CIMV2,
-        LocalMachineCimV2 = CIMV2,
     }
 }

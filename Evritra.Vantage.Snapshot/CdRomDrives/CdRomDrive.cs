@@ -9,7 +9,7 @@ namespace Evritra.Vantage.Snapshot.CdRomDrives
         public List<Dictionary<string, string>> GetDiskDrive()
         {
             var res = new List<Dictionary<string, string>>();
-            IWmi query = WmiProvider.CreateWmiInstance("Win32_CDROMDrive", WmiScope.CimV2);
+            IWmi query = WmiProvider.CreateWmiInstance("Win32_CDROMDrive", WmiScope.CIMV2);
 
             var properties = new string[] { "Caption", "Name", "SerialNumber", "MfrAssignedRevisionLevel", "Drive", "DeviceID" };
             List<Dictionary<string, object>> result = query.Query(properties, string.Empty);

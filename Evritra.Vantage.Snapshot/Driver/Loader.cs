@@ -11,7 +11,7 @@ namespace Evritra.Vantage.Snapshot.Driver
         {
             string deviceId = Regex.Replace(id, @"(^|[^\\])\\([^\\]|$)", "$1\\\\$2");
             deviceId = deviceId.Replace("'", "\\'");
-            IWmi wmi = WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.CimV2);
+            IWmi wmi = WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.CIMV2);
 
             var queryProperties = new string[] { "DriverVersion", "Manufacturer" };
 

@@ -13,7 +13,7 @@ namespace Evritra.Vantage.Snapshot.Keyboards
         public List<Dictionary<string, string>> GetKeyboards()
         {
             var keyboards = new List<Dictionary<string, string>>();
-            IWmi query = WmiProvider.CreateWmiInstance("Win32_Keyboard", WmiScope.CimV2);
+            IWmi query = WmiProvider.CreateWmiInstance("Win32_Keyboard", WmiScope.CIMV2);
 
             foreach (var wmiKeyboard in query.Query(new[] { "DeviceID", "Description" }))
             {

@@ -9,7 +9,7 @@ namespace Evritra.Vantage.Snapshot.MemoryDevices
         public Dictionary<string, string> GetInfo()
         {
             Dictionary<string, string> properties = new Dictionary<string, string>();
-            IWmi wmi = WmiProvider.CreateWmiInstance("Win32_PageFileUsage", WmiScope.CimV2);
+            IWmi wmi = WmiProvider.CreateWmiInstance("Win32_PageFileUsage", WmiScope.CIMV2);
             var queryProperties = new string[] { "AllocatedBaseSize", "PeakUsage", "Caption", };
             List<Dictionary<string, object>> result = wmi.Query(queryProperties, string.Empty);
 

@@ -15,9 +15,9 @@ namespace Evritra.Vantage.Snapshot.MemoryDevices
 
         public SystemMemory GetInfo()
         {
-            var memoryDevices = WmiProvider.CreateWmiInstance("Win32_PhysicalMemory", WmiScope.CimV2)
+            var memoryDevices = WmiProvider.CreateWmiInstance("Win32_PhysicalMemory", WmiScope.CIMV2)
                 .Query(new string[] { "BankLabel", "Capacity", "DeviceLocator", "Manufacturer", "SerialNumber" });
-            var memoryArrays = WmiProvider.CreateWmiInstance("Win32_PhysicalMemoryArray", WmiScope.CimV2)
+            var memoryArrays = WmiProvider.CreateWmiInstance("Win32_PhysicalMemoryArray", WmiScope.CIMV2)
                 .Query(new string[] { "MaxCapacityEx" });
 
             return new SystemMemory

@@ -12,7 +12,7 @@ namespace Evritra.Vantage.Snapshot.Motherboard
         public List<Dictionary<string, string>> GetMotherboard()
         {
             var motherboards = new List<Dictionary<string, string>>();
-            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_BaseBoard", WmiScope.LocalScope).Query(new[]
+            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_BaseBoard", WmiScope.CIMV2).Query(new[]
             {
                 "Manufacturer",
                 "SerialNumber"
@@ -40,7 +40,7 @@ namespace Evritra.Vantage.Snapshot.Motherboard
             try
             {
                 var wmiInfos =
-                    WmiProvider.CreateWmiInstance("Win32_ComputerSystemProduct", WmiScope.LocalScope).Query(new[]
+                    WmiProvider.CreateWmiInstance("Win32_ComputerSystemProduct", WmiScope.CIMV2).Query(new[]
                     {
                         "Name"
                     });
@@ -62,7 +62,7 @@ namespace Evritra.Vantage.Snapshot.Motherboard
 
         private void GetInformationBIOS(Dictionary<string, string> properties)
         {
-            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_BIOS", WmiScope.LocalScope).Query(new[]
+            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_BIOS", WmiScope.CIMV2).Query(new[]
             {
                 "Manufacturer", "ReleaseDate", "SMBIOSBIOSVersion", "SMBIOSMajorVersion", "SMBIOSMinorVersion",
                 "SerialNumber"

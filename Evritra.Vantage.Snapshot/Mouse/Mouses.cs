@@ -10,7 +10,7 @@ namespace Evritra.Vantage.Snapshot.Mouse
         {
             var mouses = new List<Dictionary<string, string>>();
 
-            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_PointingDevice", WmiScope.LocalScope).Query(
+            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_PointingDevice", WmiScope.CIMV2).Query(
                 new[]
                 {
                     "DeviceId", "Name", "Manufacturer"

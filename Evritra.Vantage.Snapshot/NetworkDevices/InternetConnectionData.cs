@@ -53,7 +53,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
             }
 
             bool isConnected = false;
-            foreach (Dictionary<string, object> item in WmiProvider.CreateWmiInstance("Win32_NetworkAdapter", WmiScope.CentralizedCimV2).Query(
+            foreach (Dictionary<string, object> item in WmiProvider.CreateWmiInstance("Win32_NetworkAdapter", WmiScope.CIMV2).Query(
                 new string[] {"Name", "AdapterType", "MACAddress", "NetConnectionID",
                 "NetConnectionStatus", "Speed", "DeviceID", "GUID", "PNPDeviceID"},
                 "NOT PNPDeviceID LIKE 'ROOT%' OR GUID IS NOT NULL"))
@@ -166,7 +166,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
                     try
                     {
                         string filter = $"DeviceId = '{deviceId.Replace("\\", "\\\\").Replace("'", "\\'")}'";
-                        foreach (Dictionary<string, object> itemDriver in WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.CentralizedCimV2).Query(new string[] { "DriverProviderName", "DriverVersion" }, filter))
+                        foreach (Dictionary<string, object> itemDriver in WmiProvider.CreateWmiInstance("Win32_PnPSignedDriver", WmiScope.CIMV2).Query(new string[] { "DriverProviderName", "DriverVersion" }, filter))
                         {
                             resultItem.DriverProvider = StringHelper.GetValue(itemDriver["DriverProviderName"]);
                             resultItem.DriverVersion = StringHelper.GetValue(itemDriver["DriverVersion"]);

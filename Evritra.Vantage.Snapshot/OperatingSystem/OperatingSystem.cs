@@ -43,7 +43,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
         {
             var operatingSystems = new List<Dictionary<string, string>>();
 
-            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_OperatingSystem", WmiScope.LocalScope).Query(
+            var wmiInfos = WmiProvider.CreateWmiInstance("Win32_OperatingSystem", WmiScope.CIMV2).Query(
                 new[]
                 {
                     "Caption", "BuildNumber", "WindowsDirectory", "SystemDirectory", "CSName"
@@ -122,7 +122,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
             try
             {
                 var values = new double[6];
-                var wmiWinSAT = WmiProvider.CreateWmiInstance("Win32_WinSAT", WmiScope.LocalScope).Query(new[]
+                var wmiWinSAT = WmiProvider.CreateWmiInstance("Win32_WinSAT", WmiScope.CIMV2).Query(new[]
                 {
                     "WinSPRLevel", "GraphicsScore", "CPUScore", "MemoryScore", "D3DScore", "DiskScore", "WinSATAssessmentState"
                 });

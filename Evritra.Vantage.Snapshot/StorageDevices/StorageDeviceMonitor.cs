@@ -57,7 +57,7 @@ namespace Evritra.Vantage.Snapshot.StorageDevices
             IWmi physicalDiskWMI = WmiProvider.CreateWmiInstance(_msftPhysicalDiskTable, WmiScope.Storage);
             IWmi diskWMI = WmiProvider.CreateWmiInstance(_msftDiskTable, WmiScope.Storage);
             IWmi partitionWMI = WmiProvider.CreateWmiInstance(_msftPartitionTable, WmiScope.Storage);
-            IWmi volumeWMI = WmiProvider.CreateWmiInstance(_win32VolumeTable, WmiScope.Cimv2);
+            IWmi volumeWMI = WmiProvider.CreateWmiInstance(_win32VolumeTable, WmiScope.CIMV2);
 
             physicalDiskWMI.Query(_physicalDiskProperties, true);
             List<Dictionary<string, object>> disksValues = diskWMI.Query(_diskProperties, true);

@@ -18,7 +18,7 @@ namespace Evritra.Vantage.Snapshot.VideoCards
         {
             List<Dictionary<string, string>> videoCards = new List<Dictionary<string, string>>();
 
-            var instance = WmiProvider.CreateWmiInstance(@"Win32_VideoController", WmiScope.LocalMachineCimV2);
+            var instance = WmiProvider.CreateWmiInstance(@"Win32_VideoController", WmiScope.CIMV2);
             var names = new[] { "Caption", "AdapterRAM", "AdapterCompatibility", "DriverDate", "DriverVersion", "DeviceID", "Name", "PNPDeviceID" };
             var videoControllerList = instance.Query(names, string.Empty);
 
@@ -67,7 +67,7 @@ namespace Evritra.Vantage.Snapshot.VideoCards
         {
             try
             {
-                var videoControllerInstance = WmiProvider.CreateWmiInstance(@"Win32_VideoConfiguration", WmiScope.LocalMachineCimV2);
+                var videoControllerInstance = WmiProvider.CreateWmiInstance(@"Win32_VideoConfiguration", WmiScope.CIMV2);
 
                 var names = new[] { "AdapterChipType", "AdapterCompatibility" };
                 var videoControllerList = videoControllerInstance.Query(names, string.Empty);
