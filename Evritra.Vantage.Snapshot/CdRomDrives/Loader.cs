@@ -16,7 +16,7 @@ namespace Evritra.Vantage.Snapshot.CdRomDrives
         public const string CdRomModelNumber = "ModelNumber";
         public const string CdRomDriveSerialNumber = "DriveSerialNumber";
         public const string CdRomFirmwareRevision = "FirmwareRevision";
-        public const string CdRomDriverLetter = "DriveLetter";
+        public const string CdRomDriveLetter = "DriveLetter";
 
         public const string SnapshotCdRomTypeName = "OPTICAL_DRIVE";
         public const string SnapshotSystemInfo = "SystemInfoCdRom{0}";
