@@ -14,7 +14,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
         public const string SnapshotNetworkName = "Snapshot_Networkcard_Name";
         public const string SnapshotNetworkDriverProvider = "Snapshot_Networkcard_DriverProvider";
         public const string SnapshotNetworkDriverVersion = "Snapshot_Networkcard_DriverVersion";
-        public const string SnapshotNetworkMacAdress = "SystemInfoNetworkMACAddress";
+        public const string SnapshotNetworkMacAddress = "SystemInfoNetworkMACAddress";
         public const string SnapshotNetworkAdapterConnected = "SystemInfoNetworkAdapterConnected";
         public const string NetworkTypeName = "SystemInfoNetworkCard";
 
@@ -92,7 +92,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
                         sdi.SetPropertyValue(SnapshotNetworkName, adapter.DeviceName, isInitFile);
                         sdi.SetPropertyValue(SnapshotNetworkDriverProvider, adapter.DriverProvider, isInitFile);
                         sdi.SetPropertyValue(SnapshotNetworkDriverVersion, adapter.DriverVersion, isInitFile);
-                        sdi.SetPropertyValue(SnapshotNetworkMacAdress, adapter.MacAddress, isInitFile);
+                        sdi.SetPropertyValue(SnapshotNetworkMacAddress, adapter.MacAddress, isInitFile);
                         sdi.SetPropertyValue(SnapshotNetworkAdapterConnected, adapter.AdapterType, isInitFile);
                     }
                     catch (Exception e)
