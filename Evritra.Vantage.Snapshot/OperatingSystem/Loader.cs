@@ -11,7 +11,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
         public const string OperatingSystemBuildNumber = "BuildNumber";
         public const string OperatingSystemDirectXVersion = "DirectXVersion";
         public const string OperatingSystemWindowsDir = "WindowsDirectory";
-        public const string OperatingSystemSytemDir = "SystemDirectory";
+        public const string OperatingSystemSystemDir = "SystemDirectory";
         public const string OperatingSystemSystemName = "SystemName";
         public const string OperatingSystemUserName = "UserName";
         public const string OperatingSystemAutomaticUpdates = "AutomaticUpdates";
@@ -121,7 +121,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
         private bool IsSameOperatingSystem(SnapshotDeviceInfo snapshotDevice,
             Dictionary<string, string> wmiDevice) =>
             StringHelper.Equals(snapshotDevice.GetPropertyByName(SnapshotOperatingSystemSystemDir)?.BaseValue,
-                wmiDevice[OperatingSystemSytemDir]) &&
+                wmiDevice[OperatingSystemSystemDir]) &&
             StringHelper.Equals(SnapshotOperatingSystemTypeName, snapshotDevice.DeviceTypeName);
 
         private void PopulateProperties(SnapshotDeviceInfo snapshotDevice, Dictionary<string, string> wmiDevice,
@@ -133,7 +133,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                 System.Tuple.Create(OperatingSystemBuildNumber, SnapshotOperatingSystemBuildNumber),
                 System.Tuple.Create(OperatingSystemDirectXVersion, SnapshotOperatingSystemDirectXVersion),
                 System.Tuple.Create(OperatingSystemWindowsDir, SnapshotOperatingSystemWindowsDir),
-                System.Tuple.Create(OperatingSystemSytemDir, SnapshotOperatingSystemSystemDir),
+                System.Tuple.Create(OperatingSystemSystemDir, SnapshotOperatingSystemSystemDir),
                 System.Tuple.Create(OperatingSystemSystemName, SnapshotOperatingSystemSystemName),
                 System.Tuple.Create(OperatingSystemUserName, SnapshotOperatingSystemUserName),
             };

@@ -57,7 +57,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                     {Loader.OperatingSystemBuildNumber, StringHelper.GetValue(wmiOperatingSystem["BuildNumber"])},
                     {Loader.OperatingSystemDirectXVersion, GetDirectXVersion()},
                     {Loader.OperatingSystemWindowsDir, StringHelper.GetValue(wmiOperatingSystem["WindowsDirectory"])},
-                    {Loader.OperatingSystemSytemDir, StringHelper.GetValue(wmiOperatingSystem["SystemDirectory"])},
+                    {Loader.OperatingSystemSystemDir, StringHelper.GetValue(wmiOperatingSystem["SystemDirectory"])},
                     {Loader.OperatingSystemSystemName, StringHelper.GetValue(wmiOperatingSystem["CSName"])},
                     {Loader.OperatingSystemUserName, WindowsIdentity.GetCurrent().Name}
                 };
