@@ -35,7 +35,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
         public const string SnapshotOperatingSystemSystemName = "SystemInfoOperatingSystemSystemName";
         public const string SnapshotOperatingSystemUserName = "SystemInfoOperatingSystemUserName";
         public const string SnapshotOperatingSystemBaseScore = "SystemInfoOperatingSystemBaseScore";
-        public const string SnapshotoOperatingSystemProcessorSubscore = "SystemInfoOperatingSystemProcessorSubscore";
+        public const string SnapshotOperatingSystemProcessorSubscore = "SystemInfoOperatingSystemProcessorSubscore";
         public const string SnapshotOperatingSystemMemoryRamSubscore = "SystemInfoOperatingSystemMemoryRAMSubscore";
         public const string SnapshotOperatingSystemGraphicsAeroSubscore = "SystemInfoOperatingSystemGraphicsAeroSubscore";
         public const string SnapshotOperatingSystemGamingGraphicsSubscore = "SystemInfoOperatingSystemGamingGraphicsSubscore";
