@@ -48,27 +48,27 @@ namespace Evritra.Vantage.Snapshot.VideoCards
         /// <summary>
         /// Snapshot XML Key for video card name.
         /// </summary>
-        public const string SnapshotVidecoCardName = "Snapshot_Videocard_Name";
+        public const string SnapshotVideoCardName = "Snapshot_Videocard_Name";
 
         /// <summary>
         /// Snapshot XML Name for video card memoery.
         /// </summary>
-        public const string SnapshotVidecoCardMemory = "Snapshot_Videocard_CardMemory";
+        public const string SnapshotVideoCardMemory = "Snapshot_Videocard_CardMemory";
 
         /// <summary>
         /// Shapshot XML Video Card Driver Version.
         /// </summary>
-        public const string SnapshotVidecoCardDriverVersion = "Snapshot_Videocard_DriverVersion";
+        public const string SnapshotVideoCardDriverVersion = "Snapshot_Videocard_DriverVersion";
 
         /// <summary>
         /// Shapshot XML Video Card Provider.
         /// </summary>
-        public const string SnapshotVidecoCardProvider = "Snapshot_Videocard_Provider";
+        public const string SnapshotVideoCardProvider = "Snapshot_Videocard_Provider";
 
         /// <summary>
         /// Name of the video card device type in XML.
         /// </summary>
-        public const string SnapshotVidecoCardTypeName = "SystemInfoVideoCard";
+        public const string SnapshotVideoCardTypeName = "SystemInfoVideoCard";
 
         #endregion
 
@@ -144,7 +144,7 @@ namespace Evritra.Vantage.Snapshot.VideoCards
                         // Get video card that have the same name
                         snapshotDevice =
                             videoCardList.FirstOrDefault(
-                                d => StringHelper.Equals(d.DeviceTypeName, SnapshotVidecoCardTypeName)
+                                d => StringHelper.Equals(d.DeviceTypeName, SnapshotVideoCardTypeName)
                                 && StringHelper.Equals(
                                     d.DeviceId,
                                     properties[Loader.Name] + "|" + properties[Loader.PnpDeviceId]));
@@ -155,7 +155,7 @@ namespace Evritra.Vantage.Snapshot.VideoCards
                             snapshotDevice = new SnapshotDeviceInfo();
                             snapshotDevice.DeviceId = properties[Loader.Name] + "|"
                                 + properties[Loader.PnpDeviceId];
-                            snapshotDevice.DeviceTypeName = SnapshotVidecoCardTypeName;
+                            snapshotDevice.DeviceTypeName = SnapshotVideoCardTypeName;
                             videoCardList.Add(snapshotDevice);
                         }
                         else
@@ -165,19 +165,19 @@ namespace Evritra.Vantage.Snapshot.VideoCards
 
                         // Populate Data
                         snapshotDevice.SetPropertyValue(
-                            Loader.SnapshotVidecoCardName,
+                            Loader.SnapshotVideoCardName,
                             properties[Loader.VideoCardName],
                             isInitFile);
                         snapshotDevice.SetPropertyValue(
-                            Loader.SnapshotVidecoCardMemory,
+                            Loader.SnapshotVideoCardMemory,
                             properties[Loader.VideoCardMemory],
                             isInitFile);
                         snapshotDevice.SetPropertyValue(
-                            Loader.SnapshotVidecoCardDriverVersion,
+                            Loader.SnapshotVideoCardDriverVersion,
                             properties[Loader.DriverVersionOnly],
                             isInitFile);
                         snapshotDevice.SetPropertyValue(
-                            Loader.SnapshotVidecoCardProvider,
+                            Loader.SnapshotVideoCardProvider,
                             properties[Loader.DriverProvider],
                             isInitFile);
                     }
