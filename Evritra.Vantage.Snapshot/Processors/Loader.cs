@@ -301,6 +301,6 @@ namespace Evritra.Vantage.Snapshot.Processors
         /// <summary>
         /// Gets or sets the error text.
         /// </summary>
-        public string ERRO { get; set; }
+        public string Error { get; set; }
     }
 }
