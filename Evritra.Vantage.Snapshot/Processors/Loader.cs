@@ -224,8 +224,8 @@ namespace Evritra.Vantage.Snapshot.Processors
                 if (!isNewDeviceInfo && !IsDuplicatedCache(deviceInfo, cache, isInitFile))
                 {
                     var sizeProp = deviceInfo.Properties.FirstOrDefault(x => x.PropertyName == ProcessorCacheSize);
-                    var orginalValue = !isInitFile ? sizeProp?.CurrentValue : sizeProp?.BaseValue;
-                    var value = (NumberHelper.GetDecimal(orginalValue) + NumberHelper.GetDecimal(cache.Size)).ToString();
+                    var originalValue = !isInitFile ? sizeProp?.CurrentValue : sizeProp?.BaseValue;
+                    var value = (NumberHelper.GetDecimal(originalValue) + NumberHelper.GetDecimal(cache.Size)).ToString();
                     deviceInfo.SetPropertyValue(ProcessorCacheSize, value, isInitFile);
                 }
                 else
