@@ -21,20 +21,20 @@ namespace Evritra.Vantage.Snapshot.Processors
             {
                 IWmi wmi = Wmi.CreateWmiInstance("Win32_CacheMemory");
 
-                var processors = wmi.Query(new string[] { "Purpose", "Level", "CacheType", "MaxCacheSize", "Associativity" });
+                var cacheMemories = wmi.Query(new string[] { "Purpose", "Level", "CacheType", "MaxCacheSize", "Associativity" });
 
-                foreach (var processor in processors)
+                foreach (var cacheMemory in cacheMemories)
                 {
-                    var cpu = new CacheInfo()
+                    var cache = new CacheInfo()
                     {
-                        Name = StringHelper.GetValue(processor["Purpose"]),
-                        Level = ((CacheInfo.ECacheLevel)NumberHelper.GetInt(processor["Level"])).ToString(),
-                        Type = ((CacheInfo.ECacheType)NumberHelper.GetInt(processor["CacheType"])).ToString(),
-                        Size = (NumberHelper.GetDecimal(processor["MaxCacheSize"]) * BYTES).ToString(),
-                        Associativity = ((CacheInfo.EAssociative)NumberHelper.GetInt(processor["Associativity"])).ToString().Replace("Cache_", string.Empty).Replace("_", " "),
+                        Name = StringHelper.GetValue(cacheMemory["Purpose"]),
+                        Level = ((CacheInfo.ECacheLevel)NumberHelper.GetInt(cacheMemory["Level"])).ToString(),
+                        Type = ((CacheInfo.ECacheType)NumberHelper.GetInt(cacheMemory["CacheType"])).ToString(),
+                        Size = (NumberHelper.GetDecimal(cacheMemory["MaxCacheSize"]) * BYTES).ToString(),
+                        Associativity = ((CacheInfo.EAssociative)NumberHelper.GetInt(cacheMemory["Associativity"])).ToString().Replace("Cache_", string.Empty).Replace("_", " "),
                     };
 
-                    list.Add(cpu);
+                    list.Add(cache);
                 }
             }
             catch (System.Exception e)
