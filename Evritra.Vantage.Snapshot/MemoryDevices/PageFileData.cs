@@ -20,7 +20,7 @@ namespace Evritra.Vantage.Snapshot.MemoryDevices
                 //convert from MB to bytes then format to bytes, kb, gb and tb 
                 decimal totalSize = NumberHelper.GetDecimal(item["AllocatedBaseSize"]);
 
-                totalSize *= 0x100000;
+                totalSize *= SizeUnit.MB;
 
                 properties["TotalSize"] = StringHelper.FormatBytesToAppropriateUnit(totalSize);
 
