@@ -328,11 +328,11 @@ namespace Evritra.Vantage.Snapshot.WebBrowsers
                     foreach (string dir in Directory.GetDirectories(systemAppsFolder, EdgeDirName))
                     {
                         string edgeBaseDir = Path.Combine(systemAppsFolder, dir);
-                        string[] edgeExecutabePaths = Directory.GetFiles(edgeBaseDir, EdgeExeName); // Find the executable in the base directory.
+                        string[] edgeExecutablePaths = Directory.GetFiles(edgeBaseDir, EdgeExeName); // Find the executable in the base directory.
                         string[] edgeManifestPaths = Directory.GetFiles(edgeBaseDir, EdgeManifestName); // Find the manifest file in the base directory.
-                        if ((edgeExecutabePaths != null && edgeExecutabePaths.Length > 0) && (edgeManifestPaths != null && edgeManifestPaths.Length > 0))
+                        if ((edgeExecutablePaths != null && edgeExecutablePaths.Length > 0) && (edgeManifestPaths != null && edgeManifestPaths.Length > 0))
                         {
-                            edgePaths = new ValueTuple<string, string>(Path.Combine(edgeBaseDir, edgeExecutabePaths[0]), Path.Combine(edgeBaseDir, edgeManifestPaths[0]));
+                            edgePaths = new ValueTuple<string, string>(Path.Combine(edgeBaseDir, edgeExecutablePaths[0]), Path.Combine(edgeBaseDir, edgeManifestPaths[0]));
                             break;
                         }
                     }
