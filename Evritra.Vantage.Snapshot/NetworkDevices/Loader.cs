@@ -42,7 +42,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
             List<INetworkDevices> networkDeviceLst = null; //network device object
             List<INetworkDevices> bluetoothList = null; //bluetooth device object
             var returnCode = SnapshotInfo.SnapshotInfoReturnCode.SUCCESS;
-            bool isSuccessfull = true;
+            bool isSuccessful = true;
             if (snapshotDevicesInfo == null)
             {
                 return SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ; //Do not continue if list of snapshot devices are null
@@ -98,20 +98,20 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
                     catch (Exception e)
                     {
                         ErrorHandler.GetInstance().Handle(e);
-                        isSuccessfull = false;
+                        isSuccessful = false;
                     }
                 }
             }
             catch (Exception e)
             {
                 ErrorHandler.GetInstance().Handle(e);
-                isSuccessfull = false;
+                isSuccessful = false;
             }
 
             //Do not do unnecessary deletions, just modify the result state
             if (snapshotDevicesInfo != null && snapshotDevicesInfo.Count > 0)
             {
-                if (isSuccessfull == false)
+                if (isSuccessful == false)
                 {
                     returnCode = SnapshotInfo.SnapshotInfoReturnCode.INVALID_DATA;
                 }
