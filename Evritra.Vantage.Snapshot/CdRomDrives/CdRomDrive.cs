@@ -16,7 +16,7 @@ namespace Evritra.Vantage.Snapshot.CdRomDrives
 
             foreach (Dictionary<string, object> item in result)
             {
-                var propert = new Dictionary<string, string>()
+                var driveProperties = new Dictionary<string, string>()
                 {
                     { "Identification", StringHelper.GetValue(item["Caption"]) },
                     { "ModelNumber", StringHelper.GetValue(item["Name"]) },
@@ -29,10 +29,10 @@ namespace Evritra.Vantage.Snapshot.CdRomDrives
                     { "WriteStrategy", StringHelper.GetValue(string.Empty) },
                 };
 
-                GetDriverInformation(StringHelper.GetValue(item["DeviceID"]), propert);
+                GetDriverInformation(StringHelper.GetValue(item["DeviceID"]), driveProperties);
 
-                propert.Add("DIV", "DIV");
-                res.Add(propert);
+                driveProperties.Add("DIV", "DIV");
+                res.Add(driveProperties);
             }
 
             return res;
