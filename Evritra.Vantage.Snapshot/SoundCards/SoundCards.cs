@@ -16,14 +16,14 @@ namespace Evritra.Vantage.Snapshot.SoundCards
 
             foreach (var audio in soundValues)
             {
-                var driver = new Dictionary<string, string>();
+                var soundCard = new Dictionary<string, string>();
 
-                driver["Name"] = StringHelper.GetValue(audio["Caption"]);
-                driver["DeviceID"] = StringHelper.GetValue(audio["DeviceID"]);
-                driver["DriverProvider"] = StringHelper.GetValue(audio["Manufacturer"]);
-                driver["DriverVersion"] = GetDriverInformation(StringHelper.GetValue(audio["DeviceID"]));
-                driver["DIV"] = "DIV";
-                values.Add(driver);
+                soundCard["Name"] = StringHelper.GetValue(audio["Caption"]);
+                soundCard["DeviceID"] = StringHelper.GetValue(audio["DeviceID"]);
+                soundCard["DriverProvider"] = StringHelper.GetValue(audio["Manufacturer"]);
+                soundCard["DriverVersion"] = GetDriverInformation(StringHelper.GetValue(audio["DeviceID"]));
+                soundCard["DIV"] = "DIV";
+                values.Add(soundCard);
             }                       
 
             return values;
@@ -31,13 +31,13 @@ namespace Evritra.Vantage.Snapshot.SoundCards
 
         private string GetDriverInformation(string deviceId)
         {
-            var soundValues = Driver.Loader.GetInfoById(deviceId);
+            var drivers = Driver.Loader.GetInfoById(deviceId);
 
-            if (soundValues != null)
+            if (drivers != null)
             {
-                foreach (var audio in soundValues)
+                foreach (var driver in drivers)
                 {
-                    return StringHelper.GetValue(audio["DriverVersion"]);
+                    return StringHelper.GetValue(driver["DriverVersion"]);
                 }
             }
 
