@@ -107,7 +107,7 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
                                 parameters = commandString.Substring(commandString.IndexOf(" ")).Trim();
                             }
                             int firstIndex = commandString.Length;
-                            for (int i = (int) 'A'; i < 91; i++)
+                            for (int i = 'A'; i < 91; i++)
                             {
                                 if (commandString.IndexOf(((char) i).ToString() + ":\\") >= 0)
                                 {
