@@ -253,8 +253,7 @@ namespace Evritra.Vantage.Snapshot.NetworkDevices
         public ManagementObjectCollection QueryNetworkAdapterConfiguration()
         {
             ManagementClass objMC = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection objMOC = objMC.GetInstances();
-            return objMOC;
+            return objMC.GetInstances();
         }
     }
 }
