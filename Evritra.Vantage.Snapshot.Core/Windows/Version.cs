@@ -13,8 +13,6 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
             WIN_8,
             WIN_8dot1,
             WIN_10,
-            Win7 = WIN_7,
-            Win10 = WIN_10
         }
 
         private const string _win7Or8MajorVersion = "6";

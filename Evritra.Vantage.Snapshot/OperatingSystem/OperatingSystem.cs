@@ -101,7 +101,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
                 {
                     if (os.Version.Major > 6 || os.Version.Minor >= 1)
                     {
-                        result = Version.OSVersion == Version.WinVersion.Win10 ? "12" : "11";
+                        result = Version.OSVersion == Version.WinVersion.WIN_10 ? "12" : "11";
                     }
                     else
                     {
@@ -167,7 +167,7 @@ namespace Evritra.Vantage.Snapshot.OperatingSystem
 
         private static string GetAutomaticUpdate()
         {
-            if (Version.OSVersion == Version.WinVersion.Win10)
+            if (Version.OSVersion == Version.WinVersion.WIN_10)
             {
                 return "True";
             }

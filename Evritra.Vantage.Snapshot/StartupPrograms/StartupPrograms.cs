@@ -188,7 +188,7 @@ namespace Evritra.Vantage.Snapshot.StartupPrograms
         private List<string> GetDisabledPrograms()
         {
             var disabledPrograms = new List<string>();
-            if (Core.Windows.Version.OSVersion != Core.Windows.Version.WinVersion.Win7)
+            if (Core.Windows.Version.OSVersion != Core.Windows.Version.WinVersion.WIN_7)
             {
                 var runKeys = new List<RegistryKey>();
                 runKeys.Add(Core.Security.RegistryClass.GetRegistry(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved"));
