@@ -263,8 +263,8 @@ namespace Evritra.Vantage.Snapshot.Core.Security
             // DPI values: smaller is 96, medium is 120, large is 144 and extra large is 192;
             var dpiList = new List<int> { 96, 120, 144, 192 };
             var screen = GetDC(IntPtr.Zero);
-            int widthDpi = GetDeviceCaps(screen, 88);    //LOGPIXELSX, get the horizontal DPI value;
-            int heightDpi = GetDeviceCaps(screen, 90);   //LOGPIXELSY, get the vertical DPI value;
+            int widthDpi = GetDeviceCaps(screen, (int)DeviceCap.LOGPIXELSX);    //LOGPIXELSX, get the horizontal DPI value;
+            int heightDpi = GetDeviceCaps(screen, (int)DeviceCap.LOGPIXELSY);   //LOGPIXELSY, get the vertical DPI value;
             ReleaseDC(IntPtr.Zero, screen);
             return GetClosestValue(
                     widthDpi > heightDpi ? widthDpi : heightDpi,
