@@ -59,7 +59,7 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
         {
             [MarshalAs(UnmanagedType.U4)]
             public int Cb;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = CCHDEVICENAME)]
             public string DeviceName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public string DeviceString;
