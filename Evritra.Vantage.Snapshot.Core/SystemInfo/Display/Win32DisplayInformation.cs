@@ -173,14 +173,14 @@ namespace Evritra.Vantage.Snapshot.Core.SystemInfo.Display
                 {
                     if ((displayDevice.StateFlags & DisplayDeviceStateFlags.AttachedToDesktop) != 0)
                     {//Has the device been shared the desktop?;
-                        DEVMODE virutal_device = new DEVMODE();
-                        virutal_device.DmSize = (short)Marshal.SizeOf(virutal_device);
-                        if (EnumDisplaySettings(displayDevice.DeviceName, ENUMCURRENTSETTINGS, ref virutal_device))
+                        DEVMODE deviceMode = new DEVMODE();
+                        deviceMode.DmSize = (short)Marshal.SizeOf(deviceMode);
+                        if (EnumDisplaySettings(displayDevice.DeviceName, ENUMCURRENTSETTINGS, ref deviceMode))
                         {//enum pixel size,refresh rate and so on;
-                            int width = virutal_device.DmPelsWidth;
-                            int height = virutal_device.DmPelsHeight;
-                            int bitsPerPixel = virutal_device.DmBitsPerPel;
-                            int ratesPerSecond = virutal_device.DmDisplayFrequency;
+                            int width = deviceMode.DmPelsWidth;
+                            int height = deviceMode.DmPelsHeight;
+                            int bitsPerPixel = deviceMode.DmBitsPerPel;
+                            int ratesPerSecond = deviceMode.DmDisplayFrequency;
 
                             displayDevice.Cb = Marshal.SizeOf(displayDevice);
                             if (EnumDisplayDevices(displayDevice.DeviceName, 0, ref displayDevice, EDDGETDEVICEINTERFACENAME))
