@@ -143,18 +143,18 @@ namespace Evritra.Vantage.Snapshot.Core.Security
         {
             if (string.IsNullOrEmpty(_cacheCurrentUser) || _cacheSessionId != GetActiveSessionId())
             {
-                int sid;
+                int sessionId;
                 string sAMAccountName = string.Empty;
                 string sidStr = string.Empty;
 
                 try
                 {
-                    sid = GetActiveSessionId();
-                    if (WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSUserName, out var buffer, out var strLength))
+                    sessionId = GetActiveSessionId();
+                    if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out var buffer, out var strLength))
                     {
                         sAMAccountName = Marshal.PtrToStringAnsi(buffer);
                         WTSFreeMemory(buffer);
-                        if (strLength > 1 && WTSQuerySessionInformation(IntPtr.Zero, sid, WtsInfoClass.WTSDomainName, out buffer, out strLength))
+                        if (strLength > 1 && WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSDomainName, out buffer, out strLength))
                         {
                             if (strLength > 1)
                             {
@@ -170,7 +170,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
                         sidStr = userSID.ToString();
                     }
 
-                    _cacheSessionId = sid;
+                    _cacheSessionId = sessionId;
                 }
                 catch
                 {
