@@ -67,7 +67,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
             WTSIsRemoteSession = 29
         }
 
-        public static int CurrentServeHandle = 0;
+        public static int CurrentServerHandle = 0;
         private const string _languageRegPath = @"Control Panel\Desktop";
         private const string _appDataRegPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders";
         private const string _usersGroupSid = "S-1-5-32-545";
@@ -187,7 +187,7 @@ namespace Evritra.Vantage.Snapshot.Core.Security
         {
             int returnSessionId = -1;
             int dataSize = Marshal.SizeOf(typeof(WTS_SESSION_INFO));
-            if (WTSEnumerateSessions((IntPtr)CurrentServeHandle, 0, 1, out IntPtr ppSessionInfo, out int count) != 0)
+            if (WTSEnumerateSessions((IntPtr)CurrentServerHandle, 0, 1, out IntPtr ppSessionInfo, out int count) != 0)
             {
                 var rawData = ppSessionInfo;
                 for (int i = 0; i < count; i++)
