@@ -8,7 +8,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
     {
         private static readonly string _defaultTimeStamp = "MM/dd/yyyy HH:mm:ss";
         private static readonly string _defaultCulture = "en-US";
-        private static readonly int _minimunUsefulYear = 1980;
+        private static readonly int _minimumUsefulYear = 1980;
 
         public static string ConvertToString(DateTime dateTime, string culture)
         {
@@ -70,7 +70,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
             string strDate;
             try
             {
-                if (date.HasValue && date.Value.Year >= _minimunUsefulYear)
+                if (date.HasValue && date.Value.Year >= _minimumUsefulYear)
                 {
                     strDate = date.Value.ToString(format, defaultCulture);
                 }
