@@ -34,17 +34,17 @@ namespace Evritra.Vantage.Snapshot.Core.Security
         {
             try
             {
-                bool flag;
+                bool keyOpened;
 
                 using (RegistryKey rkDestination = Registry.LocalMachine.OpenSubKey(strKey, true))
                 {
-                    flag = rkDestination != null;
-                    if (flag)
+                    keyOpened = rkDestination != null;
+                    if (keyOpened)
                     {
                         rkDestination.SetValue(strProperty, strPropertyValue, RegistryValueKind.String);
                     }
                 }
-                return flag;
+                return keyOpened;
             }
             catch (Exception)
             {
