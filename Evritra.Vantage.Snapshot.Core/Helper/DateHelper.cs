@@ -12,8 +12,7 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
 
         public static string ConvertToString(DateTime dateTime, string culture)
         {
-            var String = dateTime.ToString("g", CultureInfo.CreateSpecificCulture(culture));
-            return String;
+            return dateTime.ToString("g", CultureInfo.CreateSpecificCulture(culture));
         }
 
         public static DateTime? ConvertToDateDefaultCulture(string dateString)

@@ -21,9 +21,8 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
         public static bool IsFlagEnabled(long flags, long selectedFlag)
         {
             bool result = false;
-            long checkFlag = selectedFlag;
 
-            if ((flags & checkFlag) == checkFlag)
+            if ((flags & selectedFlag) == selectedFlag)
             {
                 result = true;
             }
@@ -39,10 +38,9 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
         /// <param name="flagValue">The new value for the flag</param>
         public static void SetFlag(ref long flags, long selectedFlag, bool flagValue)
         {
-            long checkFlag = selectedFlag;
-            if (flagValue == ((flags & checkFlag) != checkFlag))
+            if (flagValue == ((flags & selectedFlag) != selectedFlag))
             {
-                flags = flags ^ checkFlag;
+                flags = flags ^ selectedFlag;
             }
         }
     }

@@ -147,10 +147,8 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
                 throw new ArgumentNullException("msg");
             }
 
-            string message = msg;
-
             Encoding utf8 = Encoding.UTF8;
-            byte[] encodedBytes = utf8.GetBytes(message);
+            byte[] encodedBytes = utf8.GetBytes(msg);
 
             return utf8.GetString(encodedBytes);
         }
