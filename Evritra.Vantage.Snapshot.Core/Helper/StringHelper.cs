@@ -209,15 +209,15 @@ namespace Evritra.Vantage.Snapshot.Core.Helper
                 throw new ArgumentNullException(nameof(hex));
             }
 
-            const int BITS = 2;
+            const int DIGITS_PER_BYTE = 2;
 
-            var numberChars = (int)Math.Ceiling((decimal)hex.Length / BITS);
+            var numberChars = (int)Math.Ceiling((decimal)hex.Length / DIGITS_PER_BYTE);
             var result = new byte[numberChars];
 
             for (var i = 0; i < numberChars; i++)
             {
-                var len = Math.Min(BITS, hex.Length - i * BITS);
-                result[i] = Convert.ToByte(hex.Substring(i * BITS, len), 16);
+                var len = Math.Min(DIGITS_PER_BYTE, hex.Length - i * DIGITS_PER_BYTE);
+                result[i] = Convert.ToByte(hex.Substring(i * DIGITS_PER_BYTE, len), 16);
             }
 
             return result;
