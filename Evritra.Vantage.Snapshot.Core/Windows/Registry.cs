@@ -45,7 +45,7 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
         public const string RegValueWarrantyWedLastServerAccessDate = @"WarrantyWedLastServerAccessDate";
         public const string RegValueWarrantySdfDesc = @"WarrantySdfDesc";
         public const string RegValueHardwareCheckLastScanResult = @"HardwareCheckLastResult";
-        public const string RegValueHardwareScanLastResult = @"HardwareCheckLastScan";
+        public const string RegValueHardwareCheckLastScan = @"HardwareCheckLastScan";
 
         private const string Separator = @"\";
 
@@ -240,12 +240,12 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
             {
                 get
                 {
-                    return GetValue<string>(Registry.RegValueHardwareScanLastResult);
+                    return GetValue<string>(Registry.RegValueHardwareCheckLastScan);
                 }
 
                 set
                 {
-                    SetValue(Registry.RegValueHardwareScanLastResult, value);
+                    SetValue(Registry.RegValueHardwareCheckLastScan, value);
                 }
             }
 
