@@ -323,10 +323,10 @@ namespace Evritra.Vantage.Snapshot.Core.Windows
                 string currentPath = keys.Pop().Name;
                 while (keys.Count > 0)
                 {
-                    BaseKey root1 = keys.Pop();
-                    string subkeyName = root1.Name;
+                    BaseKey subkey = keys.Pop();
+                    string subkeyName = subkey.Name;
 
-                    if ((root1.Options & Options.OpenOrCreate) == Options.OpenOrCreate)
+                    if ((subkey.Options & Options.OpenOrCreate) == Options.OpenOrCreate)
                     {
                         OpenOrCreateKey(subkeyName, currentPath);
                     }
