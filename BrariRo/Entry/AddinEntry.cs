@@ -27,55 +27,55 @@ namespace BrariRo.Entry
 
         public override void OnAppxDeploymentEvent(AppxDeploymentEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
             if (eventArgs.Trigger == AppxDeploymentTrigger.Uninstall)
                 ServiceAgent.Instance.UninstallWebServer();
         }
 
         public override void OnRegistryChange(RegistryChangeEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnProcMonEvent(ProcessMonitorEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnCustomEvents(Event e)
         {
-            Logger.Info(e?.ToIntentedJson());
+            Logger.Info(e?.ToIndentedJson());
         }
 
         public override void OnDeviceChange(DeviceChangeEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnNetworkChange(NetworkChangeEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnPowerEvent(PowerEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnSchedulerEvent(ScheduleEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
 
         public override void OnSessionChange(SessionChangeEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
             ServiceAgent.Instance.HandleSessionChange(eventArgs);
         }
 
         public override void OnWlanEvent(WlanEventArgs eventArgs)
         {
-            Logger.Info(eventArgs?.ToIntentedJson());
+            Logger.Info(eventArgs?.ToIndentedJson());
         }
     }
 }

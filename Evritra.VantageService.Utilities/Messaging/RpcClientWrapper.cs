@@ -15,7 +15,7 @@ namespace Evritra.VantageService.Utilities.Messaging {
          }
          catch (System.Exception e)
          {
-            Logger.Error("Exception while SendRequest(" + request.ToIntentedJson() + "). ErrMsg: " + e.Message);
+            Logger.Error("Exception while SendRequest(" + request.ToIndentedJson() + "). ErrMsg: " + e.Message);
          }
          return null;
       }

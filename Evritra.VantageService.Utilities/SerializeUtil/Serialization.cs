@@ -10,7 +10,7 @@ namespace Evritra.VantageService.Utilities.SerializeUtil
             return JsonConvert.SerializeObject(this);
         }
 
-        public string ToIntentedJson()
+        public string ToIndentedJson()
         {
             return JsonConvert.SerializeObject(this, Formatting.Indented);
         }
