@@ -7,7 +7,7 @@ namespace Evritra.VantageService.Utilities.Impersonate
 {
     /// <summary>
     /// Impersonates the user of the active console session until disposed. It never throws:
-    /// when impersonation is not possible, SuccefullyImpersonated stays false.
+    /// when impersonation is not possible, SuccessfullyImpersonated stays false.
     /// </summary>
     public class ImpersonateHelper : IDisposable
     {
@@ -20,7 +20,7 @@ namespace Evritra.VantageService.Utilities.Impersonate
             IntPtr userToken = IntPtr.Zero, duplicate = IntPtr.Zero;
             try
             {
-                SuccefullyImpersonated = WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out userToken)
+                SuccessfullyImpersonated = WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out userToken)
                     && DuplicateTokenEx(userToken, MaximumAllowed, IntPtr.Zero, SecurityImpersonation, TokenImpersonation, out duplicate)
                     && ImpersonateLoggedOnUser(duplicate);
             }
@@ -35,7 +35,7 @@ namespace Evritra.VantageService.Utilities.Impersonate
             }
         }
 
-        public bool SuccefullyImpersonated { get; }
+        public bool SuccessfullyImpersonated { get; }
 
         public static bool IsSystem()
         {
@@ -51,7 +51,7 @@ namespace Evritra.VantageService.Utilities.Impersonate
 
         public void Dispose()
         {
-            if (SuccefullyImpersonated)
+            if (SuccessfullyImpersonated)
                 RevertToSelf();
         }
 

@@ -108,7 +108,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         {
             using (var impersonateHelper = new ImpersonateHelper())
             {
-                if (!impersonateHelper.SuccefullyImpersonated && !string.IsNullOrEmpty(_locale))
+                if (!impersonateHelper.SuccessfullyImpersonated && !string.IsNullOrEmpty(_locale))
                 {
                     return _locale;
                 }
@@ -169,7 +169,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
             {
                 try
                 {
-                    if (!impersonateHelper.SuccefullyImpersonated && !string.IsNullOrEmpty(_region))
+                    if (!impersonateHelper.SuccessfullyImpersonated && !string.IsNullOrEmpty(_region))
                     {
                         return _region;
                     }
