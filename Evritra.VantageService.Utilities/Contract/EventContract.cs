@@ -17,7 +17,7 @@ namespace Evritra.VantageService.Utilities.Contract
         public const string EventRecievedCommand = "EventRecieved";
     }
 
-    public class FullEventSubscrition : Serialization<FullEventSubscrition>
+    public class FullEventSubscription : Serialization<FullEventSubscription>
     {
         [XmlArray("EventSubscriptions"), XmlArrayItem("EventSubscription")]
         public EventSubscription[] EventSubscriptions { get; set; }

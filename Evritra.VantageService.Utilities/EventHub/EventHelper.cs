@@ -58,10 +58,10 @@ namespace Evritra.VantageService.Utilities.EventHub
 
             var responseText = client.MakeRequest(request.ToJson());
 
-            var fullEventSubscrition = SerializeUtil.Serialization<FullEventSubscrition>.FromJson(SerializeUtil.Serialization<Response>
+            var fullEventSubscription = SerializeUtil.Serialization<FullEventSubscription>.FromJson(SerializeUtil.Serialization<Response>
                 .FromJson(responseText)
                 .Payload);
-            return fullEventSubscrition.EventSubscriptions;
+            return fullEventSubscription.EventSubscriptions;
         }
 
         public static int Listen(Func<Evritra.VantageService.Utilities.EventHub.EventArgs.Event, RpcCallbackResult> onEvent)
