@@ -31,7 +31,7 @@ namespace Evritra.Vantage.Tests
             Assert.Equal(0, EventHelper.FireCustomEvent(new Event { Name = "MyEvent", EventArgs = "{}" }));
             Assert.Equal(0, EventHelper.RegisterEvent(new PowerEventSubArgs { Triggers = new[] { PowerTrigger.Suspend } }));
             Assert.Equal(7, EventHelper.UnRegisterScheduleEvent("Nightly"));
-            Assert.Equal(7, EventHelper.UnregisterRegisteryEvents(new[] { "Theme", "Proxy" }));
+            Assert.Equal(7, EventHelper.UnregisterRegistryEvents(new[] { "Theme", "Proxy" }));
 
             var subscription = EventHelper.GetEventSubscription().Single();
             Assert.Equal(new[] { PowerTrigger.Suspend }, ((PowerEventSubArgs)subscription.EventSubArgs).Triggers);
@@ -82,7 +82,7 @@ namespace Evritra.Vantage.Tests
             var old = Registry(
                 new RegistryChangeSubscription { FriendlyName = "Theme", KeyPath = @"HKCU\Software\Theme" },
                 new RegistryChangeSubscription { FriendlyName = "Proxy", KeyPath = @"HKLM\Software\Proxy" });
-            // what EventHelper.UnregisterRegisteryEvent("Theme") sends: the friendly name alone
+            // what EventHelper.UnregisterRegistryEvent("Theme") sends: the friendly name alone
             var byName = Registry(new RegistryChangeSubscription { FriendlyName = "Theme" });
 
             var (rest, removed) = EventSubscription.Remove(old, byName);

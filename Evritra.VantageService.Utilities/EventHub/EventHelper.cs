@@ -211,7 +211,7 @@ namespace Evritra.VantageService.Utilities.EventHub
             return UnRegisterCustomEvent(new EventSubscription() { Name = nameof(KnownEvents.RegistryChangeEvent), SubscriptionArgsJson = eventSubArgs.ToJson() });
         }
 
-        public static int UnregisterRegisteryEvent(string friendlyName)
+        public static int UnregisterRegistryEvent(string friendlyName)
         {
             var keys = new List<RegistryChangeSubscription>();
             keys.Add(new RegistryChangeSubscription
@@ -223,7 +223,7 @@ namespace Evritra.VantageService.Utilities.EventHub
             return UnRegisterEvent(subArgs);
         }
 
-        public static int UnregisterRegisteryEvents(string[] friendlyNames)
+        public static int UnregisterRegistryEvents(string[] friendlyNames)
         {
             var keys = new List<RegistryChangeSubscription>();
             foreach (string friendlyName in friendlyNames)
