@@ -63,7 +63,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
             disk.BusType = (DiskBusType)item["BusType"];
             disk.SerialNumber = item["SerialNumber"] as string;
             disk.Size = (ulong)item["Size"];
-            disk.AvaliableSize = 0;
+            disk.AvailableSize = 0;
 
             return true;
         }
@@ -77,7 +77,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
                 return true;
             var pt = new Partition
             {
-                AvaliableSize = 0,
+                AvailableSize = 0,
                 Index = (uint)partition["PartitionNumber"],
                 Size = (ulong)partition["Size"],
                 DriveLetter = (char)partition["DriveLetter"]
@@ -86,8 +86,8 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
             {
                 var drive = new DriveInfo(string.Format("{0}:\\", pt.DriveLetter));
 
-                pt.AvaliableSize = (ulong)drive.AvailableFreeSpace;
-                disk.AvaliableSize += pt.AvaliableSize;
+                pt.AvailableSize = (ulong)drive.AvailableFreeSpace;
+                disk.AvailableSize += pt.AvailableSize;
                 disk.DriveType = drive.DriveType;
                 if (disk.MediaType == "Unspecified")
                 {

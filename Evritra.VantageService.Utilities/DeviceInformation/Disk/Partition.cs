@@ -10,6 +10,6 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
 
         public char DriveLetter { get; internal set; }
 
-        public ulong AvaliableSize { get; internal set; }
+        public ulong AvailableSize { get; internal set; }
     }
 }

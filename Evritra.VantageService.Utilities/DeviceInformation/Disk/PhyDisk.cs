@@ -20,7 +20,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
 
         public ulong Size { get; internal set; }
 
-        public ulong AvaliableSize { get; internal set; }
+        public ulong AvailableSize { get; internal set; }
 
         public List<Partition> Partitions { get; internal set; }
     }
