@@ -20,7 +20,7 @@ namespace Evritra.VantageService.Utilities.Addin
         string IAddin.HandleRequest(string request, Action<string> progress)
         {
             var req = Request.FromJson(request);
-            if (req.Contract != EventContract.Contract || req.Command != EventContract.EventRecievedCommand)
+            if (req.Contract != EventContract.Contract || req.Command != EventContract.EventReceivedCommand)
             {
                 return HandleRequest(req, response => progress?.Invoke(response?.ToJson()))?.ToJson();
             }

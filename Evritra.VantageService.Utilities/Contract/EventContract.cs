@@ -14,7 +14,7 @@ namespace Evritra.VantageService.Utilities.Contract
         public const string UnRegisterEventCommand = "UnRegisterEvent";
         public const string GetEventSubscriptionCommand = "GetEventSubscription";
         public const string GetNextRunTimeCommand = "GetNextRunTime";
-        public const string EventRecievedCommand = "EventRecieved";
+        public const string EventReceivedCommand = "EventRecieved";
     }
 
     public class FullEventSubscription : Serialization<FullEventSubscription>
