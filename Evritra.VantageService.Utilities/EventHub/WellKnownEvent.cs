@@ -7,7 +7,7 @@ namespace Evritra.VantageService.Utilities.EventHub
 {
     public static class WellKnownEvent
     {
-        private static readonly Dictionary<KnownEvents, Type> SubScriptionTypeMap = new Dictionary<KnownEvents, Type>
+        private static readonly Dictionary<KnownEvents, Type> SubscriptionTypeMap = new Dictionary<KnownEvents, Type>
         {
             [KnownEvents.ProcessMonitorEvent] = typeof(ProcessMonitorSubArgs),
             [KnownEvents.AppxDeploymentEvent] = typeof(AppxDeploymentSubArgs),
@@ -24,7 +24,7 @@ namespace Evritra.VantageService.Utilities.EventHub
         {
             if (Enum.TryParse(eventName, true, out KnownEvents knownEvent))
             {
-                return SerializationReflect.FromJson(subscriptionPayload, SubScriptionTypeMap[knownEvent]) as IEventSubArgs;
+                return SerializationReflect.FromJson(subscriptionPayload, SubscriptionTypeMap[knownEvent]) as IEventSubArgs;
             }
 
             return new CustomEventSubArgs { Name = eventName };
