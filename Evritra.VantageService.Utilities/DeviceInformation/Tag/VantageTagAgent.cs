@@ -183,7 +183,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
             return touchDevice.TouchPresent > 0;
         }
 
-        private static string GetPrelaodDatetime()
+        private static string GetPreloadDatetime()
         {
             return File.GetCreationTime(ModulesLogPath).ToString(DefaultDateTimeFormat, CultureInfo.InvariantCulture);
         }
@@ -212,7 +212,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
                     rawTags["System.Preload.Signature"] = _windowsInfo.PreloadSignature;
                 }
 
-                rawTags["System.Os.Preload.DateTime"] = GetPrelaodDatetime();
+                rawTags["System.Os.Preload.DateTime"] = GetPreloadDatetime();
             }
 
             if (_windowsInfo.IsSMode)
