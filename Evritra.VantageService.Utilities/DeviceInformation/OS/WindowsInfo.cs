@@ -74,13 +74,13 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
             if (productName == null) return null;
 
             var parts = productName.Split();
-            double dummy = 0;
+            double version = 0;
             var index = 0;
 
-            while (index < parts.Length && !double.TryParse(parts[index], out dummy)) index++;
+            while (index < parts.Length && !double.TryParse(parts[index], out version)) index++;
             if (index == parts.Length) return null;
 
-            return productName.Substring(0, 3).ToUpperInvariant() + dummy;
+            return productName.Substring(0, 3).ToUpperInvariant() + version;
         }
 
         /// <summary>
