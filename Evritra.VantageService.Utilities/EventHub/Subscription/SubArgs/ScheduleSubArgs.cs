@@ -170,30 +170,30 @@ namespace Evritra.VantageService.Utilities.EventHub.Subscription.SubArgs
         {
             if (!(another is ScheduleSubArgs arg)) return;
 
-            var List = Schedules.ToList();
+            var originalSchedules = Schedules.ToList();
             foreach (var schedule in arg.Schedules)
             {
-                if (!List.Any(originalSchedule => originalSchedule.TryUpdate(schedule)))
+                if (!originalSchedules.Any(originalSchedule => originalSchedule.TryUpdate(schedule)))
                 {
-                    List.Add(schedule);
+                    originalSchedules.Add(schedule);
                 }
             }
 
-            Schedules = List.ToArray();
+            Schedules = originalSchedules.ToArray();
         }
 
         public bool TryRemove(IEventSubArgs another)
         {
             if (!(another is ScheduleSubArgs arg)) return false;
 
-            var List = Schedules.ToList();
+            var originalSchedules = Schedules.ToList();
             var removed = 0;
             foreach (var schedule in arg.Schedules)
             {
-                removed += List.RemoveAll(oldSchedule => oldSchedule.TaskName == schedule.TaskName);
+                removed += originalSchedules.RemoveAll(oldSchedule => oldSchedule.TaskName == schedule.TaskName);
             }
 
-            Schedules = List.ToArray();
+            Schedules = originalSchedules.ToArray();
             return removed > 0;
         }
     }
