@@ -322,25 +322,25 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
                 return null;
             }
 
-            string op = args[0].Value<string>("operator");
-            string op1 = args[0].Value<string>("key");
-            string op2 = args[0].Value<string>("value");
+            string operatorName = args[0].Value<string>("operator");
+            string key = args[0].Value<string>("key");
+            string value = args[0].Value<string>("value");
             string argStr;
             if (property.Equals("InstalledAppVersion"))
             {
-                argStr = "{`" + op + "`:[{`InstalledAppVersion`:`" + op1 + "`}, `" + op2 + "`]}";
+                argStr = "{`" + operatorName + "`:[{`InstalledAppVersion`:`" + key + "`}, `" + value + "`]}";
             }
             else if (property.Equals("OsVersion"))
             {
-                if (!op1.Equals("Windows", StringComparison.InvariantCultureIgnoreCase))
+                if (!key.Equals("Windows", StringComparison.InvariantCultureIgnoreCase))
                 {
                     return false;
                 }
-                argStr = "{`" + op + "`:[{`var`:`" + property + "`}, `" + op2 + "`]}";
+                argStr = "{`" + operatorName + "`:[{`var`:`" + property + "`}, `" + value + "`]}";
             }
             else
             {
-                argStr = "{`" + op + "`:[{`var`:`" + property + "." + op1 + "`}, `" + op2 + "`]}";
+                argStr = "{`" + operatorName + "`:[{`var`:`" + property + "." + key + "`}, `" + value + "`]}";
             }
             return processor.Evaluate(JsonConvert.DeserializeObject<JToken>(argStr.Replace('`', '"'), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }), data);
         }
