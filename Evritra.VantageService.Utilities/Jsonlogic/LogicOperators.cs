@@ -376,13 +376,13 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             var fromEnumer = data.GetValueByName(property).MakeEnumerable();
             var properties = fromEnumer.ToList();
 
-            var ts = new List<object>();
+            var requiredValues = new List<object>();
             foreach (JToken item in args)
             {
-                ts.Add(processor.Evaluate(item, data));
+                requiredValues.Add(processor.Evaluate(item, data));
             }
 
-            var ret = ts.Any((item) =>
+            var ret = requiredValues.Any((item) =>
             {
                 return properties.Any((prop) =>
                 {
@@ -399,13 +399,13 @@ namespace Evritra.VantageService.Utilities.Jsonlogic
             var fromEnumer = data.GetValueByName(property).MakeEnumerable();
             var properties = fromEnumer.ToList();
 
-            var ts = new List<object>();
+            var requiredValues = new List<object>();
             foreach (JToken item in args)
             {
-                ts.Add(processor.Evaluate(item, data));
+                requiredValues.Add(processor.Evaluate(item, data));
             }
 
-            var ret = ts.All((item) =>
+            var ret = requiredValues.All((item) =>
             {
                 return properties.Any((prop) =>
                 {
