@@ -19,12 +19,12 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
 
         private static bool FetchDiskInfo(ManagementBaseObject disk, List<PhyDisk> phyDisks)
         {
-            var temp = disk["Path"].ToString().Split(new[] { '#' },
-                                                     StringSplitOptions.RemoveEmptyEntries);
+            var pathParts = disk["Path"].ToString().Split(new[] { '#' },
+                                                          StringSplitOptions.RemoveEmptyEntries);
             var number = disk["Number"];
             var phyDisk = new PhyDisk
             {
-                Path = (temp[0].Replace(@"\\?\", string.Empty) + "\\" + temp[1] + "\\" + temp[2]).ToUpperInvariant(),
+                Path = (pathParts[0].Replace(@"\\?\", string.Empty) + "\\" + pathParts[1] + "\\" + pathParts[2]).ToUpperInvariant(),
                 Partitions = new List<Partition>()
             };
 
