@@ -119,14 +119,14 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Tag
             }
         }
 
-        private static void MergeTags(Dictionary<string, string> imcTags64, Dictionary<string, string> tagDictionary)
+        private static void MergeTags(Dictionary<string, string> sourceTags, Dictionary<string, string> tagDictionary)
         {
-            if (imcTags64 == null)
+            if (sourceTags == null)
             {
                 return;
             }
 
-            foreach (var kvPair in imcTags64)
+            foreach (var kvPair in sourceTags)
             {
                 tagDictionary[kvPair.Key] = kvPair.Value;
             }
