@@ -51,8 +51,7 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.Disk
         {
             disk.Manufacturer = string.Empty;
 
-            var model = item["Model"] as string;
-            disk.Model = model;
+            disk.Model = item["Model"] as string;
 
             return false;
         }
