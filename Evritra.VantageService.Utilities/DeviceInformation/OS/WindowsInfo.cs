@@ -237,10 +237,10 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
         {
             try
             {
-                var registryHandle = _regQuery.QueryAll(@"HKLM\System\CurrentControlSet\Control\CloudDomainJoin\JoinInfo", true);
-                var regCloudHandle = _regQuery.QueryAll(@"HKLM\System\CurrentControlSet\Control\CloudDomainJoin\TenantInfo", true);
+                var joinInfo = _regQuery.QueryAll(@"HKLM\System\CurrentControlSet\Control\CloudDomainJoin\JoinInfo", true);
+                var tenantInfo = _regQuery.QueryAll(@"HKLM\System\CurrentControlSet\Control\CloudDomainJoin\TenantInfo", true);
 
-                if (regCloudHandle == null && registryHandle == null)
+                if (tenantInfo == null && joinInfo == null)
                 {
                     return false;
                 }
