@@ -215,15 +215,15 @@ namespace Evritra.VantageService.Utilities.DeviceInformation.OS
             return auditBootVal != null && auditBootVal != "0";
         }
 
-        private bool IsEnterpriseSku(string osSku)
+        private bool IsEnterpriseSku(string osName)
         {
-            if (osSku == null)
+            if (osName == null)
             {
                 return false;
             }
 
-            return osSku.Contains("enterprise", StringComparison.InvariantCultureIgnoreCase)
-                   || osSku.Contains("education", StringComparison.InvariantCultureIgnoreCase);
+            return osName.Contains("enterprise", StringComparison.InvariantCultureIgnoreCase)
+                   || osName.Contains("education", StringComparison.InvariantCultureIgnoreCase);
         }
 
 
